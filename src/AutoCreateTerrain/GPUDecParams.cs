@@ -1,0 +1,6 @@
+namespace VoxelTerrainCore.AutoCreateTerrain
+{
+    public class GPUDecParams
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace VoxelTerrainCore
+{
+    internal class IBrushBehaviorBase
+    {
+        public IBrushBehaviorBase()
+        {
+        }
+    }
+}
