@@ -106,7 +106,7 @@ public class AreaWaterHelper
     private void SearchingArea(TerrainMap terrain, Vector3i blockPos, float maxAreaPercent)
     {
         exceedMaxArea = false;
-        if (terrain.terrainType == TERRAIN_TYPE.VOXEL_TERRAIN)
+        if (terrain.terrainType == TerrainType.Voxel_Terrain)
         {
             SearchingAreaVoxel((VoxelTerrain)terrain, blockPos, maxAreaPercent);
         }

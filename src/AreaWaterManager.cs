@@ -575,7 +575,7 @@ namespace VoxelTerrainCore
                 var areaWater = _AreaWaters[areaWaterObj];
                 var areaWaterHelper = new AreaWaterHelper();
                 var error = areaWaterHelper.TryUpdateAreaWater(TerrainMap.GetInstance(), blockPos, waterlevel, maxAreaPercent, areaWater);
-                if (error == AreaWaterHelper.ErrorType.SUCCESS)
+                if (error == AreaWaterHelper.GenerateAreaWaterResult.SUCCESS)
                 {
                     return true;// true:操作成功;false:操作失败
                 }

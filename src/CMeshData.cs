@@ -1,5 +1,3 @@
-using MaterialSys;
-using RVT;
 using System.Collections.Generic;
 using UnityEngine;
 

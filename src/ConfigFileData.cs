@@ -76,7 +76,7 @@ namespace VoxelTerrainCore
             m_strMapFile = strMapFile;
             m_strMapFileGuid = null;
 
-            if(TerrainMap.GetInstance().terrainType == TerrainType.eVoxel)
+            if(TerrainMap.GetInstance().terrainType == TerrainType.Voxel_Terrain)
             {
                 m_terrainType = type_voxel;
             }

@@ -1,11 +1,8 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using CoreBase;
 using UnityEngine;
 using System.Linq;
-using BSCommon;
-using ResFactory;
 
 namespace VoxelTerrainCore
 {
@@ -428,7 +425,7 @@ namespace VoxelTerrainCore
             Vector3 pos = obj.PlaceInfo.Position;
             bool result = false;
             //四叉树地图中所有装饰物都沿Y轴
-            if (TerrainMap.GetInstance().terrainType == TerrainType.VoxelTerrain)
+            if (TerrainMap.GetInstance().terrainType == TerrainType.Voxel_Terrain)
             {
                 if (obj.PlaceInfo.RaycastDirection.normalized == Vector3.down || obj.PlaceInfo.RaycastDirection.normalized == Vector3.up)
                 {

@@ -2,9 +2,6 @@ using UnityEngine;
 using System.Collections;
 using System;
 using System.Collections.Generic;
-using DecorationTemplateTool;
-using ResFramework;
-using TerrainCommon.Core;
 
 namespace VoxelTerrainCore
 {
@@ -624,7 +621,7 @@ namespace VoxelTerrainCore
 
         private void AddMountainCollider(GameObject obj)
         {
-            if (TerrainMap.GetInstance().GetMapRunTimeMode() == MapRunMode.Game_Edit && obj != null)
+            if (TerrainMap.GetInstance().GetMapRunTimeMode() == RuntimeMode.Edit && obj != null)
             {
                 var trans = obj.GetComponentsInChildren<Transform>();
                 foreach (Transform tran in trans)

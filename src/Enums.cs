@@ -127,6 +127,13 @@ namespace VoxelTerrainCore
 		ParallelToAxisY,
 		ParallelToHitNormal
 	}
+	/// <summary>
+	/// Height-map precision in metres per grid cell; Fine is one cell per metre.
+	/// </summary>
+	public enum Precision
+	{
+		Fine = 1
+	}
 	public enum RepNodeCode
 	{
 		None,
@@ -151,11 +158,6 @@ namespace VoxelTerrainCore
 		Terrain,
 		Road,
 		Light
-	}
-	public enum RuntimeMode
-	{
-		Edit,
-		Play
 	}
 	public enum SerializType
 	{

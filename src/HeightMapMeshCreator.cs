@@ -1,8 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using ResInterface;
 using LitJson;
-using ResFactory;
 
 
 namespace VoxelTerrainCore

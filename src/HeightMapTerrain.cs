@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System;
 using VoxelTerrainCore.Script.Road;
-using VoxelTerrainCore.Script.Tools;
 
 namespace VoxelTerrainCore
 {

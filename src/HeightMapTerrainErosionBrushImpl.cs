@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using VoxelTerrainCore.Script.Map;
 using VoxelTerrainCore.Script.Road;
 
 namespace VoxelTerrainCore

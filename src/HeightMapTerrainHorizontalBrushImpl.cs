@@ -21,7 +21,7 @@ namespace VoxelTerrainCore
             {
                 DoFlattenBuildForCube(heightMapTerrain, false);
             }
-            else if (brushShape == BrushShape.Ball)
+            else if (brushShape == BrushShape.Sphere)
             {
 
                 DoFlattenBuildForSphere(heightMapTerrain, false);
@@ -31,7 +31,7 @@ namespace VoxelTerrainCore
             if (brushShape == BrushShape.Cube)
             {
                 DoFlattenBuildForCube(heightMapTerrain, true);
-            }else if (brushShape == BrushShape.Ball)
+            }else if (brushShape == BrushShape.Sphere)
             {
 
                 DoFlattenBuildForSphere(heightMapTerrain, true);

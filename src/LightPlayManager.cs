@@ -1,6 +1,5 @@
 using UnityEngine;
 using TerrainCommon;
-using ResFactory;
 
 namespace VoxelTerrainCore
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using System.IO;
 using UnityEngine;
-using ResFactory;
 using LitJson;
 
 namespace VoxelTerrainCore

@@ -149,7 +149,7 @@ namespace VoxelTerrainCore
                 return remainList;
             }
 
-            Dictionary<uint, uint> dictionary = TextureManager.Instance.AddLocalTextureDataByMaterialConfigDataList(list, remainList);
+            List<KeyValuePair<uint, uint>> dictionary = TextureManager.Instance.AddLocalTextureDataByMaterialConfigDataList(list, remainList);
             foreach (KeyValuePair<uint, uint> pair in dictionary)
             {
                 m_dicConfigFileOld2NewTextureID[pair.Key] = pair.Value;

@@ -144,7 +144,7 @@ namespace VoxelTerrainCore
 
         private void Combiner()
         {
-            if (MaterialMgr.TexturePerDraw)
+            if (MaterialMgr.TexturePerDraw != 0)
             {
             }
             else

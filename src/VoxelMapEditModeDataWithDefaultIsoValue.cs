@@ -22,7 +22,7 @@ namespace VoxelTerrainCore
                 }
             }
 
-            if (type == SerializType.Default || type == SerializType.PlayMode)
+            if (type == SerializType.All || type == SerializType.PlayMode)
             {
                 if (dictMs.ContainsKey(VoxelMapSerializer.m_strMapFileLowMeshEntryName))
                 {
@@ -45,7 +45,7 @@ namespace VoxelTerrainCore
                 }
             }
 
-            if (type == SerializType.Default || type == SerializType.EditMode)
+            if (type == SerializType.All || type == SerializType.EditMode)
             {
                 ByteArrayReader byteArrayStream = new ByteArrayReader(dictMs[VoxelMapSerializer.m_strMapFileEditModeEntryName]);
                 ValidateAndReadEditModeData(fileData, byteArrayStream);

@@ -11,7 +11,6 @@ using UnityEngine;
 using ProtoBuf;
 using Ping = UnityEngine.Ping;
 using System.Linq;
-using ResourceFactory;
 namespace VoxelTerrainCore
 {
     [ProtoContract]

@@ -1,16 +1,7 @@
-using xc;
-using xc.protocol;
 using UnityEngine;
-using VoxelTerrainCore.BreakableWall;
-using VoxelTerrainCore.BreakableWall.DataModel;
 using VoxelTerrainCore.Ceto;
-using VoxelTerrainCore.Ocean;
 using VoxelTerrainCore.Utils;
-using VoxelTerrainCore.Voxel.Const;
-using VoxelTerrainCore.Voxel.Vegetation.Sceneries;
-using VoxelTerrainCore.Decal;
 using ProtoBuf;
-using TerrainBaker;
 
 namespace VoxelTerrainCore
 {

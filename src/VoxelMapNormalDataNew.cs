@@ -3,7 +3,6 @@ using System.IO;
 using UnityEngine;
 using VoxelTerrainCore.Ceto;
 using VoxelTerrainCore.Utils;
-using xc;
 
 namespace VoxelTerrainCore
 {

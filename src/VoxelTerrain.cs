@@ -2450,7 +2450,7 @@ namespace VoxelTerrainCore
 				Ray ray = new Ray(new Vector3(xz.x, worldMax.y, xz.y), Vector3.down);
 				float rayRange = worldMax.y - worldMin.y + 100;
 				RaycastHit rayInfo;
-				if (Physics.Raycast(ray.origin, ray.direction, out rayInfo, rayRange, LayerManager.Instance.GetMask(TerrainLayer.AutoCreateVoxelTerrain)))
+				if (Physics.Raycast(ray.origin, ray.direction, out rayInfo, rayRange, LayerManager.Instance.GetMask(TerrainLayer.VoxelTerrain_Map)))
 				{
 					height = rayInfo.point.y;
 					return true;

@@ -18,7 +18,7 @@ namespace VoxelTerrainCore
 
         }
 
-        public void DoBrush(VoxelTerrain voxelTerrain, IActionRecorder actionRecorder, float fIsovalueDelta, int nTextureIndex)
+        public virtual void DoBrush(VoxelTerrain voxelTerrain, IActionRecorder actionRecorder, float fIsovalueDelta, int nTextureIndex)
         {
             if (blockHeightDict.Count == 0)
                 return;

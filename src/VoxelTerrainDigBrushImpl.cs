@@ -9,7 +9,7 @@ namespace VoxelTerrainCore
         {
         }
 
-        public void DoBrush(VoxelTerrain voxelTerrain, IActionRecorder actionRecorder, float fIsovalueDelta,int nTextureIndex)
+        public override void DoBrush(VoxelTerrain voxelTerrain, IActionRecorder actionRecorder, float fIsovalueDelta,int nTextureIndex)
         {
             base.DoBrush(voxelTerrain, actionRecorder, fIsovalueDelta, nTextureIndex);
             ConnectedArea._Instance._currentBlocks = GetEffectBlock(brushNormal, ActionDataType.Dig);

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using VoxelTerrainCore.Script.Map;
 
 namespace VoxelTerrainCore
 {
@@ -15,7 +14,7 @@ namespace VoxelTerrainCore
             this.brushNormal = normal;
         }
 
-        public void DoBrush(VoxelTerrain voxelTerrain, IActionRecorder actionRecorder, float fIsovalueDelta, int nTextureIndex)
+        public override void DoBrush(VoxelTerrain voxelTerrain, IActionRecorder actionRecorder, float fIsovalueDelta, int nTextureIndex)
         {
             Do(voxelTerrain, actionRecorder, fIsovalueDelta, nTextureIndex);
             //湖标记位置

@@ -15,7 +15,7 @@ namespace VoxelTerrainCore {
             m_hitPos = hitPos;
         }
 
-        public void DoBrush(VoxelTerrain voxelTerrain, IActionRecorder actionRecorder, float fIsovalueDelta,
+        public override void DoBrush(VoxelTerrain voxelTerrain, IActionRecorder actionRecorder, float fIsovalueDelta,
             int nTextureIndex) {
             Do(voxelTerrain, actionRecorder, fIsovalueDelta, nTextureIndex);
             RoadManager.GetInstance()?.UpdateRoad();
@@ -45,7 +45,7 @@ namespace VoxelTerrainCore {
             //获取范围内的chunk
             if (brushShape == BrushShape.Cube) {
                 GetEffectRange(out start, out end);
-            } else if (brushShape == BrushShape.Ball) {
+            } else if (brushShape == BrushShape.Sphere) {
                 start = position - brushRadius * Vector3i.one;
                 end = position + brushRadius * Vector3i.one;
             }
@@ -84,7 +84,7 @@ namespace VoxelTerrainCore {
                                     if (bx > start.x && bx < end.x && bz > start.z && bz < end.z) {
                                         float bufferCoef = position.Distance(blockPos);
                                         var fv = blockPos.y > brushPos.y ? isovalueToAdd : -isovalueToAdd;
-                                        if (brushShape == BrushShape.Ball) {
+                                        if (brushShape == BrushShape.Sphere) {
                                             fv *= 1 - bufferCoef / brushRadius;
                                         }
 
@@ -119,7 +119,7 @@ namespace VoxelTerrainCore {
                 var sy = Mathf.RoundToInt(0.5f * (size.z / VoxelMap.BlockSize));
                 start = position - new Vector3i(sx, sy, sz);
                 end = position + new Vector3i(sx, sy, sz);
-            } else if (brushShape == BrushShape.Ball) {
+            } else if (brushShape == BrushShape.Sphere) {
                 int br = Mathf.RoundToInt(size.x / VoxelMap.BlockSize) + 2;
                 start = position - br * Vector3i.one;
                 end = position + br * Vector3i.one;

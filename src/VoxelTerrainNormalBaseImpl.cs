@@ -103,7 +103,7 @@ namespace VoxelTerrainCore {
                     }
                 }
             }
-            else if (brushShape == BrushShape.Ball) {
+            else if (brushShape == BrushShape.Sphere) {
                 float br = 0.5f * size.x / VoxelMap.BlockSize;
                 start = position - br * Vector3.one;
                 end = position + br * Vector3.one;

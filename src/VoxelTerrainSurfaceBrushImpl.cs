@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using VoxelTerrainCore.Script.Map;
 
 namespace VoxelTerrainCore
 {
@@ -17,7 +16,7 @@ namespace VoxelTerrainCore
             this.m_brushHeight = brushHeight;
         }
 
-        public void DoBrush(VoxelTerrain voxelTerrain, IActionRecorder actionRecorder, float fIsovalueDelta, int nTextureIndex)
+        public override void DoBrush(VoxelTerrain voxelTerrain, IActionRecorder actionRecorder, float fIsovalueDelta, int nTextureIndex)
         {
             Do(voxelTerrain, actionRecorder, fIsovalueDelta, nTextureIndex);
 

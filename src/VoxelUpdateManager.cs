@@ -26,7 +26,7 @@ namespace VoxelTerrainCore
                     {
                         allQueue[i].queue.Dequeue()();//拿出来执行
                         --curHandleAct;
-                        if (allQueue[i].actType == ACT_TYPE.TYPE_1 &&
+                        if (allQueue[i].actType == ActQueue.ActType.LimitTime &&
                             ChenkTimeOut(allQueue[i].handleTime, queueStartTime))
                         {
                             //超时退出

@@ -149,7 +149,7 @@ namespace VoxelTerrainCore
         public static byte[] ExtractZipOutBytes(Stream stream, string entryName)
         {
             byte[] data = null;
-            ZipConstants.DefaultCodePage = Encoding.UTF8.CodePage;
+            ZipStrings.CodePage = Encoding.UTF8.CodePage;
             using (ZipInputStream zipStream = new ZipInputStream(stream))
             {
                 ZipEntry entry = null;
@@ -226,7 +226,7 @@ namespace VoxelTerrainCore
             byte[] contentBytes = null;
             try
             {
-                ZipConstants.DefaultCodePage = Encoding.UTF8.CodePage;
+                ZipStrings.CodePage = Encoding.UTF8.CodePage;
                 zipStream = new ZipInputStream(stream);
                 while ((entry = zipStream.GetNextEntry()) != null)
                 {
@@ -265,7 +265,7 @@ namespace VoxelTerrainCore
         public static Dictionary<string, byte[]> ExtractZipOutBytes(Stream stream, HashSet<string> entryName)
         {
             Dictionary<string, byte[]> entryExtractDatas = new Dictionary<string, byte[]>();
-            ZipConstants.DefaultCodePage = Encoding.UTF8.CodePage;
+            ZipStrings.CodePage = Encoding.UTF8.CodePage;
             using (ZipInputStream zipStream = new ZipInputStream(stream))
             {
                 ZipEntry entry = null;
@@ -348,7 +348,7 @@ namespace VoxelTerrainCore
         public static byte[] ExtractZipOutBytes(string zipFile, string entryName)
         {
             byte[] data = null;
-            ZipConstants.DefaultCodePage = Encoding.UTF8.CodePage;
+            ZipStrings.CodePage = Encoding.UTF8.CodePage;
             using (ZipInputStream zipStream = new ZipInputStream(File.OpenRead(zipFile)))
             {
                 ZipEntry entry = null;

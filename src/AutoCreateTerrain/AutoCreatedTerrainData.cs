@@ -1,5 +1,4 @@
 using LitJson;
-using ResFactory;
 using System.Collections.Generic;
 using TerrainCommon;
 using UnityEngine;

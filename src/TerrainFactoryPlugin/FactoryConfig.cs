@@ -4,8 +4,6 @@
  */
 using UnityEngine;
 using LitJson;
-using TFO = TerrainFactoryPlugin.FactoryObject;
-using ResFactory;
 using ICSharpCode.SharpZipLib.Zip;
 using TerrainCommon;
 

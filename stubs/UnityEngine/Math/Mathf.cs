@@ -1,0 +1,270 @@
+// Stand-in for UnityEngine.Mathf: float math helpers with Unity's behaviours.
+using System;
+
+namespace UnityEngine
+{
+    public static class Mathf
+    {
+        public const float PI = (float)Math.PI;
+        public const float Infinity = float.PositiveInfinity;
+        public const float NegativeInfinity = float.NegativeInfinity;
+        public const float Deg2Rad = PI * 2f / 360f;
+        public const float Rad2Deg = 1f / Deg2Rad;
+        // The smallest positive float (denormal), as Unity has it on desktop platforms.
+        public static readonly float Epsilon = float.Epsilon;
+
+        public static float Sin(float f) => (float)Math.Sin(f);
+        public static float Cos(float f) => (float)Math.Cos(f);
+        public static float Tan(float f) => (float)Math.Tan(f);
+        public static float Asin(float f) => (float)Math.Asin(f);
+        public static float Acos(float f) => (float)Math.Acos(f);
+        public static float Atan(float f) => (float)Math.Atan(f);
+        public static float Atan2(float y, float x) => (float)Math.Atan2(y, x);
+        public static float Sqrt(float f) => (float)Math.Sqrt(f);
+        public static float Abs(float f) => Math.Abs(f);
+        public static int Abs(int value) => Math.Abs(value);
+        public static float Pow(float f, float p) => (float)Math.Pow(f, p);
+        public static float Exp(float power) => (float)Math.Exp(power);
+        public static float Log(float f, float p) => (float)Math.Log(f, p);
+        public static float Log(float f) => (float)Math.Log(f);
+        public static float Log10(float f) => (float)Math.Log10(f);
+        public static float Ceil(float f) => (float)Math.Ceiling(f);
+        public static float Floor(float f) => (float)Math.Floor(f);
+        // Math.Round rounds halves to even, as Unity's Mathf.Round does.
+        public static float Round(float f) => (float)Math.Round(f);
+        public static int CeilToInt(float f) => (int)Math.Ceiling(f);
+        public static int FloorToInt(float f) => (int)Math.Floor(f);
+        public static int RoundToInt(float f) => (int)Math.Round(f);
+        public static float Sign(float f) => f >= 0f ? 1f : -1f;
+
+        public static float Min(float a, float b) => a < b ? a : b;
+        public static int Min(int a, int b) => a < b ? a : b;
+        public static float Max(float a, float b) => a > b ? a : b;
+        public static int Max(int a, int b) => a > b ? a : b;
+
+        public static float Min(params float[] values)
+        {
+            if (values.Length == 0) return 0f;
+            float m = values[0];
+            for (int i = 1; i < values.Length; i++) if (values[i] < m) m = values[i];
+            return m;
+        }
+
+        public static int Min(params int[] values)
+        {
+            if (values.Length == 0) return 0;
+            int m = values[0];
+            for (int i = 1; i < values.Length; i++) if (values[i] < m) m = values[i];
+            return m;
+        }
+
+        public static float Max(params float[] values)
+        {
+            if (values.Length == 0) return 0f;
+            float m = values[0];
+            for (int i = 1; i < values.Length; i++) if (values[i] > m) m = values[i];
+            return m;
+        }
+
+        public static int Max(params int[] values)
+        {
+            if (values.Length == 0) return 0;
+            int m = values[0];
+            for (int i = 1; i < values.Length; i++) if (values[i] > m) m = values[i];
+            return m;
+        }
+
+        public static float Clamp(float value, float min, float max)
+        {
+            if (value < min) value = min;
+            else if (value > max) value = max;
+            return value;
+        }
+
+        public static int Clamp(int value, int min, int max)
+        {
+            if (value < min) value = min;
+            else if (value > max) value = max;
+            return value;
+        }
+
+        public static float Clamp01(float value)
+        {
+            if (value < 0f) return 0f;
+            if (value > 1f) return 1f;
+            return value;
+        }
+
+        public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
+        public static float LerpUnclamped(float a, float b, float t) => a + (b - a) * t;
+
+        public static float LerpAngle(float a, float b, float t)
+        {
+            float delta = Repeat(b - a, 360f);
+            if (delta > 180f) delta -= 360f;
+            return a + delta * Clamp01(t);
+        }
+
+        public static float InverseLerp(float a, float b, float value)
+        {
+            if (a != b) return Clamp01((value - a) / (b - a));
+            return 0f;
+        }
+
+        public static float MoveTowards(float current, float target, float maxDelta)
+        {
+            if (Math.Abs(target - current) <= maxDelta) return target;
+            return current + Sign(target - current) * maxDelta;
+        }
+
+        public static float MoveTowardsAngle(float current, float target, float maxDelta)
+        {
+            float delta = DeltaAngle(current, target);
+            if (-maxDelta < delta && delta < maxDelta) return target;
+            target = current + delta;
+            return MoveTowards(current, target, maxDelta);
+        }
+
+        public static float SmoothStep(float from, float to, float t)
+        {
+            t = Clamp01(t);
+            t = -2f * t * t * t + 3f * t * t;
+            return to * t + from * (1f - t);
+        }
+
+        public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
+        {
+            smoothTime = Max(0.0001f, smoothTime);
+            float omega = 2f / smoothTime;
+            float x = omega * deltaTime;
+            float exp = 1f / (1f + x + 0.48f * x * x + 0.235f * x * x * x);
+            float change = current - target;
+            float originalTo = target;
+            float maxChange = maxSpeed * smoothTime;
+            change = Clamp(change, -maxChange, maxChange);
+            target = current - change;
+            float temp = (currentVelocity + omega * change) * deltaTime;
+            currentVelocity = (currentVelocity - omega * temp) * exp;
+            float output = target + (change + temp) * exp;
+            if (originalTo - current > 0f == output > originalTo)
+            {
+                output = originalTo;
+                currentVelocity = (output - originalTo) / deltaTime;
+            }
+            return output;
+        }
+
+        public static float Gamma(float value, float absmax, float gamma)
+        {
+            bool negative = value < 0f;
+            float absval = Abs(value);
+            if (absval > absmax) return negative ? -absval : absval;
+            float result = Pow(absval / absmax, gamma) * absmax;
+            return negative ? -result : result;
+        }
+
+        public static bool Approximately(float a, float b)
+        {
+            return Abs(b - a) < Max(0.000001f * Max(Abs(a), Abs(b)), Epsilon * 8f);
+        }
+
+        public static float Repeat(float t, float length) => Clamp(t - Floor(t / length) * length, 0f, length);
+
+        public static float PingPong(float t, float length)
+        {
+            t = Repeat(t, length * 2f);
+            return length - Abs(t - length);
+        }
+
+        public static float DeltaAngle(float current, float target)
+        {
+            float delta = Repeat(target - current, 360f);
+            if (delta > 180f) delta -= 360f;
+            return delta;
+        }
+
+        public static bool IsPowerOfTwo(int value) => value > 0 && (value & (value - 1)) == 0;
+
+        public static int NextPowerOfTwo(int value)
+        {
+            if (value <= 0) return 0;
+            value--;
+            value |= value >> 1; value |= value >> 2; value |= value >> 4; value |= value >> 8; value |= value >> 16;
+            return value + 1;
+        }
+
+        public static int ClosestPowerOfTwo(int value)
+        {
+            if (value <= 0) return 0;
+            int next = NextPowerOfTwo(value);
+            int prev = next >> 1;
+            return (next - value) <= (value - prev) ? next : prev;
+        }
+
+        public static float GammaToLinearSpace(float value)
+        {
+            if (value <= 0.04045f) return value / 12.92f;
+            return (float)Math.Pow((value + 0.055) / 1.055, 2.4);
+        }
+
+        public static float LinearToGammaSpace(float value)
+        {
+            if (value <= 0f) return 0f;
+            if (value <= 0.0031308f) return value * 12.92f;
+            return (float)(1.055 * Math.Pow(value, 1.0 / 2.4) - 0.055);
+        }
+
+        // Gradient noise (Perlin's improved noise in 2D) mapped to about [0, 1]; same input, same output.
+        public static float PerlinNoise(float x, float y)
+        {
+            double fx = Math.Floor(x), fy = Math.Floor(y);
+            int xi = (int)(long)fx & 255, yi = (int)(long)fy & 255;
+            float xf = (float)(x - fx), yf = (float)(y - fy);
+            float u = Fade(xf), v = Fade(yf);
+            int aa = s_Perm[s_Perm[xi] + yi], ab = s_Perm[s_Perm[xi] + yi + 1];
+            int ba = s_Perm[s_Perm[xi + 1] + yi], bb = s_Perm[s_Perm[xi + 1] + yi + 1];
+            float n = LerpUnclamped(
+                LerpUnclamped(Grad(aa, xf, yf), Grad(ba, xf - 1f, yf), u),
+                LerpUnclamped(Grad(ab, xf, yf - 1f), Grad(bb, xf - 1f, yf - 1f), u), v);
+            return (n + 1f) * 0.5f;
+        }
+
+        public static float PerlinNoise1D(float x) => PerlinNoise(x, 0f);
+
+        private static float Fade(float t) => t * t * t * (t * (t * 6f - 15f) + 10f);
+
+        private static float Grad(int hash, float x, float y)
+        {
+            switch (hash & 7)
+            {
+                case 0: return x + y;
+                case 1: return -x + y;
+                case 2: return x - y;
+                case 3: return -x - y;
+                case 4: return x;
+                case 5: return -x;
+                case 6: return y;
+                default: return -y;
+            }
+        }
+
+        private static readonly int[] s_Perm = BuildPermutation();
+
+        private static int[] BuildPermutation()
+        {
+            // A fixed shuffle of 0..255 (xorshift with a constant seed), doubled to avoid index wrapping.
+            int[] p = new int[256];
+            for (int i = 0; i < 256; i++) p[i] = i;
+            uint s = 0x9E3779B9u;
+            for (int i = 255; i > 0; i--)
+            {
+                s ^= s << 13; s ^= s >> 17; s ^= s << 5;
+                int j = (int)(s % (uint)(i + 1));
+                int t = p[i]; p[i] = p[j]; p[j] = t;
+            }
+            int[] perm = new int[512];
+            for (int i = 0; i < 512; i++) perm[i] = p[i & 255];
+            return perm;
+        }
+    }
+}

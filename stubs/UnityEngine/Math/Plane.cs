@@ -1,0 +1,76 @@
+// Stand-in for UnityEngine.Plane: a plane as unit normal and distance (points p with Dot(normal, p) + distance = 0).
+using System;
+using System.Globalization;
+
+namespace UnityEngine
+{
+    public struct Plane : IFormattable
+    {
+        private Vector3 m_Normal;
+        private float m_Distance;
+
+        public Plane(Vector3 inNormal, Vector3 inPoint)
+        {
+            m_Normal = Vector3.Normalize(inNormal);
+            m_Distance = -Vector3.Dot(m_Normal, inPoint);
+        }
+
+        public Plane(Vector3 inNormal, float d)
+        {
+            m_Normal = Vector3.Normalize(inNormal);
+            m_Distance = d;
+        }
+
+        // The normal follows the winding a, b, c by the left-hand rule.
+        public Plane(Vector3 a, Vector3 b, Vector3 c)
+        {
+            m_Normal = Vector3.Normalize(Vector3.Cross(b - a, c - a));
+            m_Distance = -Vector3.Dot(m_Normal, a);
+        }
+
+        public Vector3 normal { get => m_Normal; set => m_Normal = value; }
+        public float distance { get => m_Distance; set => m_Distance = value; }
+
+        public Plane flipped => new Plane(-m_Normal, -m_Distance);
+
+        public void SetNormalAndPosition(Vector3 inNormal, Vector3 inPoint) { this = new Plane(inNormal, inPoint); }
+        public void Set3Points(Vector3 a, Vector3 b, Vector3 c) { this = new Plane(a, b, c); }
+        public void Flip() { m_Normal = -m_Normal; m_Distance = -m_Distance; }
+        public void Translate(Vector3 translation) { m_Distance += Vector3.Dot(m_Normal, translation); }
+        public static Plane Translate(Plane plane, Vector3 translation) => new Plane(plane.m_Normal, plane.m_Distance + Vector3.Dot(plane.m_Normal, translation));
+
+        public Vector3 ClosestPointOnPlane(Vector3 point)
+        {
+            float d = Vector3.Dot(m_Normal, point) + m_Distance;
+            return point - m_Normal * d;
+        }
+
+        public float GetDistanceToPoint(Vector3 point) => Vector3.Dot(m_Normal, point) + m_Distance;
+        public bool GetSide(Vector3 point) => Vector3.Dot(m_Normal, point) + m_Distance > 0f;
+        public bool SameSide(Vector3 inPt0, Vector3 inPt1) => GetSide(inPt0) == GetSide(inPt1);
+
+        // enter is the distance along the ray; false when parallel or when the plane is behind the ray.
+        public bool Raycast(Ray ray, out float enter)
+        {
+            float vdot = Vector3.Dot(ray.direction, m_Normal);
+            float ndot = -Vector3.Dot(ray.origin, m_Normal) - m_Distance;
+            if (Mathf.Approximately(vdot, 0f))
+            {
+                enter = 0f;
+                return false;
+            }
+            enter = ndot / vdot;
+            return enter > 0f;
+        }
+
+        public override string ToString() => ToString(null, null);
+        public string ToString(string format) => ToString(format, null);
+
+        public string ToString(string format, IFormatProvider formatProvider)
+        {
+            if (string.IsNullOrEmpty(format)) format = "F1";
+            if (formatProvider == null) formatProvider = CultureInfo.InvariantCulture.NumberFormat;
+            return string.Format("(normal:{0}, distance:{1})", m_Normal.ToString(format, formatProvider), m_Distance.ToString(format, formatProvider));
+        }
+    }
+}
