@@ -11,36 +11,45 @@ namespace VoxelTerrainCore
         public string GUID { get; set; }
         public string LightName { get; set; }
 
+        //灯光预制体上的Unity灯光
+        protected Light m_light;
+
+        protected virtual void Awake()
+        {
+            m_light = GetComponentInChildren<Light>();
+            GUID = System.Guid.NewGuid().ToString();
+        }
+
         public abstract LightType GetLightType();
 
         public void SetIntensity(float intensity)
         {
-            throw new System.NotImplementedException("Lights: created, edited, saved and loaded with the map");
+            m_light.intensity = intensity;
         }
 
         public float GetIntensity()
         {
-            throw new System.NotImplementedException("Lights: created, edited, saved and loaded with the map");
+            return m_light.intensity;
         }
 
         public void SetRange(float range)
         {
-            throw new System.NotImplementedException("Lights: created, edited, saved and loaded with the map");
+            m_light.range = range;
         }
 
         public float GetRange()
         {
-            throw new System.NotImplementedException("Lights: created, edited, saved and loaded with the map");
+            return m_light.range;
         }
 
         public void SetColor(Color color)
         {
-            throw new System.NotImplementedException("Lights: created, edited, saved and loaded with the map");
+            m_light.color = color;
         }
 
         public Color GetColor()
         {
-            throw new System.NotImplementedException("Lights: created, edited, saved and loaded with the map");
+            return m_light.color;
         }
 
         /// <summary>
@@ -48,7 +57,7 @@ namespace VoxelTerrainCore
         /// </summary>
         public void SetRotation(Vector3 eulerAngles)
         {
-            throw new System.NotImplementedException("Lights: created, edited, saved and loaded with the map");
+            transform.localEulerAngles = eulerAngles;
         }
     }
 }

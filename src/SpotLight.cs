@@ -12,12 +12,12 @@ namespace VoxelTerrainCore
 
         public void SetSpotAngle(float spotAngle)
         {
-            throw new System.NotImplementedException("Lights: created, edited, saved and loaded with the map");
+            m_light.spotAngle = spotAngle;
         }
 
         public float GetSpotAngle()
         {
-            throw new System.NotImplementedException("Lights: created, edited, saved and loaded with the map");
+            return m_light.spotAngle;
         }
     }
 }

@@ -437,12 +437,12 @@ namespace VoxelTerrainCore
                 return;
             }
 
-            // Other names download a map stream and always build a voxel terrain, with strFileName
-            // passed to LoadMapFile alongside the stream.
+            // Other names download a map stream and always build a voxel terrain, with the
+            // downloaded name's extension passed to LoadMapFile alongside the stream.
             AssetBundleLoader.Instance.GetDownLoadResource().LoadTerrainFileFromNDR(resourceId, (Stream streamFileMap, string strDownFileName) =>
             {
                 GameObject ob = RealInitResources(TerrainType.Voxel_Terrain, runtimeMode);
-                bool loadSucceed = TerrainMap.GetInstance().LoadMapFile(streamFileMap, strFileName, runtimeMode, null, null, null);
+                bool loadSucceed = TerrainMap.GetInstance().LoadMapFile(streamFileMap, Path.GetExtension(strDownFileName), runtimeMode, null, null, null);
                 onFinishedCallback.Invoke(loadSucceed,ob);
             });
         }

@@ -107,13 +107,13 @@ namespace VoxelTerrainCore.AutoCreateTerrain
             if (biome.Curve != null && biome.IsCurveActive)
             {
                 CurveGenerator curveGen = new CurveGenerator(biome.Curve);
-                flag = ApplyGenerator(curveGen);
+                flag &= ApplyGenerator(curveGen);
             }
 
             if (biome.NoiseParam != null && biome.IsNoiseActive)
             {
                 NoiseGenerator noiseGen = new NoiseGenerator(biome.NoiseParam);
-                flag = ApplyGenerator(noiseGen);
+                flag &= ApplyGenerator(noiseGen);
             }
 
             if (biome.ErosionParam != null && biome.IsErosionActive)
@@ -128,7 +128,7 @@ namespace VoxelTerrainCore.AutoCreateTerrain
                 erosionGen.cliffOpacity = biome.ErosionParam.CliffOpacity;
                 erosionGen.sedimentOpacity = biome.ErosionParam.SedimentOpacity;
 
-                flag = ApplyGenerator(erosionGen);
+                flag &= ApplyGenerator(erosionGen);
             }
 
             if (biome.ShoreParam != null && biome.IsShoreActive)
@@ -141,7 +141,7 @@ namespace VoxelTerrainCore.AutoCreateTerrain
                 shoreGen.ridgeMaxGlobal = biome.ShoreParam.RidgeMaxGlobal;
                 shoreGen.terrainHeight = biome.ShoreParam.TerrainHeight;
 
-                flag = ApplyGenerator(shoreGen);
+                flag &= ApplyGenerator(shoreGen);
             }
 
             return flag;

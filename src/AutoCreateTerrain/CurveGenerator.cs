@@ -15,7 +15,17 @@ namespace VoxelTerrainCore.AutoCreateTerrain
 
         public sealed override void Generate(HeightMap input)
         {
-            throw new System.NotImplementedException("Procedural generation: height-map generators, the biome pipeline and the rule pipeline");
+            int width = input.Width();
+            int depth = input.Depth();
+            //每个归一化高度都经过曲线映射
+            for (int x = 0; x < width; x++)
+            {
+                for (int z = 0; z < depth; z++)
+                {
+                    input.SetHeight(x, z, curve.GetValue(input.GetHeight(x, z)));
+                }
+            }
+            input.Apply();
         }
     }
 }

@@ -65,8 +65,8 @@ namespace VoxelTerrainCore.AutoCreateTerrain
                     float curXRatio = (float)curX / (terrainSizeX - 1);
                     float curZRatio = (float)curZ / (terrainSizeZ - 1);
                     float curY = heightMap.GetElevationBilinear(curXRatio, curZRatio);
-                    float curHeightMapX = heightMapWidth * curXRatio;
-                    float curHeightMapZ = heightMapDepth * curZRatio;
+                    float curHeightMapX = (heightMapWidth - 1) * curXRatio;
+                    float curHeightMapZ = (heightMapDepth - 1) * curZRatio;
                     // The window is rounded outward: a point at cell 10.3 gathers cells 6 to 15,
                     // and one at exactly 10 gathers cells 6 to 14.
                     int heightMapXMin = Mathf.FloorToInt(curHeightMapX - DX);

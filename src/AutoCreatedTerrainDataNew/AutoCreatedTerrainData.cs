@@ -119,7 +119,7 @@ namespace VoxelTerrainCore.AutoCreatedTerrainDataNew {
             if (rule.SoilCodes != null) {
                 int soilListCount = rule.SoilCodes.Count;
                 for (int i = 0; i < soilListCount; i++) {
-                    Soil soil = configuration.SoilDict[rule.SoilCodes[i]];
+                    configuration.SoilDict.TryGetValue(rule.SoilCodes[i], out Soil soil);
                     if (soil == null) {
                         continue;
                     }
@@ -153,7 +153,7 @@ namespace VoxelTerrainCore.AutoCreatedTerrainDataNew {
             if (rule.VegetationCodes != null) {
                 int vegetationListCount = rule.VegetationCodes.Count;
                 for (int i = 0; i < vegetationListCount; i++) {
-                    Vegetation vegetation = configuration.VegetationDict[rule.VegetationCodes[i]];
+                    configuration.VegetationDict.TryGetValue(rule.VegetationCodes[i], out Vegetation vegetation);
                     if (vegetation == null){
                         continue;
                     }
@@ -302,8 +302,7 @@ namespace VoxelTerrainCore.AutoCreatedTerrainDataNew {
                     if (weightTemp < Mathf.Epsilon) {
                         weightArray[0] = 1.0f;
                     }
-                    // Each texture's four channels are normalised separately from the other
-                    // texture's channels.
+                    // Both textures' channels are normalised together, so all eight sum to about 255.
                     controlMap1.SetPixel(x, y, GetBlendFactor(weightArray, 0));
                     controlMap2.SetPixel(x, y, GetBlendFactor(weightArray, 4));
                 }
@@ -316,14 +315,15 @@ namespace VoxelTerrainCore.AutoCreatedTerrainDataNew {
         }
 
         /// <summary>
-        /// Scales four weights so they sum to about 255, flooring each one. For example, weights
-        /// 0.3, 0.1, 0 and 0 give ratio 637.5 and bytes 191, 63, 0, 0. A group with no weight stays
-        /// all zero, which is what controlMap2 gets whenever every weight lies in slots 0–3.
+        /// Scales the four weights from startIndex so that all eight weights sum to about 255,
+        /// flooring each one. For example, weights 0.3, 0.1, 0 and 0 with no weight in the other
+        /// group give ratio 637.5 and bytes 191, 63, 0, 0. A group with no weight stays all zero,
+        /// which is what controlMap2 gets whenever every weight lies in slots 0–3.
         /// </summary>
         private Color32 GetBlendFactor(float[] weightArray, int startIndex) {
             float totalWeight = 0;
-            for (int i = 0; i < 4; i++) {
-                totalWeight += weightArray[startIndex + i];
+            for (int i = 0; i < weightArray.Length; i++) {
+                totalWeight += weightArray[i];
             }
             if (totalWeight >= Mathf.Epsilon) {
                 float ratio = 255.0f / totalWeight;

@@ -119,13 +119,13 @@ namespace VoxelTerrainCore.AutoCreatedTerrainDataNew
       List<Soil> soilList = new List<Soil>(); // 土壤数组
       if (rule.SoilCodes != null) // 判空
       {
-        // The dictionary indexer throws KeyNotFoundException for a code the configuration lacks. A
+        // A code the configuration lacks is skipped. A
         // soil is kept only if all three of its ranges have non-zero width, which keeps the
         // percentage divisions below from dividing by zero, and only if its texture has a blend
         // slot.
         for (int i = 0, length = rule.SoilCodes.Count; i < length; i++)
         {
-          Soil soil = configuration.SoilDict[rule.SoilCodes[i]];
+          configuration.SoilDict.TryGetValue(rule.SoilCodes[i], out Soil soil);
           if (soil != null)
           {
             float diff1 = soil.MaxElevation - soil.MinElevation;
@@ -149,7 +149,7 @@ namespace VoxelTerrainCore.AutoCreatedTerrainDataNew
         // vegetation placed on a cell ends the search for that cell.
         for (int i = 0, length = rule.VegetationCodes.Count; i < length; i++)
         {
-          Vegetation vegetation = configuration.VegetationDict[rule.VegetationCodes[i]];
+          configuration.VegetationDict.TryGetValue(rule.VegetationCodes[i], out Vegetation vegetation);
           if (vegetation != null)
           {
             float diff1 = vegetation.MaxElevation - vegetation.MinElevation;

@@ -223,7 +223,7 @@ namespace VoxelTerrainCore.AutoCreatedTerrainDataNew
 
   /// <summary>
   /// Each code list names entries in the matching Configuration dictionary. The grid generator
-  /// reads only SoilCodes and VegetationCodes, and an unknown code in those lists throws.
+  /// reads only SoilCodes and VegetationCodes, and skips an unknown code in those lists.
   /// </summary>
   public class Rule
   {

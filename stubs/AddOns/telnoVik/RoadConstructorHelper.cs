@@ -16,23 +16,41 @@ namespace telnoVik
         public static IMaterialFrequency MaterialFrequencySet;
 
         /// <summary>
-        /// The default cross section of a road.
+        /// The default cross section of a road: the one of the road object being built.
         /// </summary>
         public static RoadCrossSectionDetails CrossSectionDetails = new RoadCrossSectionDetails();
 
+        /// <summary>
+        /// The cross section of the road at node (every node has the default one).
+        /// </summary>
         public static RoadCrossSectionDetails CrossSection(RoadNetworkNode node)
         {
-            throw new System.NotImplementedException("Roads: the road graph, road meshes on the terrain, saving and loading");
+            return CrossSectionDetails;
         }
 
+        /// <summary>
+        /// The node's own materials, else the default set.
+        /// </summary>
         public static IMaterialFrequency Materials(RoadNetworkNode node)
         {
-            throw new System.NotImplementedException("Roads: the road graph, road meshes on the terrain, saving and loading");
+            IMaterialFrequency materials = node.GetComponent<OverridableMaterialFrequency>();
+            return materials != null ? materials : MaterialFrequencySet;
         }
 
+        /// <summary>
+        /// The material of the main texture in the set, or null.
+        /// </summary>
         public static Material GetMainMaterial(IMaterialFrequency materialFrequency)
         {
-            throw new System.NotImplementedException("Roads: the road graph, road meshes on the terrain, saving and loading");
+            OverridableMaterialFrequency frequency = materialFrequency as OverridableMaterialFrequency;
+            if (frequency == null || frequency.Details == null)
+                return null;
+            foreach (MaterialFrequency detail in frequency.Details)
+            {
+                if (detail.Frequency == MaterialFrequency.FrequencyRate.MainTexture)
+                    return detail.Material;
+            }
+            return null;
         }
     }
 }

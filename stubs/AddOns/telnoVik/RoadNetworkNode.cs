@@ -21,15 +21,20 @@ namespace telnoVik
         /// </summary>
         public GameObject ExtrudeRoad()
         {
-            throw new System.NotImplementedException("Roads: the road graph, road meshes on the terrain, saving and loading");
+            GameObject newNode = transform.parent.GetComponent<RoadNetworkLayout>().CreateNode(transform.position);
+            RoadNetworkNode road = newNode.GetComponent<RoadNetworkNode>();
+            RoadNetworkLayout.AddRoadToNode(this, road);
+            RoadNetworkLayout.AddRoadToNode(road, this);
+            return newNode;
         }
 
         /// <summary>
-        /// Sorts Details.Roads around this node.
+        /// Sorts Details.Roads around this node, by the angle of their direction from it.
         /// </summary>
         public void OrderRoads()
         {
-            throw new System.NotImplementedException("Roads: the road graph, road meshes on the terrain, saving and loading");
+            Vector3 center = transform.position;
+            Details.Roads.Sort((a, b) => AngleTo(center, a).CompareTo(AngleTo(center, b)));
         }
 
         /// <summary>
@@ -37,7 +42,13 @@ namespace telnoVik
         /// </summary>
         public Vector3 GetOffSetDownRoad(Vector3 position, float distance)
         {
-            throw new System.NotImplementedException("Roads: the road graph, road meshes on the terrain, saving and loading");
+            return position + (transform.position - position).normalized * distance;
+        }
+
+        static float AngleTo(Vector3 center, RoadNetworkNode road)
+        {
+            Vector3 direction = road.transform.position - center;
+            return telnoVikHelpers.MathsHelper.GetAngleFrom(direction.x, direction.z);
         }
     }
 
