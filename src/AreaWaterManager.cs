@@ -427,6 +427,10 @@ namespace VoxelTerrainCore
                     }
 
                 }
+                if (lastIntoWater != null)
+                {
+                    _CameraOutAreaWaterEvent?.Invoke();
+                }
                 lastIntoWater = null;
             }
             else if (IntoSomeWater != null)
@@ -442,6 +446,7 @@ namespace VoxelTerrainCore
                 }
                 Ceto.CetoWaterMannager.Instance.waterInstance = _AreaWaters[IntoSomeWater]._obj.GetComponent<Ceto.Ocean>(); // 全局水面管理设置为进入区域指向的水面
                 lastIntoWater = IntoSomeWater;
+                _CameraIntoAreaWaterEvent?.Invoke(_AreaWaters[IntoSomeWater]);
             }
         }
 

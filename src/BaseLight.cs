@@ -14,10 +14,11 @@ namespace VoxelTerrainCore
         //灯光预制体上的Unity灯光
         protected Light m_light;
 
-        protected virtual void Awake()
+        void Awake()
         {
             m_light = GetComponentInChildren<Light>();
             GUID = System.Guid.NewGuid().ToString();
+            LightName = name;
         }
 
         public abstract LightType GetLightType();

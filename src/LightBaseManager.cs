@@ -130,6 +130,8 @@ namespace VoxelTerrainCore
                     light.SetColor(m_SpotLightColor);
                     light.SetRotation(m_SpotLightRotate);
                     break;
+                default:
+                    return;
             }
             allLights.Add(hitObj, light);
         }

@@ -63,8 +63,18 @@ namespace VoxelTerrainCore
     public class SerialiableLightCommonData
     {
         public string name;
+        public float posX;
+        public float posY;
+        public float posZ;
+        public float rotateX;
+        public float rotateY;
+        public float rotateZ;
         public float colorR;
+        public float colorG;
+        public float colorB;
         public float colorA;
+        public float range;
+        public float intensity;
     }
 
     public class SerialiablePointLight

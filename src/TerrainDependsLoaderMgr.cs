@@ -4,29 +4,65 @@
  * StreamingAssets (FactoryConstants' *_ASSET_PATH), and whether everything is loaded up front.
  */
 using System;
+using System.Collections.Generic;
 using TerrainCommon;
+using TerrainFactoryPlugin;
+using UnityEngine;
 
 namespace VoxelTerrainCore
 {
     public class TerrainDependsLoaderMgr
     {
-        private const string IssueTitle = "The start: TerrainMgr.Init, and a new voxel terrain built, streamed, queried and destroyed";
+        private readonly Dictionary<ResLoaderType, ResLoader> _loaders = new Dictionary<ResLoaderType, ResLoader>();
 
         /// <param name="isLoaderFromAssetBundle">资源加载是是否从AssetBundle中获取</param>
         /// <param name="preLoader">提前加载所需资源</param>
         public void Init(bool isLoaderFromAssetBundle, bool preLoader)
         {
-            throw new NotImplementedException(IssueTitle);
+            DestoryLoaders();
+            foreach (ResLoaderType loaderType in Enum.GetValues(typeof(ResLoaderType)))
+            {
+                ResLoader loader = new ResLoader(isLoaderFromAssetBundle ? Application.streamingAssetsPath + GetAssetPath(loaderType) : null);
+                if (preLoader)
+                {
+                    loader.PreLoad();
+                }
+                _loaders[loaderType] = loader;
+            }
         }
 
+        /// <summary>
+        /// null before Init and after DestoryLoaders.
+        /// </summary>
         public IResLoader GetResLoader(ResLoaderType loaderType)
         {
-            throw new NotImplementedException(IssueTitle);
+            ResLoader loader;
+            _loaders.TryGetValue(loaderType, out loader);
+            return loader;
         }
 
         public void DestoryLoaders()
         {
-            throw new NotImplementedException(IssueTitle);
+            foreach (ResLoader loader in _loaders.Values)
+            {
+                loader.Unload();
+            }
+            _loaders.Clear();
+        }
+
+        private static string GetAssetPath(ResLoaderType loaderType)
+        {
+            switch (loaderType)
+            {
+                case ResLoaderType.Water:
+                    return FactoryConstants.WATER_ASSET_PATH;
+                case ResLoaderType.Road:
+                    return FactoryConstants.ROAD_ASSET_PATH;
+                case ResLoaderType.Light:
+                    return FactoryConstants.Light_ASSET_PATH;
+                default:
+                    return FactoryConstants.TERRAIN_ASSET_PATH;
+            }
         }
     }
 }

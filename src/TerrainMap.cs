@@ -1031,6 +1031,7 @@ namespace VoxelTerrainCore
             lightParent = new GameObject();
             lightParent.name = "lights";
             lightParent.transform.parent = this.transform;
+            LightBaseManager.Instance = new LightPlayManager();
         }
 
         public virtual void SetMapRunTimeMode(RuntimeMode mode)

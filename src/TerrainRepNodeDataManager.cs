@@ -1,9 +1,15 @@
 /*
  * The tag tree of the resource folders (textures, decorations, distance views, ...): each node has a
  * tag, the folder name it stands for, and its child nodes. TextureManager walks the Texture tree
- * over StreamingAssets/LocalTextures/ to register the local textures.
+ * over StreamingAssets/LocalTextures/ to register the local textures. The trees come from
+ * StreamingAssets/TerrainModulePlugin/TerrainRepNodeData.json, an object keyed by RepNodeType name:
+ * {"Texture":{"strTag":..,"strName":..,"listChild":[..]}, ...}.
  */
 using System.Collections.Generic;
+using LitJson;
+using TerrainCommon;
+using TerrainFactoryPlugin;
+using UnityEngine;
 
 namespace VoxelTerrainCore
 {
@@ -17,6 +23,9 @@ namespace VoxelTerrainCore
     public class TerrainRepNodeDataManager
     {
         private static TerrainRepNodeDataManager m_instance = null;
+
+        // 各类型的标签树根节点，键为RepNodeType的名称，首次查询时从TerrainRepNodeData.json读入
+        private Dictionary<string, RepNodeData> m_dicTagData;
 
         public static TerrainRepNodeDataManager GetInstance()
         {
@@ -32,7 +41,16 @@ namespace VoxelTerrainCore
         /// </summary>
         public RepNodeData GetTagData(RepNodeType type)
         {
-            throw new System.NotImplementedException("Textures and materials: the texture registry, loading textures into the ground, replacing and painting them");
+            if (m_dicTagData == null)
+            {
+                m_dicTagData = JsonMapper.ToObject<Dictionary<string, RepNodeData>>(WWWUtils.LoadStreamingTextSync(FactoryConstants.TERRAIN_REP_NODE_NODE_DATA));
+            }
+            RepNodeData nodeData;
+            if (!m_dicTagData.TryGetValue(type.ToString(), out nodeData))
+            {
+                Debug.LogError("TerrainRepNodeData has no " + type);
+            }
+            return nodeData;
         }
     }
 }

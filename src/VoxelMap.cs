@@ -221,7 +221,9 @@ namespace VoxelTerrainCore
                     return;
                 }
 
-                if (!Data.GetInstance().CopyDefaultChunkData(chunk.ChunkPosition.y, chunk))
+                // 边界上的区块与默认数据不同，不能复制也不能缓存
+                bool isEdgeChunk = chunk.ChunkPosition.x == _defaultChunkBounds.min.x || chunk.ChunkPosition.x == _defaultChunkBounds.max.x || chunk.ChunkPosition.z == _defaultChunkBounds.min.z || chunk.ChunkPosition.z == _defaultChunkBounds.max.z;
+                if (isEdgeChunk || !Data.GetInstance().CopyDefaultChunkData(chunk.ChunkPosition.y, chunk))
                 {
                     //获取Chunk的原点原点
                     Vector3i _startPos = ChunkPosToBlockPos(chunk.ChunkPosition);
@@ -257,7 +259,6 @@ namespace VoxelTerrainCore
                                     }
                                     else
                                     {
-                                        chunk.isHasVertex = false;
                                         Data.GetInstance().SetBlock(chunk.chunkData, _pos, 1f, 0);  // 所有的表面
                                     }
 
@@ -265,7 +266,10 @@ namespace VoxelTerrainCore
                             }
                         }
                     }
-                    Data.GetInstance().AddDefaultChunkData(chunk.ChunkPosition.y, chunk.chunkData, chunk.isHasVertex);
+                    if (!isEdgeChunk)
+                    {
+                        Data.GetInstance().AddDefaultChunkData(chunk.ChunkPosition.y, chunk.chunkData, chunk.isHasVertex);
+                    }
                 }
 
             }

@@ -130,34 +130,34 @@ namespace VoxelTerrainCore
         private static void OldPointInfo2NewPointInfo(SerialiablePointLight oldPoint, PointLightInfo newPoint)
         {
             newPoint.name = oldPoint.commonData.name;
-            newPoint.posX = oldPoint.commonData.colorR;
-            newPoint.posY = oldPoint.commonData.colorA;
-            newPoint.posZ = oldPoint.commonData.colorA;
-            newPoint.rotateX = oldPoint.commonData.colorA;
-            newPoint.rotateY = oldPoint.commonData.colorA;
-            newPoint.rotateZ = oldPoint.commonData.colorA;
-            newPoint.colorR = oldPoint.commonData.colorA;
-            newPoint.colorG = oldPoint.commonData.colorA;
-            newPoint.colorB = oldPoint.commonData.colorA;
+            newPoint.posX = oldPoint.commonData.posX;
+            newPoint.posY = oldPoint.commonData.posY;
+            newPoint.posZ = oldPoint.commonData.posZ;
+            newPoint.rotateX = oldPoint.commonData.rotateX;
+            newPoint.rotateY = oldPoint.commonData.rotateY;
+            newPoint.rotateZ = oldPoint.commonData.rotateZ;
+            newPoint.colorR = oldPoint.commonData.colorR;
+            newPoint.colorG = oldPoint.commonData.colorG;
+            newPoint.colorB = oldPoint.commonData.colorB;
             newPoint.colorA = oldPoint.commonData.colorA;
-            newPoint.range = oldPoint.commonData.colorA;
-            newPoint.intensity = oldPoint.commonData.colorA;
+            newPoint.range = oldPoint.commonData.range;
+            newPoint.intensity = oldPoint.commonData.intensity;
         }
         private static void OldSpotLightInfo2NewSpotLightInfo(SerialiableSpotLight oldSpotLight, SpotLightInfo newSpotLight)
         {
             newSpotLight.name = oldSpotLight.commonData.name;
-            newSpotLight.posX = oldSpotLight.commonData.colorR;
-            newSpotLight.posY = oldSpotLight.commonData.colorA;
-            newSpotLight.posZ = oldSpotLight.commonData.colorA;
-            newSpotLight.rotateX = oldSpotLight.commonData.colorA;
-            newSpotLight.rotateY = oldSpotLight.commonData.colorA;
-            newSpotLight.rotateZ = oldSpotLight.commonData.colorA;
-            newSpotLight.colorR = oldSpotLight.commonData.colorA;
-            newSpotLight.colorG = oldSpotLight.commonData.colorA;
-            newSpotLight.colorB = oldSpotLight.commonData.colorA;
+            newSpotLight.posX = oldSpotLight.commonData.posX;
+            newSpotLight.posY = oldSpotLight.commonData.posY;
+            newSpotLight.posZ = oldSpotLight.commonData.posZ;
+            newSpotLight.rotateX = oldSpotLight.commonData.rotateX;
+            newSpotLight.rotateY = oldSpotLight.commonData.rotateY;
+            newSpotLight.rotateZ = oldSpotLight.commonData.rotateZ;
+            newSpotLight.colorR = oldSpotLight.commonData.colorR;
+            newSpotLight.colorG = oldSpotLight.commonData.colorG;
+            newSpotLight.colorB = oldSpotLight.commonData.colorB;
             newSpotLight.colorA = oldSpotLight.commonData.colorA;
-            newSpotLight.range = oldSpotLight.commonData.colorA;
-            newSpotLight.intensity = oldSpotLight.commonData.colorA;
+            newSpotLight.range = oldSpotLight.commonData.range;
+            newSpotLight.intensity = oldSpotLight.commonData.intensity;
             newSpotLight.SpotAngle = oldSpotLight.spotData.SpotAngle;
         }
         private static void OldSimpleWater2NewSimpleWater(SerialiableSimpleWater oldSimpleWater, SimpleWaterInfo newSimpleWater)

@@ -508,6 +508,10 @@ namespace VoxelTerrainCore
             DecorationObjectPool.GetInstance().Clear();
             Data.GetInstance().Clear();
             SetMapRunTimeMode(RuntimeMode.Edit);
+            if (_voxelMap != null)
+            {
+                _voxelMap.Clear();
+            }
             _voxelMap = new VoxelMap(voxelParent);           
             _mapCenter.y = initHeightCenter * blockSize;
             

@@ -23,9 +23,52 @@ namespace VoxelTerrainCore.Ceto
         /// </summary>
         public Ocean waterInstance;
 
+        /// <summary>
+        /// 新建水面的初始参数，未设置的保持组件默认值
+        /// </summary>
+        private class InitParams
+        {
+            public int? reflectionMask;
+            public bool? disableDisplacements;
+            public FOURIER_SIZE? fourierSize;
+            public int? numberOfGrids;
+
+            public void ApplyTo(GameObject water)
+            {
+                if (reflectionMask.HasValue)
+                {
+                    water.GetComponent<PlanarReflection>().reflectionMask = reflectionMask.Value;
+                }
+                WaveSpectrum waveSpectrum = water.GetComponent<WaveSpectrum>();
+                if (disableDisplacements.HasValue)
+                {
+                    waveSpectrum.disableDisplacements = disableDisplacements.Value;
+                }
+                if (fourierSize.HasValue)
+                {
+                    waveSpectrum.fourierSize = fourierSize.Value;
+                }
+                if (numberOfGrids.HasValue)
+                {
+                    waveSpectrum.numberOfGrids = numberOfGrids.Value;
+                }
+            }
+        }
+
+        private readonly InitParams _waterParams = new InitParams();
+        private readonly InitParams _oceanParams = new InitParams();
+
         void Awake()
         {
             Instance = this;
+        }
+
+        void OnDestroy()
+        {
+            if (Instance == this)
+            {
+                Instance = null;
+            }
         }
 
         /// <summary>
@@ -34,7 +77,15 @@ namespace VoxelTerrainCore.Ceto
         /// </summary>
         public GameObject CreateAndUpdateACetoWater(AreaWater areaWater, Vector3i createPos)
         {
-            throw new System.NotImplementedException("Ocean and area water");
+            if (areaWater._obj == null)
+            {
+                areaWater._obj = CreateWaterObject("AreaWater: " + createPos, _waterParams);
+                areaWater.InitComponent();
+            }
+            Ocean water = areaWater._obj.GetComponent<Ocean>();
+            water.level = areaWater.WaterLevel;
+            (water.Grid as ProjectedGrid).UpdateWaterMeshes(areaWater.ConnectArea);
+            return areaWater._obj;
         }
 
         /// <summary>
@@ -42,50 +93,79 @@ namespace VoxelTerrainCore.Ceto
         /// </summary>
         public GameObject CreateAOcean()
         {
-            throw new System.NotImplementedException("Ocean and area water");
+            GameObject ocean = CreateWaterObject("Ocean", _oceanParams);
+            oceanInstance = ocean.GetComponent<Ocean>();
+            if (waterInstance == null)
+            {
+                waterInstance = oceanInstance;
+            }
+            return ocean;
+        }
+
+        private GameObject CreateWaterObject(string name, InitParams initParams)
+        {
+            GameObject water = new GameObject(name);
+            water.transform.SetParent(transform, false);
+            water.AddComponent<Ocean>();
+            water.AddComponent<ProjectedGrid>();
+            water.AddComponent<WaveSpectrum>();
+            water.AddComponent<PlanarReflection>();
+            water.AddComponent<UnderWater>();
+            initParams.ApplyTo(water);
+            return water;
+        }
+
+        private static int GetReflectionMask(HashSet<TerrainLayer> layers)
+        {
+            int mask = 0;
+            foreach (var ele in layers)
+            {
+                mask |= LayerManager.Instance.GetMask(ele);
+            }
+            return mask;
         }
 
         #region 区域水的初始参数
         public void InitACetoWaterLayerMask(HashSet<TerrainLayer> waterLayers)
         {
-            throw new System.NotImplementedException("Ocean and area water");
+            _waterParams.reflectionMask = GetReflectionMask(waterLayers);
         }
 
         public void InitACetoWaterDisplacements(bool disableDisplacement)
         {
-            throw new System.NotImplementedException("Ocean and area water");
+            _waterParams.disableDisplacements = disableDisplacement;
         }
 
         public void InitACetoWaterFourierSize(FOURIER_SIZE fourierSize)
         {
-            throw new System.NotImplementedException("Ocean and area water");
+            _waterParams.fourierSize = fourierSize;
         }
 
         public void InitAreaWaterNumberOfGrids(int numberOfGrids)
         {
-            throw new System.NotImplementedException("Ocean and area water");
+            _waterParams.numberOfGrids = numberOfGrids;
         }
         #endregion
 
         #region 海洋的初始参数
         public void InitACetoOceanLayerMask(HashSet<TerrainLayer> oceanLayers)
         {
-            throw new System.NotImplementedException("Ocean and area water");
+            _oceanParams.reflectionMask = GetReflectionMask(oceanLayers);
         }
 
         public void InitACetoOceanDisplacements(bool disableDisplacement)
         {
-            throw new System.NotImplementedException("Ocean and area water");
+            _oceanParams.disableDisplacements = disableDisplacement;
         }
 
         public void InitACetoOceanFourierSize(FOURIER_SIZE fourierSize)
         {
-            throw new System.NotImplementedException("Ocean and area water");
+            _oceanParams.fourierSize = fourierSize;
         }
 
         public void InitACetoOceanNumberOfGrids(int numberOfGrids)
         {
-            throw new System.NotImplementedException("Ocean and area water");
+            _oceanParams.numberOfGrids = numberOfGrids;
         }
         #endregion
 
@@ -107,12 +187,7 @@ namespace VoxelTerrainCore.Ceto
 
         public void SetOceanReflectionLayerMask(HashSet<TerrainLayer> oceanLayers)
         {
-            PlanarReflection planarReflection = oceanInstance.GetComponent<PlanarReflection>();
-            planarReflection.reflectionMask = 0;
-            foreach (var ele in oceanLayers)
-            {
-                planarReflection.reflectionMask |= LayerManager.Instance.GetMask(ele);
-            }
+            oceanInstance.GetComponent<PlanarReflection>().reflectionMask = GetReflectionMask(oceanLayers);
         }
         #endregion
     }

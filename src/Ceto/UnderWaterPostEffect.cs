@@ -1,5 +1,7 @@
 /*
  * The PC camera's underwater image effect: fog below the water level and caustics, lit by the sun.
+ * While listening, it takes the level and fog of the area water the camera goes into, and the
+ * ocean's level when the camera comes out.
  */
 using UnityEngine;
 
@@ -19,12 +21,45 @@ namespace VoxelTerrainCore.Ceto
             Instance = this;
         }
 
+        void OnDestroy()
+        {
+            RemoveListener();
+            if (Instance == this)
+            {
+                Instance = null;
+            }
+        }
+
         /// <summary>
         /// Starts following the area waters the camera goes into and out of.
         /// </summary>
         public void AddListener()
         {
-            throw new System.NotImplementedException("Ocean and area water");
+            RemoveListener();
+            AreaWaterManager._Instance._CameraIntoAreaWaterEvent += OnCameraIntoAreaWater;
+            AreaWaterManager._Instance._CameraOutAreaWaterEvent += OnCameraOutAreaWater;
+        }
+
+        private void RemoveListener()
+        {
+            AreaWaterManager._Instance._CameraIntoAreaWaterEvent -= OnCameraIntoAreaWater;
+            AreaWaterManager._Instance._CameraOutAreaWaterEvent -= OnCameraOutAreaWater;
+        }
+
+        private void OnCameraIntoAreaWater(AreaWater areaWater)
+        {
+            WaterLevel = areaWater.WaterLevel;
+            isEnableFog = areaWater.isWaterPostEffect;
+        }
+
+        private void OnCameraOutAreaWater()
+        {
+            Ocean ocean = CetoWaterMannager.Instance != null ? CetoWaterMannager.Instance.oceanInstance : null;
+            if (ocean != null)
+            {
+                WaterLevel = ocean.level;
+                isEnableFog = ocean.isEnableFog;
+            }
         }
     }
 }

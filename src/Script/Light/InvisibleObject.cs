@@ -14,7 +14,7 @@ namespace VoxelTerrainCore.Script.Light
 
         private void Start()
         {
-            if ((UnityEngine.Object)this.m_render && TerrainMap.GetInstance<VoxelTerrain>().GetMapRunTimeMode() == RuntimeMode.Play)
+            if ((UnityEngine.Object)this.m_render && TerrainMap.GetInstance().GetMapRunTimeMode() == RuntimeMode.Play)
             {
                 this.m_render.enabled = false;
             }

@@ -991,10 +991,12 @@ namespace VoxelTerrainCore.Script.Road
                     Vector3 nextendpos = v.point;
                     float cos = Vector3.Angle(v3, v2);
                     bool isdone = false;
+                    Vector3 nextpos = pos;
+                    Vector3 nextpos2 = pos2;
 
-                    telnoVikHelpers.MathsHelper.ExpandLine(ref pos, ref pos2, RoadWidth / 2);
+                    telnoVikHelpers.MathsHelper.ExpandLine(ref nextpos, ref nextpos2, RoadWidth / 2);
                     telnoVikHelpers.MathsHelper.ExpandLine(ref nextstartpos, ref nextendpos, RoadWidth / 2);
-                    if (telnoVikHelpers.MathsHelper.IsTwoLineSegmentsIntersect(pos, pos2,
+                    if (telnoVikHelpers.MathsHelper.IsTwoLineSegmentsIntersect(nextpos, nextpos2,
                             nextstartpos, nextendpos, ref rp))
                     {
                         if (!AddToAddPointInfoItem(RoadId, startpos, v.point, rp, ref points))

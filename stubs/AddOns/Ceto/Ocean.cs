@@ -11,6 +11,9 @@ namespace VoxelTerrainCore.Ceto
         public float specularRoughness;
         public float specularIntensity;
         public float foamIntensity;
+        /// <summary>
+        /// The height of the water surface, in world units.
+        /// </summary>
         public float level;
 
         public bool isEnableFog;
@@ -18,13 +21,24 @@ namespace VoxelTerrainCore.Ceto
 
         public GameObject m_sun;
 
-        public OceanGridBase Grid { get; set; }
+        /// <summary>
+        /// The shore mask laid over the surface (height, foam and clip; see AddAutoShoreMask).
+        /// </summary>
+        public Texture2D shoreMask;
 
-        public UnderWater UnderWater { get; set; }
+        /// <summary>
+        /// The grid component on the ocean's object.
+        /// </summary>
+        public OceanGridBase Grid { get { return GetComponent<OceanGridBase>(); } }
+
+        /// <summary>
+        /// The underwater component on the ocean's object.
+        /// </summary>
+        public UnderWater UnderWater { get { return GetComponent<UnderWater>(); } }
 
         public void ChangeOceanLevel(float level)
         {
-            throw new System.NotImplementedException("Ocean and area water");
+            this.level = level;
         }
     }
 }

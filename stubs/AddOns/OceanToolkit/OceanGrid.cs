@@ -5,6 +5,16 @@ namespace OceanToolkit
 {
     public class OceanGrid : MonoBehaviour
     {
+        /// <summary>
+        /// How the surface reflects: the shader's _REFL_OFF, _REFL_SSR and _REFL_SKY_ONLY.
+        /// </summary>
+        public enum ReflectionType
+        {
+            Off,
+            SSR,
+            SkyOnly
+        }
+
         public float Level;
         public float WindAngle;
         public float SpecularIntensity;
@@ -26,9 +36,21 @@ namespace OceanToolkit
 
         public Light SunLight;
 
+        /// <summary>
+        /// The sky the surface reflects.
+        /// </summary>
+        public Cubemap SkyBox;
+
+        /// <summary>
+        /// Height of the waves: 1 as authored, 0 for a still surface.
+        /// </summary>
+        public float WaveScale = 1f;
+
+        public ReflectionType Reflection = ReflectionType.SkyOnly;
+
         public void SetSkyBoxTexture(Cubemap cubeMap)
         {
-            throw new System.NotImplementedException("Ocean and area water");
+            SkyBox = cubeMap;
         }
 
         /// <summary>
@@ -36,12 +58,12 @@ namespace OceanToolkit
         /// </summary>
         public void OceanMinWave()
         {
-            throw new System.NotImplementedException("Ocean and area water");
+            WaveScale = 0f;
         }
 
         public void SetRelectionTypeOff()
         {
-            throw new System.NotImplementedException("Ocean and area water");
+            Reflection = ReflectionType.Off;
         }
     }
 }

@@ -127,6 +127,9 @@ namespace UnityEngine
                         // Unity does not copy delegates (events, callbacks): they would call back into the original.
                         if (typeof(Delegate).IsAssignableFrom(f.FieldType))
                             continue;
+                        // Nor dictionaries, which it does not serialize: the copy keeps the one its constructor made.
+                        if (typeof(IDictionary).IsAssignableFrom(f.FieldType))
+                            continue;
                         list.Add(f);
                     }
                 }
