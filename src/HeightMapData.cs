@@ -144,6 +144,10 @@ namespace VoxelTerrainCore
 
 
         private Vector3 _maxHeightPoint = Vector3.zero;
+        /// <summary>
+        /// 最高点被降低后需重新查找
+        /// </summary>
+        private bool _isMaxHeightPointDirty = false;
 
         public List<int> TextureList { get { return m_textureList; } }
         public LodType LowestLodType { get { return m_lowestLodType; } }
@@ -167,6 +171,10 @@ namespace VoxelTerrainCore
         public Vector3 MaxHeightPoint { 
             get 
             {
+                if (_isMaxHeightPointDirty)
+                {
+                    FindMaxHeightPoint();
+                }
                 float x = _maxHeightPoint.x * m_terrainPrecision + m_minPos.x;
                 float z = _maxHeightPoint.z * m_terrainPrecision + m_minPos.z;
                 float y = _maxHeightPoint.y;
@@ -404,6 +412,8 @@ namespace VoxelTerrainCore
             int length = m_szHeightMap.GetLength(0);
 
             m_szNormals = new Vector3[length, length];
+            _maxHeightPoint = Vector3.zero;
+            _isMaxHeightPointDirty = false;
 
             for (int x = 0; x < length; x++)
             {
@@ -1481,9 +1491,13 @@ namespace VoxelTerrainCore
 
             m_szHeightMap[x, z] = value;
 
-            if(_maxHeightPoint.y < value || (_maxHeightPoint.x == x && _maxHeightPoint.z == z))
+            if(_maxHeightPoint.y < value)
             {
                 _maxHeightPoint = new Vector3(x, value, z);
+            }
+            else if (_maxHeightPoint.x == x && _maxHeightPoint.z == z)
+            {
+                _isMaxHeightPointDirty = true;
             }
 
             if (m_needReCalculateNormal.Contains(setPoint) == false)
@@ -1507,6 +1521,25 @@ namespace VoxelTerrainCore
             RefreshEffectArea(x, z);
 
             return true;
+        }
+
+        /// <summary>
+        /// 重新查找地表最高点
+        /// </summary>
+        private void FindMaxHeightPoint()
+        {
+            _maxHeightPoint = Vector3.zero;
+            for (int x = 0; x < m_heightMapLength; x++)
+            {
+                for (int z = 0; z < m_heightMapLength; z++)
+                {
+                    if (_maxHeightPoint.y < m_szHeightMap[x, z])
+                    {
+                        _maxHeightPoint = new Vector3(x, m_szHeightMap[x, z], z);
+                    }
+                }
+            }
+            _isMaxHeightPointDirty = false;
         }
 
         public bool CheckTexIdFactor(Vector3i heightMapPos, int texIndex, float lowerFactor)
@@ -2321,9 +2354,9 @@ namespace VoxelTerrainCore
 
                         if (CheckHeightMapInRange(posX, posZ))
                         {
-                            float areaPosX = (posX - heightMapPos.x) * m_bakeupPrecison + centerPos.x;
+                            float areaPosX = (posX - heightMapPos.x) * m_terrainPrecision + centerPos.x;
                             float areaHeight = GetHeightMapValue(posX, posZ);
-                            float areaPosZ = (posZ - heightMapPos.z) * m_bakeupPrecison + centerPos.z;
+                            float areaPosZ = (posZ - heightMapPos.z) * m_terrainPrecision + centerPos.z;
 
                             Vector3 ajustVertex = new Vector3(areaPosX, areaHeight, areaPosZ);
 
@@ -2410,9 +2443,9 @@ namespace VoxelTerrainCore
 
                         if (CheckHeightMapInRange(posX, posZ))
                         {
-                            float areaPosX = (posX - heightMapPos.x) * m_bakeupPrecison + centerPos.x;
+                            float areaPosX = (posX - heightMapPos.x) * m_terrainPrecision + centerPos.x;
                             float areaHeight = GetHeightMapValue(posX, posZ);
-                            float areaPosZ = (posZ - heightMapPos.z) * m_bakeupPrecison + centerPos.z;
+                            float areaPosZ = (posZ - heightMapPos.z) * m_terrainPrecision + centerPos.z;
 
                             Vector3 ajustVertex = new Vector3(areaPosX, areaHeight, areaPosZ);
 

@@ -270,8 +270,8 @@ namespace VoxelTerrainCore
         /// <param name="lstUV"></param>
         private void CalculateCenterMesh(int nSampling, ref List<Vector3> lstVertices, ref List<Vector3> lstNormals, ref List<int> lstTriangles, ref List<Vector2> lstUV)
         {
-            int nCount = Mathf.CeilToInt((m_nRealSizeX - 1) / nSampling) + 1;
-            int nCount_Z = Mathf.CeilToInt((m_nRealSizeZ - 1) / nSampling) + 1;
+            int nCount = Mathf.CeilToInt((m_nRealSizeX - 1) / (float)nSampling) + 1;
+            int nCount_Z = Mathf.CeilToInt((m_nRealSizeZ - 1) / (float)nSampling) + 1;
             int nIndexX;
             int nIndexZ;
             for (int index_Z = 1; index_Z < nCount_Z - 1; index_Z++)

@@ -348,7 +348,7 @@ namespace VoxelTerrainCore
                         lodType_r = right.GetPreLodType();
                     }
 
-                    if (area.CheckIsNeedUpdate(lodType_f, lodType_b, lodType_l, lodType_r))
+                    if (isAllUpdate || area.CheckIsNeedUpdate(lodType_f, lodType_b, lodType_l, lodType_r))
                     {
                         area.SetBoundLodType(lodType_f, lodType_b, lodType_l, lodType_r);
                         area.ShowArea(IsUseAllCollider);

@@ -292,11 +292,11 @@ namespace VoxelTerrainCore
 
             VoxelTerrain terrainMap = ob.GetComponent<VoxelTerrain>();
             // Uses TerraSize x and y as the two dimensions, and the 0.5f, 8 and -4 arguments are
-            // fixed. The map is built without an update, then UpdateVoxelMap runs once with both
-            // flags false.
+            // fixed. The map is built without an update, then UpdateVoxelMap runs once as the
+            // initial update, which also builds the far meshes of a streamed map.
             terrainMap.CreateVoxelMapNoUpdate((int)terraInfo.TerraSize.x, (int)terraInfo.TerraSize.y, 0.5f, 8, -4);
 
-            terrainMap.UpdateVoxelMap(false, false);
+            terrainMap.UpdateVoxelMap(false, true);
 
             return terrainMap;
         }

@@ -15,7 +15,7 @@ namespace VoxelTerrainCore.Water
         public HashSet<Vector3i> _area;
 
         public float Level;
-        public float FogEnd;
+        public float FogEnd = 75.0f;
         public Color FogColor;
         public Color reflectionColor;
         public Color skyColor;
@@ -23,6 +23,10 @@ namespace VoxelTerrainCore.Water
         public float RelectionNormalOffset;
         public bool isEnableFog;
         public bool isEnableCaustics;
+        /// <summary>
+        /// 波浪高度：1为原始高度，0为静止水面
+        /// </summary>
+        public float WaveScale = 1f;
 
         readonly Dictionary<int, Vector2i> pool = new Dictionary<int, Vector2i>();
 
@@ -31,7 +35,12 @@ namespace VoxelTerrainCore.Water
         /// </summary>
         public void InitWithMobileWaterInfo(WaterInfo info)
         {
-            throw new System.NotImplementedException("Ocean and area water");
+            Level = info.waterLevel;
+            skyColor = new Color(info.defaultSkyColR, info.defaultSkyColG, info.defaultSkyColB);
+            DeepWaterColor = new Color(info.defaultOceanColR, info.defaultOceanColG, info.defaultOceanColB);
+            reflectionColor = new Color(info.reflectionTintR, info.reflectionTintG, info.reflectionTintB);
+            FogColor = new Color(info.belowInscatterModifierColorR, info.belowInscatterModifierColorG, info.belowInscatterModifierColorB);
+            isEnableFog = info.underWaterEnable;
         }
 
         /// <summary>
@@ -39,7 +48,7 @@ namespace VoxelTerrainCore.Water
         /// </summary>
         public void OceanMinWave()
         {
-            throw new System.NotImplementedException("Ocean and area water");
+            WaveScale = 0f;
         }
 
         /// <summary>

@@ -63,8 +63,8 @@ namespace telnoVik
         /// </summary>
         static Vector3 Left(Vector3 center, Vector3 position)
         {
-            Vector3 out_ = position - center;
-            return new Vector3(-out_.z, 0f, out_.x);
+            Vector3 outward = position - center;
+            return new Vector3(-outward.z, 0f, outward.x);
         }
 
         /// <summary>
