@@ -17,7 +17,7 @@ static class Program
         var cameraObject = new GameObject("Main Camera");
         cameraObject.tag = "MainCamera";
         Camera camera = cameraObject.AddComponent<Camera>();
-        cameraObject.transform.position = new Vector3(size / 2f, height + 20f, size / 2f);
+        cameraObject.transform.position = new Vector3(0f, height + 20f, 0f);
 
         TerrainMgr.Instance.Init();
         TerrainMgr.Instance.InitCamera(camera);
@@ -42,7 +42,8 @@ static class Program
         }
         Console.WriteLine($"chunk meshes: {chunks}, triangles: {triangles}");
 
-        foreach (var xz in new[] { new Vector2(1, 1), new Vector2(size / 2f, size / 2f), new Vector2(size - 1, size - 1) })
+        // The map is centred on the origin.
+        foreach (var xz in new[] { new Vector2(1 - size / 2f, 1 - size / 2f), Vector2.zero, new Vector2(size / 2f - 1, size / 2f - 1) })
         {
             bool found = TerrainMgr.Instance.TryGetHeight(xz, out float h);
             Console.WriteLine($"height at {xz}: {(found ? h.ToString("0.###") : "none")}");

@@ -135,7 +135,7 @@ public class AreaWaterHelper
         var neibur = new Vector3i(0, 0, 0);
 
         int maxAreaCount = (int)(maxAreaPercent * (maxX - minX + 1) * (maxZ - minZ + 1));
-        Vector3i cacheCPos = Vector3i.zero;
+        Vector3i cacheCPos = new Vector3i(int.MinValue, int.MinValue, int.MinValue);
         _bound_x.x = maxX;
         _bound_x.y = minX;
 
@@ -149,11 +149,12 @@ public class AreaWaterHelper
         _going.Clear();
         AreaWaterManager._Instance.ResetCollectedList();
 
-        _going.Enqueue(blockPos);
+        ColloectNeibur(blockPos, ref cacheCPos, AreaWaterManager._Instance._collectedBlocks, _going);
         int limitCount = 0;
         currentPos = blockPos;
-        var refRealPos = AreaWaterManager._Instance.TryGetCurrentRealPos(currentPos);
         int x = 0, y = 0, z = 0;
+        AreaWaterManager._Instance.GetChunkBorder(currentPos, out x, out y, out z);
+        var refRealPos = AreaWaterManager._Instance.TryGetCurrentRealPos(currentPos);
         while (_going.Count != 0)
         {
             limitCount++;

@@ -211,6 +211,11 @@ namespace VoxelTerrainCore
                             ///如果是则装饰物加载结束，开始处理之前塞入队列的装饰物，
                             ///每帧处理一定数目的装饰物，将每个装饰物注册到八叉树上，以便于查询和剔除。
                             decorationLoadedIndex++;
+                            if (decorationLoadedIndex == serialiableDec.decorationGuidList.Count)
+                            {
+                                //所有装饰物加载完毕，强制刷新显示
+                                ForceUpdateView();
+                            }
                             if (null == obj || this == null)
                             {
                                 return;
@@ -236,11 +241,6 @@ namespace VoxelTerrainCore
                                     decInfo.OnDeserialized();
                                     CollectDecorations(new DecorationPlaceInfo(decInfo), resourceId, obj);
                                 }
-                            }
-                            if (decorationLoadedIndex == serialiableDec.decorationGuidList.Count)
-                            {
-                                //所有装饰物加载完毕，强制刷新显示
-                                ForceUpdateView();
                             }
                         });
                 }
@@ -377,9 +377,9 @@ namespace VoxelTerrainCore
             {
                 return;
             }
-            ModifyAreaObject(deObj);
             _decorationOctree.Remove(deObj);
             deObj.PlaceInfo.Position = pos;
+            ModifyAreaObject(deObj);
             deObj.Object.transform.position = pos;
             _decorationOctree.Add(deObj);
         }
@@ -1591,8 +1591,10 @@ namespace VoxelTerrainCore
                             }
                             if (b)
                             {
-                                // 隐藏该装饰物
+                                // 隐藏该装饰物，合并后只留在合并体中(取消合并时按放置信息重新添加)
                                 deObj.HideObject();
+                                _decorationOctree.Remove(deObj);
+                                _dictDecorationObject[deObj.Guid].Remove(deObj);
                                 // 如果可合并，则加入可合并装饰物列表中，否则加入不可合并列表（将被移除合并字典）
                                 if (dicCombinedDecoration.ContainsKey(deObj.Guid))
                                 {
@@ -1677,6 +1679,7 @@ namespace VoxelTerrainCore
             m_ditCombinateDec.Clear();
             currentShowAreas.Clear();
             m_dicAreaObject.Clear();
+            m_BigDecorationDict.Clear();
             _idSequence = 0;
 
             foreach (var item in _dictDecorationObject)
@@ -1763,7 +1766,7 @@ namespace VoxelTerrainCore
                 {
                     Vector3 newposition = new Vector3(pos.x, y, pos.y);
                     decInfo.Position = newposition;
-                    decInfo.Rotate = new Quaternion(0, 0, 0, 0);
+                    decInfo.Rotate = Quaternion.identity;
                     float ramdomSacle = UnityEngine.Random.Range(fMinScale, fMaxScale);
                     decInfo.Scale = new Vector3(ramdomSacle, ramdomSacle, ramdomSacle);
                     decInfo.RaycastDirection = PlaceInfoHelper.GetDirection(newposition, PlaceDirection.ParallelToAxisY);

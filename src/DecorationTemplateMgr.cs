@@ -404,6 +404,7 @@ namespace VoxelTerrainCore
             else
             {
                 decorationObj = m_dicLocalDecObj[resourceId];
+                SetDicTemplate(resourceId, decorationObj);
                 callback(decorationObj);
             }
         }

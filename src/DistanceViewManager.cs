@@ -171,7 +171,11 @@ namespace VoxelTerrainCore
             if (sPath == "" || sPath == null)
             {
                 DeleteVRView(isYj);
-                if (SyncToUi_Zj != null)
+                if (isYj && SyncToUi_Yj != null)
+                {
+                    SyncToUi_Yj();
+                }
+                else if (!isYj && SyncToUi_Zj != null)
                 {
                     SyncToUi_Zj();
                 }
@@ -239,7 +243,11 @@ namespace VoxelTerrainCore
             //初始化旋转角度
             SetRotate(nR, isYj);
 
-            if (SyncToUi_Zj != null)
+            if (isYj && SyncToUi_Yj != null)
+            {
+                SyncToUi_Yj();
+            }
+            else if (!isYj && SyncToUi_Zj != null)
             {
                 SyncToUi_Zj();
             }
@@ -333,7 +341,7 @@ namespace VoxelTerrainCore
             {
                 SyncToUi_Yj();
             }
-            else if (SyncToUi_Zj != null)
+            else if (!isYj && SyncToUi_Zj != null)
             {
                 SyncToUi_Zj();
             }
@@ -404,7 +412,7 @@ namespace VoxelTerrainCore
             {
                 SyncToUi_Yj();
             }
-            else if (SyncToUi_Zj != null)
+            else if (!isYj && SyncToUi_Zj != null)
             {
                 SyncToUi_Zj();
             }
@@ -701,11 +709,11 @@ namespace VoxelTerrainCore
 
         public void CreateView_YJ_Online_ByLoad(string guid, TemplateInfo info, GameObject assetBundle,VRViewInfo vrViewInfo)
         {
-            CreateView_YJ_Online_ByLoad(guid, info, assetBundle, vrViewInfo.hasAction, vrViewInfo.YjAction, (int)vrViewInfo.yPos_Yj, (int)vrViewInfo.yRotate_Yj);
+            CreateView_YJ_Online_ByLoad(guid, info, assetBundle, vrViewInfo.hasAction, vrViewInfo.YjAction, (int)vrViewInfo.yPos_Yj, vrViewInfo.yRotate_Yj);
         }
 
         //加载时的远景加载
-        public void CreateView_YJ_Online_ByLoad(string guid, TemplateInfo info, GameObject assetBundle, bool hasAction, bool YjAction, int nHeight = 999, int nRotate = 0)
+        public void CreateView_YJ_Online_ByLoad(string guid, TemplateInfo info, GameObject assetBundle, bool hasAction, bool YjAction, int nHeight = 999, float nRotate = 0)
         {
             //删除同存的地图山
             if (_View_yj != null)
@@ -786,9 +794,9 @@ namespace VoxelTerrainCore
                     _tmpInfo.posX = iter.transform.localPosition.x;
                     _tmpInfo.posY = iter.transform.localPosition.y;
                     _tmpInfo.posZ = iter.transform.localPosition.z;
-                    _tmpInfo.rotateX = iter.transform.eulerAngles.x;
-                    _tmpInfo.rotateY = iter.transform.eulerAngles.y;
-                    _tmpInfo.rotateZ = iter.transform.eulerAngles.z;
+                    _tmpInfo.rotateX = iter.transform.localEulerAngles.x;
+                    _tmpInfo.rotateY = iter.transform.localEulerAngles.y;
+                    _tmpInfo.rotateZ = iter.transform.localEulerAngles.z;
                     _tmpInfo.scaleX = iter.transform.localScale.x;
                     _tmpInfo.scaleY = iter.transform.localScale.y;
                     _tmpInfo.scaleZ = iter.transform.localScale.z;
@@ -815,7 +823,7 @@ namespace VoxelTerrainCore
             {
                 Vector3 pos = iter.transform.localPosition;
                 Vector3 scal = iter.transform.localScale;
-                Quaternion relative = iter.transform.rotation;
+                Quaternion relative = iter.transform.localRotation;
                 cInfo = new ChildTemplate(pos, scal, relative);
                 cInfo.isActive = iter.activeSelf;
                 info.m_lChildInfo.Add(cInfo);

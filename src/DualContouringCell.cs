@@ -98,7 +98,7 @@ namespace VoxelTerrainCore
             if (numCount != 0)
             {
                 data.position /= numCount;
-                for (int i = 0; i < temp.blendFactors.Length; ++i)
+                for (int i = 0; i < data.blendFactors.Length; ++i)
                     data.blendFactors[i] /= numCount;
             }
             return numCount != 0;

@@ -412,6 +412,7 @@ namespace VoxelTerrainCore
             int length = m_szHeightMap.GetLength(0);
 
             m_szNormals = new Vector3[length, length];
+            m_needReCalculateNormal.Clear();
             _maxHeightPoint = Vector3.zero;
             _isMaxHeightPointDirty = false;
 
@@ -1796,8 +1797,8 @@ namespace VoxelTerrainCore
             int x = heightMapPosX;
             int y = heightMapPosZ;
 
-            float xPos = x + m_minPos.x;
-            float zPos = y + m_minPos.z;
+            float xPos = x * m_terrainPrecision + m_minPos.x;
+            float zPos = y * m_terrainPrecision + m_minPos.z;
             float height = m_szHeightMap[x, y];
 
             Vector3 currentPoint = new Vector3(xPos, height, zPos);
@@ -1813,14 +1814,14 @@ namespace VoxelTerrainCore
             {
                 newX = x - newPointGap;
                 newY = y;
-                point1.x = (newX) + m_minPos.x;
-                point1.z = (newY) + m_minPos.z;
+                point1.x = (newX) * m_terrainPrecision + m_minPos.x;
+                point1.z = (newY) * m_terrainPrecision + m_minPos.z;
                 point1.y = m_szHeightMap[newX, newY];
 
                 newX = x - newPointGap;
                 newY = y - newPointGap;
-                point2.x = (newX) + m_minPos.x;
-                point2.z = (newY) + m_minPos.z;
+                point2.x = (newX) * m_terrainPrecision + m_minPos.x;
+                point2.z = (newY) * m_terrainPrecision + m_minPos.z;
                 point2.y = m_szHeightMap[newX, newY];
 
                 Vector3 line1 = (point1 - currentPoint);
@@ -1834,14 +1835,14 @@ namespace VoxelTerrainCore
             {
                 newX = x - newPointGap;
                 newY = y - newPointGap;
-                point1.x = (newX) + m_minPos.x;
-                point1.z = (newY) + m_minPos.z;
+                point1.x = (newX) * m_terrainPrecision + m_minPos.x;
+                point1.z = (newY) * m_terrainPrecision + m_minPos.z;
                 point1.y = m_szHeightMap[newX, newY];
 
                 newX = x;
                 newY = y - newPointGap;
-                point2.x = (newX) + m_minPos.x;
-                point2.z = (newY) + m_minPos.z;
+                point2.x = (newX) * m_terrainPrecision + m_minPos.x;
+                point2.z = (newY) * m_terrainPrecision + m_minPos.z;
                 point2.y = m_szHeightMap[newX, newY];
 
                 Vector3 line1 = (point1 - currentPoint);
@@ -1856,14 +1857,14 @@ namespace VoxelTerrainCore
             {
                 newX = x;
                 newY = y - newPointGap;
-                point1.x = (newX) + m_minPos.x;
-                point1.z = (newY) + m_minPos.z;
+                point1.x = (newX) * m_terrainPrecision + m_minPos.x;
+                point1.z = (newY) * m_terrainPrecision + m_minPos.z;
                 point1.y = m_szHeightMap[newX, newY];
 
                 newX = x + newPointGap;
                 newY = y;
-                point2.x = (newX) + m_minPos.x;
-                point2.z = (newY) + m_minPos.z;
+                point2.x = (newX) * m_terrainPrecision + m_minPos.x;
+                point2.z = (newY) * m_terrainPrecision + m_minPos.z;
                 point2.y = m_szHeightMap[newX, newY];
 
                 Vector3 line1 = (point1 - currentPoint);
@@ -1877,14 +1878,14 @@ namespace VoxelTerrainCore
             {
                 newX = x + newPointGap;
                 newY = y;
-                point1.x = (newX) + m_minPos.x;
-                point1.z = (newY) + m_minPos.z;
+                point1.x = (newX) * m_terrainPrecision + m_minPos.x;
+                point1.z = (newY) * m_terrainPrecision + m_minPos.z;
                 point1.y = m_szHeightMap[newX, newY];
 
                 newX = x + newPointGap;
                 newY = y + newPointGap;
-                point2.x = (newX) + m_minPos.x;
-                point2.z = (newY) + m_minPos.z;
+                point2.x = (newX) * m_terrainPrecision + m_minPos.x;
+                point2.z = (newY) * m_terrainPrecision + m_minPos.z;
                 point2.y = m_szHeightMap[newX, newY];
 
                 Vector3 line1 = (point1 - currentPoint);
@@ -1898,14 +1899,14 @@ namespace VoxelTerrainCore
             {
                 newX = x + newPointGap;
                 newY = y + newPointGap;
-                point1.x = (newX) + m_minPos.x;
-                point1.z = (newY) + m_minPos.z;
+                point1.x = (newX) * m_terrainPrecision + m_minPos.x;
+                point1.z = (newY) * m_terrainPrecision + m_minPos.z;
                 point1.y = m_szHeightMap[newX, newY];
 
                 newX = x;
                 newY = y + newPointGap;
-                point2.x = (newX) + m_minPos.x;
-                point2.z = (newY) + m_minPos.z;
+                point2.x = (newX) * m_terrainPrecision + m_minPos.x;
+                point2.z = (newY) * m_terrainPrecision + m_minPos.z;
                 point2.y = m_szHeightMap[newX, newY];
 
                 Vector3 line1 = (point1 - currentPoint);
@@ -1919,14 +1920,14 @@ namespace VoxelTerrainCore
             {
                 newX = x;
                 newY = y + newPointGap;
-                point1.x = (newX) + m_minPos.x;
-                point1.z = (newY) + m_minPos.z;
+                point1.x = (newX) * m_terrainPrecision + m_minPos.x;
+                point1.z = (newY) * m_terrainPrecision + m_minPos.z;
                 point1.y = m_szHeightMap[newX, newY];
 
                 newX = x - newPointGap;
                 newY = y;
-                point2.x = (newX) + m_minPos.x;
-                point2.z = (newY) + m_minPos.z;
+                point2.x = (newX) * m_terrainPrecision + m_minPos.x;
+                point2.z = (newY) * m_terrainPrecision + m_minPos.z;
                 point2.y = m_szHeightMap[newX, newY];
 
                 Vector3 line1 = (point1 - currentPoint);

@@ -232,6 +232,7 @@ namespace VoxelTerrainCore
 
             TerrainMap.GetInstance().IsUseAllCollider = IsUseAllCollider;
             TerrainMap.GetInstance().SetMainCamera(terrainCamera);
+            DistanceViewManager._Instance.map = TerrainMap.GetInstance();
             // Keeps the terrain across scene loads, so it lasts until DestroyTerrain removes it.
             GameObject.DontDestroyOnLoad(latestTerrainObject);
             return latestTerrainObject;

@@ -511,6 +511,9 @@ namespace VoxelTerrainCore
             if (_voxelMap != null)
             {
                 _voxelMap.Clear();
+                _displayChunks = new Matrix2<XZPlane>(0, 0);
+                FarMeshRectangleMgr.GetInstance().Clear();
+                _farMeshRectMgr = null;
             }
             _voxelMap = new VoxelMap(voxelParent);           
             _mapCenter.y = initHeightCenter * blockSize;

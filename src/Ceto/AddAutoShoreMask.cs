@@ -76,7 +76,7 @@ namespace VoxelTerrainCore.Ceto
         public float[] GetHeightData()
         {
             int width, depth;
-            return GetHeights(out width, out depth);
+            return GetHeights(out width, out depth, false);
         }
 
         /// <summary>
@@ -86,7 +86,7 @@ namespace VoxelTerrainCore.Ceto
         {
             Ocean ocean = GetOcean();
             int width, depth;
-            float[] heights = GetHeights(out width, out depth);
+            float[] heights = GetHeights(out width, out depth, false);
             if (ocean == null || heights == null)
             {
                 return;
@@ -128,21 +128,10 @@ namespace VoxelTerrainCore.Ceto
         {
             Ocean ocean = GetOcean();
             int width, depth;
-            float[] heights = GetHeights(out width, out depth);
+            float[] heights = GetHeights(out width, out depth, true);
             if (ocean == null || heights == null)
             {
                 return;
-            }
-            HeightMapTerrain heightMapTerrain = GetComponent<TerrainMap>() as HeightMapTerrain;
-            if (heightMapTerrain != null)
-            {
-                for (int z = 0; z < depth; z++)
-                {
-                    for (int x = 0; x < width; x++)
-                    {
-                        heights[z * width + x] = heightMapTerrain.GetHeightValue(x, z);
-                    }
-                }
             }
             if (_mask != null)
             {
@@ -181,8 +170,9 @@ namespace VoxelTerrainCore.Ceto
 
         /// <summary>
         /// 遮罩所依据的高度，按行（z）排列：体素地形为其海岸高度数据（没有时为null），高度图地形为其高度
+        /// （reread时重新读取）
         /// </summary>
-        private float[] GetHeights(out int width, out int depth)
+        private float[] GetHeights(out int width, out int depth, bool reread)
         {
             TerrainMap terrain = GetComponent<TerrainMap>();
             VoxelTerrain voxelTerrain = terrain as VoxelTerrain;
@@ -199,7 +189,7 @@ namespace VoxelTerrainCore.Ceto
                 return null;
             }
             width = depth = heightMapTerrain.GetHeightMapLength();
-            if (_heights == null || _heights.Length != width * depth)
+            if (reread || _heights == null || _heights.Length != width * depth)
             {
                 _heights = new float[width * depth];
                 for (int z = 0; z < depth; z++)

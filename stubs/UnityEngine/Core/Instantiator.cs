@@ -127,8 +127,10 @@ namespace UnityEngine
                         // Unity does not copy delegates (events, callbacks): they would call back into the original.
                         if (typeof(Delegate).IsAssignableFrom(f.FieldType))
                             continue;
-                        // Nor dictionaries, which it does not serialize: the copy keeps the one its constructor made.
-                        if (typeof(IDictionary).IsAssignableFrom(f.FieldType))
+                        // Nor dictionaries, sets, queues or other collections than arrays and List<T>, which it does
+                        // not serialize: the copy keeps the one its constructor made.
+                        if (typeof(IEnumerable).IsAssignableFrom(f.FieldType) && f.FieldType != typeof(string) && !f.FieldType.IsArray
+                            && !(f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>)))
                             continue;
                         list.Add(f);
                     }
