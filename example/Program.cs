@@ -36,12 +36,34 @@ static class Program
         int chunks = 0, triangles = 0;
         foreach (MeshFilter filter in map.GetComponentsInChildren<MeshFilter>())
         {
-            if (!filter.gameObject.name.StartsWith("Renderer") || filter.sharedMesh == null) continue;
+            // Voxel chunks draw in "Renderer" objects, height-map areas in "MeshShowObj".
+            if (!(filter.gameObject.name.StartsWith("Renderer") || filter.gameObject.name == "MeshShowObj") || filter.sharedMesh == null) continue;
             chunks++;
             triangles += filter.sharedMesh.triangles.Length / 3;
         }
         Console.WriteLine($"chunk meshes: {chunks}, triangles: {triangles}");
 
+        PrintHeights(size);
+        if (map is HeightMapTerrain heightMap)
+        {
+            // A point every 2 m instead of every metre: the grid is resampled, the areas rebuilt.
+            bool changed = heightMap.ChangePrecision(1);
+            EngineLoop.RunFrames(2);
+            Console.WriteLine($"precision changed: {changed}, grid step {heightMap.GetCurPrecison()} m, {heightMap.GetHeightMapLength()} points a side");
+            PrintHeights(size);
+        }
+
+        PlaceDecorations(map, camera);
+
+        bool destroyed = false;
+        TerrainMgr.Instance.DestroyTerrain(() => destroyed = true, true);
+        EngineLoop.RunFrame();
+        Console.WriteLine($"destroyed: {destroyed}, has terrain: {TerrainMgr.Instance.HasTerrain()}");
+        return 0;
+    }
+
+    static void PrintHeights(int size)
+    {
         // The map is centred on the origin.
         foreach (var xz in new[] { new Vector2(1 - size / 2f, 1 - size / 2f), Vector2.zero, new Vector2(size / 2f - 1, size / 2f - 1) })
         {
@@ -50,11 +72,34 @@ static class Program
         }
         if (TerrainMgr.Instance.TryGetMaxHeight(out Vector3 top))
             Console.WriteLine($"highest point: {top}");
+    }
 
-        bool destroyed = false;
-        TerrainMgr.Instance.DestroyTerrain(() => destroyed = true, true);
-        EngineLoop.RunFrame();
-        Console.WriteLine($"destroyed: {destroyed}, has terrain: {TerrainMgr.Instance.HasTerrain()}");
-        return 0;
+    // Decorations from the shipped local template (a folder 【】【name】【tags】【】 holding windows/*.assetbundle):
+    // placed above the ground, seated on it, then hidden and shown again as the camera leaves and comes back.
+    static void PlaceDecorations(TerrainMap map, Camera camera)
+    {
+        string pineId = Application.streamingAssetsPath + "/LocalDecorations/【】【Pine】【tree】【】";
+        GameObject pine = null;
+        DecorationTemplateMgr.GetInstance().AddTemplateForCore(pineId, (template, resourceId) => pine = template);
+        for (int i = 0; i < 1000 && pine == null; i++)
+        {
+            EngineLoop.RunFrame();
+            System.Threading.Thread.Sleep(1);
+        }
+        var placed = new List<DecorationObject>();
+        foreach (var xz in new[] { new Vector2(-5, 3), new Vector2(4, -6) })
+            placed.Add(map.AddDecoration(new DecorationPlaceInfo(new Vector3(xz.x, 100, xz.y), Vector3.one, Quaternion.identity, Vector3.down, true), pineId, pine));
+        map.UpdateAllDecorationPos();
+        foreach (DecorationObject d in placed)
+            Console.WriteLine($"decoration {d.ID} ({d.Object.name}) seated at {d.PlaceInfo.Position}");
+        map.ForceUpdateDecorationView(1);                  // areas of 32 m: the camera's and one around it
+        EngineLoop.RunFrames(2);
+        Vector3 home = camera.transform.position;
+        foreach (Vector3 at in new[] { home + new Vector3(300, 0, 300), home })
+        {
+            camera.transform.position = at;
+            EngineLoop.RunFrames(2);
+            Console.WriteLine($"camera at {at}: {placed.FindAll(d => d.Object != null).Count} of {placed.Count} decorations shown");
+        }
     }
 }

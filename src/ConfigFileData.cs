@@ -540,6 +540,7 @@ namespace VoxelTerrainCore
         private JsonData SaveDependGuids()
         {
             JsonData jsonDependGuids = new JsonData();
+            jsonDependGuids.SetJsonType(JsonType.Array);
             if (m_lstDependGuids != null && m_lstDependGuids.Count > 0)
             {
                 foreach (string guid in m_lstDependGuids)
@@ -614,9 +615,10 @@ namespace VoxelTerrainCore
             JsonData materialJsonData = new JsonData();
 
             List<MaterialConfigData> listMaterialData = m_MaterialConfigInfo.listMaterialConfigData;
-            if (listMaterialData != null && listMaterialData.Count > 0)
+            if (listMaterialData != null)
             {
                 JsonData listMaterialJsonData = new JsonData();
+                listMaterialJsonData.SetJsonType(JsonType.Array);
                 foreach (MaterialConfigData materialConfigData in listMaterialData)
                 {
                     JsonData jsonData = new JsonData();

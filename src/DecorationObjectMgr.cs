@@ -392,9 +392,9 @@ namespace VoxelTerrainCore
         {
             if (decoration != null)
             {
-                ModifyAreaObject(decoration);
                 _decorationOctree.Remove(decoration);
                 decoration.PlaceInfo.Position = pos;
+                ModifyAreaObject(decoration);
                 if (decoration.Object != null)
                 {
                     decoration.Object.transform.position = pos;

@@ -32,7 +32,7 @@ namespace VoxelTerrainCore.Ceto
             {
                 for(int x = 0; x < width; x++)
                 {
-                    var index = x + z * height;
+                    var index = x + z * width;
 
                     var heightMask = 0f;                    
                     var foamMask = 0f;
@@ -91,7 +91,7 @@ namespace VoxelTerrainCore.Ceto
             Vector2i endV2i = Vector2i.zero;
             
             var sameSize = width == heightMap.SX && height == heightMap.SY;
-            var ratio = height * 1f / heightMap.SX;
+            var ratio = width * 1f / heightMap.SX;
             _maskColors = new Color[width * height];
 
             for(int x = 0; x < heightMap.SX; x++)
@@ -105,7 +105,7 @@ namespace VoxelTerrainCore.Ceto
                     {
                         for(int j = beginV2i.x; j < endV2i.x; j++)
                         {
-                            int index = j + i * height;
+                            int index = j + i * width;
                             if(index < _maskColors.Length && index >= 0)
                             {
                                 var heightMask = 0f;
@@ -169,7 +169,7 @@ namespace VoxelTerrainCore.Ceto
             Vector2i endV2i = Vector2i.zero;
             
             var sameSize = width == heightMap.SX && height == heightMap.SY;
-            var ratio = height * 1f / heightMap.SX;
+            var ratio = width * 1f / heightMap.SX;
 
             for(int count = 0; count < chunk.Count; count++)
             {
@@ -180,7 +180,7 @@ namespace VoxelTerrainCore.Ceto
                 {
                     for(int x = beginV2i.x; x < endV2i.x; x++)
                     {
-                        int index = x + y * height;
+                        int index = x + y * width;
                         if(index < _maskColors.Length && index >= 0)
                         {
                             var heightMask = 0f;

@@ -67,9 +67,9 @@ namespace GPUInstancer
         public string resGuid;
         public Mesh mesh;
         public Material material;
-        public Color DryColor;
-        public Color HealthyColor;
-        public FRange scale;
+        public Color DryColor = Color.white;
+        public Color HealthyColor = Color.white;
+        public FRange scale = new FRange(1, 1);
 
         public GPUInstancerDecObj Clone()
         {

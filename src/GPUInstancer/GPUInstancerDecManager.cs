@@ -307,7 +307,10 @@ namespace GPUInstancer
             {
                 if (m_dicGuid2ObjLoadCache.ContainsKey(resGuid))
                 {
+                    GPUInstancerDecObj cacheDec = m_dicGuid2ObjLoadCache[resGuid];
                     m_dicGuid2ObjLoadCache.Remove(resGuid);
+                    SetDecDryAndHealthyColor(resGuid, cacheDec.DryColor, cacheDec.HealthyColor);
+                    SetDecScale(resGuid, cacheDec.scale);
                 }
                 if (FuncLoadSuccess != null)
                     FuncLoadSuccess(true);
@@ -358,7 +361,7 @@ namespace GPUInstancer
                         GameObject gameObjLoad = GameObject.Instantiate(obj) as GameObject;
                         gameObjLoad.transform.SetParent(gpuInstanceObj.transform);
                         gameObjLoad.SetActive(false);
-                        MeshFilter mf = gameObjLoad.GetComponentInChildren<MeshFilter>();
+                        MeshFilter mf = gameObjLoad.GetComponentInChildren<MeshFilter>(true);
                         if (mf == null)
                         {
                             Debug.Log("该对象没有meshFilter");
@@ -368,7 +371,7 @@ namespace GPUInstancer
                         }
                         else
                         {
-                            MeshRenderer mr = gameObjLoad.GetComponentInChildren<MeshRenderer>();
+                            MeshRenderer mr = gameObjLoad.GetComponentInChildren<MeshRenderer>(true);
                             if (mr == null)
                             {
                                 Debug.Log("该对象没有meshRender");
@@ -597,6 +600,8 @@ namespace GPUInstancer
             {
                 lstDecGuid.Add(pair.Key);
             }
+            if (lstDecGuid.Count == 0 && funcBack != null)
+                funcBack(true);
             for (int i = 0; i < lstDecGuid.Count; i++)
             {
                 LoadGPUInstanceDec(lstDecGuid[i], (isSuccess) =>

@@ -64,18 +64,18 @@ namespace VoxelTerrainCore.Tests
             }
         }
 
-        TerrainMap CreateTerrain(TerrainType type, int size = 32, int height = 16)
+        TerrainMap CreateTerrain(TerrainType type)
         {
             EngineLoop.Reset();
             var cameraObject = new GameObject("Main Camera");
             cameraObject.tag = "MainCamera";
-            cameraObject.transform.position = new Vector3(0, height + 10, 0);
+            cameraObject.transform.position = new Vector3(0, 26, 0);
             m_Camera = cameraObject.AddComponent<Camera>();
             TerrainMgr.Instance.Init();
             TerrainMgr.Instance.InitCamera(m_Camera);
             TerrainMap map = TerrainMgr.Instance.CreateTerrain(new TerraSetInfo
             {
-                TerraSize = new Vector3(size, height, size),
+                TerraSize = new Vector3(32, 16, 32),
                 m_lFillAreaList = new List<FillAreaInfo>(),
                 terrainType = type,
             });
@@ -397,6 +397,7 @@ namespace VoxelTerrainCore.Tests
             Assert.Equal(new Vector3(3, 3, 3), d.PlaceInfo.Scale);
             Assert.True(Quaternion.Angle(Quaternion.Euler(0, 90, 0), d.PlaceInfo.Rotate) < 0.01f);
             Assert.Equal(new[] { d }, map.GetInside(new Bounds(new Vector3(6, 2, -6), Vector3.one)));
+            Assert.Empty(map.GetInside(new Bounds(new Vector3(0, 1, 0), Vector3.one)));   // written before the tree's Remove
         }
 
         [Fact]
@@ -487,10 +488,12 @@ namespace VoxelTerrainCore.Tests
 
         // ---- streaming by camera area ----
 
-        [Fact]
-        public void DecorationsShowAndHideAsTheCameraMoves()
+        [Theory]
+        [InlineData(TerrainType.Voxel_Terrain)]
+        [InlineData(TerrainType.HeightMap_Terrain)]
+        public void DecorationsShowAndHideAsTheCameraMoves(TerrainType type)
         {
-            TerrainMap map = CreateTerrain(TerrainType.Voxel_Terrain);
+            TerrainMap map = CreateTerrain(type);
             GameObject pine = LoadTemplate(LocalPine);
             DecorationObject near = map.AddDecoration(At(2, 1, 2), LocalPine, pine);
             DecorationObject moved = map.AddDecoration(At(-2, 1, 2), LocalPine, pine);
@@ -557,11 +560,13 @@ namespace VoxelTerrainCore.Tests
             EngineLoop.RunFrames(2);
 
             map.ResetDecorationt();
+            EngineLoop.RunFrame();
+            map.AddDecoration(At(-6, 1, 2), rockId, LoadTemplate(rockId));
             map.OnEnableDecorationView(true);
             EngineLoop.RunFrames(2);
 
-            Assert.Equal(0, map.GetDecorationCount());
-            Assert.Equal(0, ActiveDecorations(map));
+            Assert.Equal(1, map.GetDecorationCount());
+            Assert.Equal(1, ActiveDecorations(map));
         }
 
         // ---- combining ----
@@ -653,7 +658,7 @@ namespace VoxelTerrainCore.Tests
             typeof(TerrainMap).GetMethod("LoadDecorations", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(map, new object[] { info, map });
         }
 
-        TerrainMap NewTerrainInPlaceOfTheOld(RuntimeMode mode)
+        TerrainMap NewTerrainInPlaceOfTheOld(TerrainType type, RuntimeMode mode)
         {
             TerrainMgr.Instance.DestroyTerrain(null, false);
             EngineLoop.RunFrame();
@@ -661,7 +666,7 @@ namespace VoxelTerrainCore.Tests
             {
                 TerraSize = new Vector3(32, 16, 32),
                 m_lFillAreaList = new List<FillAreaInfo>(),
-                terrainType = TerrainType.Voxel_Terrain,
+                terrainType = type,
             });
             map.SetMapRunTimeMode(mode);
             EngineLoop.RunFrames(2);
@@ -669,11 +674,13 @@ namespace VoxelTerrainCore.Tests
         }
 
         [Theory]
-        [InlineData(RuntimeMode.Edit)]
-        [InlineData(RuntimeMode.Play)]
-        public void SavedDecorationsComeBackWithTheMap(RuntimeMode mode)
+        [InlineData(TerrainType.Voxel_Terrain, RuntimeMode.Edit)]
+        [InlineData(TerrainType.Voxel_Terrain, RuntimeMode.Play)]
+        [InlineData(TerrainType.HeightMap_Terrain, RuntimeMode.Edit)]
+        [InlineData(TerrainType.HeightMap_Terrain, RuntimeMode.Play)]
+        public void SavedDecorationsComeBackWithTheMap(TerrainType type, RuntimeMode mode)
         {
-            TerrainMap map = CreateTerrain(TerrainType.Voxel_Terrain);
+            TerrainMap map = CreateTerrain(type);
             StartServer();
             string serverId;
             GameObject serverPine = LoadTemplate("json_" + JsonGuid, out serverId);
@@ -690,7 +697,7 @@ namespace VoxelTerrainCore.Tests
             data.ReadBack();
             Assert.Equal(new[] { LocalPine, "json_" + JsonGuid }, data.decoInfo.decorationGuidList);
 
-            map = NewTerrainInPlaceOfTheOld(mode);
+            map = NewTerrainInPlaceOfTheOld(type, mode);
             LoadDecorations(map, data.decoInfo);
             if (mode == RuntimeMode.Edit)
             {

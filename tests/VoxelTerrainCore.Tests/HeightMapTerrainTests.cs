@@ -197,11 +197,15 @@ namespace VoxelTerrainCore.Tests
             Shape(map, (x, z) => 20 + 0.5f * x);                       // a slope of 0.5 along x
             Func<float, float> expected = worldX => 20 + 0.5f * (worldX + 32);
             var points = new[] { new Vector2(-32, 0), new Vector2(-3.3f, 7.1f), new Vector2(10f, -20.5f), new Vector2(32, 32) };
+            map.SetControlValue(10, 12, 5, 1);                          // texture 5 painted at (-22, -20)
 
             Assert.True(map.ChangePrecision(1));                       // level 1: a point every 2 m
             EngineLoop.RunFrames(2);
             Assert.Equal(2f, map.GetCurPrecison());
             Assert.Equal(33, map.GetHeightMapLength());
+            int texId = -1;
+            map.GetTextureIdByWorldPos(new Vector3(-22, 0, -20), ref texId);
+            Assert.Equal(5, texId);
             foreach (Vector2 p in points)
             {
                 Assert.True(TerrainMgr.Instance.TryGetHeight(p, out float h));
