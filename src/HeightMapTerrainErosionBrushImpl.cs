@@ -13,7 +13,7 @@ namespace VoxelTerrainCore
             this.texture = texture;
         }
 
-        public void DoBrush(HeightMapTerrain heightMapTerrain, IActionRecorder actionRecorder, float fIsovalueDelta)
+        public override void DoBrush(HeightMapTerrain heightMapTerrain, IActionRecorder actionRecorder, float fIsovalueDelta)
         {
             this.isovalueToAdd = fIsovalueDelta;
 
@@ -63,8 +63,8 @@ namespace VoxelTerrainCore
             for (int i = 0; i < data.Count; i++)
             {
                 Vector3 heightMapData = data[i];
-                float xRate = (heightMapData.x - minX) / 1 / range;
-                float zRate = (heightMapData.z - minZ) / 1 / range;
+                float xRate = (heightMapData.x - minX) / 2 / range;
+                float zRate = (heightMapData.z - minZ) / 2 / range;
 
                 var x = Mathf.RoundToInt((float)texture.width * xRate);
                 var y = Mathf.RoundToInt((float)texture.height * zRate);

@@ -76,7 +76,7 @@ namespace VoxelTerrainCore
             }
 
             float hitHeight = heightMapTerrain.GetHeightValue((int)hitPos.x,(int)hitPos.z);
-            float minHeight = 200f;
+            float minHeight = 9999f;
             for (int i = 0; i < effectHeightMap.Count; i++)
             {
                 Vector3 tempPos = effectHeightMap[i];
@@ -187,7 +187,7 @@ namespace VoxelTerrainCore
             }
 
             float hitHeight = heightMapTerrain.GetHeightValue((int)hitPos.x, (int)hitPos.z);
-            float minHeight = 200f;
+            float minHeight = 9999f;
             for (int i = 0; i < effectHeightMap.Count; i++)
             {
                 Vector3 tempPos = effectHeightMap[i];

@@ -15,6 +15,11 @@ namespace VoxelTerrainCore
             this.brushNormal = normal;
         }
 
+        public override void DoBrush(HeightMapTerrain heightMapTerrain, IActionRecorder actionRecorder, float raise)
+        {
+            DoBrush(heightMapTerrain, actionRecorder);
+        }
+
         public void DoBrush(HeightMapTerrain heightMapTerrain, IActionRecorder actionRecorder)
         {
 

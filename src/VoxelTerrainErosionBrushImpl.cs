@@ -19,6 +19,7 @@ namespace VoxelTerrainCore
             Do(voxelTerrain, actionRecorder, fIsovalueDelta, nTextureIndex);
             //湖标记位置
             ConnectedArea._Instance._currentBlocks = GetEffectBlock(this.brushNormal, ActionDataType.Erosion, 0);
+            Script.Road.RoadManager.GetInstance()?.UpdateRoad();
         }
 
         protected override void Do(VoxelTerrain voxelTerrain, IActionRecorder actionRecorder, float fIsovalueDelta, int nTextureIndex)

@@ -116,7 +116,7 @@ namespace VoxelTerrainCore {
             if (brushShape == BrushShape.Cube) {
                 var sx = Mathf.RoundToInt(0.5f * (size.x / VoxelMap.BlockSize));
                 var sz = Mathf.RoundToInt(0.5f * (size.z / VoxelMap.BlockSize));
-                var sy = Mathf.RoundToInt(0.5f * (size.z / VoxelMap.BlockSize));
+                var sy = Mathf.RoundToInt(0.5f * (size.y / VoxelMap.BlockSize));
                 start = position - new Vector3i(sx, sy, sz);
                 end = position + new Vector3i(sx, sy, sz);
             } else if (brushShape == BrushShape.Sphere) {
