@@ -2,6 +2,7 @@
 // created, frames run, results printed, the terrain destroyed.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using UnityEngine;
 using VoxelTerrainCore;
 
@@ -23,16 +24,21 @@ static class Program
         TerrainMgr.Instance.InitCamera(camera);
         Console.WriteLine("Init done");
 
+        // The ground texture: the first local texture a texture picker lists (StreamingAssets/LocalTextures/).
+        uint textureId = 0;
+        TextureManager.Instance.GetLocalListTextureID("Texture", ids => textureId = ids.Count > 0 ? ids[0] : 0);
         var info = new TerraSetInfo
         {
             TerraSize = new Vector3(size, height, size),
-            uTerraTextureID = 0,
+            uTerraTextureID = textureId,
             m_lFillAreaList = new List<FillAreaInfo>(),
             terrainType = kind == "heightmap" ? TerrainType.HeightMap_Terrain : TerrainType.Voxel_Terrain,
         };
         TerrainMap map = TerrainMgr.Instance.CreateTerrain(info);
         EngineLoop.RunFrames(60);
         Console.WriteLine($"{kind} terrain created, map size {map.GetMapSize()}");
+        TextureInfo ground = MaterialMgr.Instance.GetTextureInfoByIndex(0);
+        Console.WriteLine($"ground texture: {TextureManager.Instance.GetTextureName(textureId)}, diffuse {ground?.diffuse?.name}, loaded {ground?.bLoadSuccess}");
         int chunks = 0, triangles = 0;
         foreach (MeshFilter filter in map.GetComponentsInChildren<MeshFilter>())
         {
@@ -54,12 +60,38 @@ static class Program
         }
 
         PlaceDecorations(map, camera);
+        SaveAndLoad(size);
 
         bool destroyed = false;
         TerrainMgr.Instance.DestroyTerrain(() => destroyed = true, true);
         EngineLoop.RunFrame();
         Console.WriteLine($"destroyed: {destroyed}, has terrain: {TerrainMgr.Instance.HasTerrain()}");
         return 0;
+    }
+
+    // Saved (map zip, config, brush settings) to a temporary folder under the project, since the config keeps the
+    // map's path relative to the folder above Assets, then loaded back from the config in edit and in play mode.
+    static void SaveAndLoad(int size)
+    {
+        string root = Application.dataPath.Substring(0, Application.dataPath.LastIndexOf('/'));
+        string folder = root + "/Temp/example-" + Guid.NewGuid().ToString("N") + "/";
+        Directory.CreateDirectory(folder);
+        List<string> files = null;
+        TerrainMgr.Instance.SaveToFile(folder, folder, "example", paths => files = paths);
+        Console.WriteLine($"saved: {string.Join(", ", files.ConvertAll(Path.GetFileName))}");
+        foreach (RuntimeMode mode in new[] { RuntimeMode.Edit, RuntimeMode.Play })
+        {
+            bool loaded = false;
+            TerrainMgr.Instance.Load(files[1], root, mode, ok => loaded = ok);
+            EngineLoop.RunFrames(10);
+            TextureInfo ground = MaterialMgr.Instance.GetTextureInfoByIndex(0);
+            Console.WriteLine($"loaded in {mode} mode: {loaded}, ground texture {ground?.diffuse?.name}, loaded {ground?.bLoadSuccess}");
+            PrintHeights(size);
+        }
+        Directory.Delete(folder, true);
+        if (Directory.GetFileSystemEntries(root + "/Temp").Length == 0)
+            Directory.Delete(root + "/Temp");
+        File.Delete(Application.streamingAssetsPath + "/VoxelTerrainConfig/Data/BrushData/example.txt");
     }
 
     static void PrintHeights(int size)

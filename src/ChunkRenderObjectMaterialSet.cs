@@ -23,6 +23,10 @@ namespace VoxelTerrainCore
         private readonly List<MaterialEntry> _addLayerMaterials = new List<MaterialEntry>();
         private readonly List<MaterialEntry> _farMeshMaterials = new List<MaterialEntry>();
 
+        // 高度图最近一次更新的贴图索引列表和材质列表（HeightMapData持有），贴图加载完成时一并刷新
+        private List<int> _heightMapTextureIndexList;
+        private List<Material> _heightMapMaterials;
+
         public ChunkRenderObjectMaterialSet(MatInfo matInfo)
         {
             _matInfo = matInfo;
@@ -52,6 +56,8 @@ namespace VoxelTerrainCore
         /// </summary>
         public void UpdateHeightMapMeterial(List<int> textureIndexList, ref List<Material> mats, bool isUpdate)
         {
+            _heightMapTextureIndexList = textureIndexList;
+            _heightMapMaterials = mats;
             int count = Mathf.Max(1, Mathf.CeilToInt(textureIndexList.Count / (float)MaterialMgr.TexturePerDraw));
             while (mats.Count > count)
             {
@@ -79,9 +85,38 @@ namespace VoxelTerrainCore
             }
         }
 
+        /// <summary>
+        /// 贴图加载完成：写入所有显示该贴图索引的材质通道
+        /// </summary>
         public void UpdateMaterialTexture(int textureIndex, TextureInfo textureInfo)
         {
-            throw new System.NotImplementedException("Textures and materials: the texture registry, loading textures into the ground, replacing and painting them");
+            foreach (List<MaterialEntry> entries in new[] { _baseLayerMaterials, _addLayerMaterials, _farMeshMaterials })
+            {
+                foreach (MaterialEntry entry in entries)
+                {
+                    for (int k = 0; k < entry.channelTextureIndex.Count; k++)
+                    {
+                        if (entry.channelTextureIndex[k] == textureIndex)
+                        {
+                            SetChannelTexture(entry.material, k, textureInfo);
+                        }
+                    }
+                }
+            }
+            if (_heightMapMaterials == null)
+            {
+                return;
+            }
+            for (int i = 0; i < _heightMapMaterials.Count; i++)
+            {
+                for (int k = 0; k < MaterialMgr.TexturePerDraw && i * MaterialMgr.TexturePerDraw + k < _heightMapTextureIndexList.Count; k++)
+                {
+                    if (_heightMapTextureIndexList[i * MaterialMgr.TexturePerDraw + k] == textureIndex)
+                    {
+                        SetChannelTexture(_heightMapMaterials[i], k, textureInfo);
+                    }
+                }
+            }
         }
 
         public void Clear()
@@ -94,6 +129,8 @@ namespace VoxelTerrainCore
                 }
                 entries.Clear();
             }
+            _heightMapTextureIndexList = null;
+            _heightMapMaterials = null;
         }
 
         /// <summary>
@@ -139,10 +176,8 @@ namespace VoxelTerrainCore
             {
                 material.SetTexture(_matInfo.textureSlots[k], textureInfo.diffuse);
             }
-            if (textureInfo.normal != null)
-            {
-                material.SetTexture(_matInfo.normalSlots[k], textureInfo.normal);
-            }
+            // 没有法线图的贴图用默认法线，不留下该通道之前贴图的法线
+            material.SetTexture(_matInfo.normalSlots[k], textureInfo.normal != null ? textureInfo.normal : MaterialMgr.Instance.defaultNormal);
             material.SetVector(_matInfo.tillingOffsets[k], new Vector4(textureInfo.tillingX, textureInfo.tillingY, textureInfo.offsetX, textureInfo.offsetY));
             material.SetFloat(_matInfo.rotations[k], textureInfo.rotation);
             material.SetColor(_matInfo.colors[k], new Color(textureInfo.colorR, textureInfo.colorG, textureInfo.colorB));

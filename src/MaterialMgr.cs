@@ -428,7 +428,7 @@ namespace VoxelTerrainCore
 
 		public void ApplyRepeatTexture(uint uBaseTextureID, Vector2 tilling, Vector2 offset, float rotation, Color color, MaterialMgr.AddTextureCallback onFinishedCallback = null, bool bAddBlock = true)
 		{
-			string strJsonGuid = this.m_fucGetTextureJsonGuid(uBaseTextureID);
+			string strJsonGuid = TextureManager.Instance.GetJsonGuidOrReleativePath(uBaseTextureID);
 			TextureManager.Instance.AddRepeatTextureByJsonGuidOrReleative(strJsonGuid, tilling, offset, rotation, color, delegate(uint repeatId)
 			{
 				if (!this.m_funcIsValidID(repeatId))

@@ -2172,7 +2172,7 @@ namespace VoxelTerrainCore
         {
             bool flag = false;
             List<int> list = TerrainMap.GetInstance().GetAllTexList();
-            for (int i = 0; i < list.Count; i++)
+            for (int i = 0; list != null && i < list.Count; i++)
             {
                 uint textureId = MaterialMgr.Instance.GetTextureInfoByIndex(list[i]).uTextureID;
 

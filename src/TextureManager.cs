@@ -2062,6 +2062,7 @@ namespace VoxelTerrainCore
             // Scans the local texture folder against the tag tree for textures. The root tag's
             // list ends up holding every local id, and each child tag's list is recorded inside
             // LoadLocalTextureData.
+            m_bLocal = TerrainFactoryPlugin.FactoryConfig.Instance.UseLocalTextures;
             string path = Application.dataPath;
             int nIndex = path.LastIndexOf("/");
             string basePath = path.Substring(0, nIndex);
@@ -2301,7 +2302,7 @@ namespace VoxelTerrainCore
         {
             string strErrorTips = null;
             uint textureID = GetLocalTextureIDByFolderPath(strJsonGuid);
-            if (IsValidID(textureID) && !m_dicLocalID2TextureData.ContainsKey(uTextureID))
+            if (!IsValidID(textureID))
             {
                 textureID = AddLocalTextureDataByFolderPath(uTextureID, strName, strJsonGuid, ref strErrorTips);
             }
