@@ -131,7 +131,9 @@ namespace VoxelTerrainCore.Tests
             List<DecorationObject> placed = map.GetAllDecoration().Values.SelectMany(l => l).ToList();
             Assert.True(placed.Count > 100, placed.Count + " placed");
             Assert.All(placed, d => Assert.True(d.PlaceInfo.Position.x <= PlantedUpTo + 1, d.PlaceInfo.Position.ToString()));
-            Assert.All(placed, d => Assert.Equal(Ground(d.PlaceInfo.Position.x, d.PlaceInfo.Position.z), d.PlaceInfo.Position.y, 0.001f));
+            // On a voxel terrain plants stand at the data's height, within half a block of the surface it gives.
+            float tolerance = map is VoxelTerrain ? BlockSize / 2 : 1e-3f;
+            Assert.All(placed, d => Assert.Equal(Ground(d.PlaceInfo.Position.x, d.PlaceInfo.Position.z), d.PlaceInfo.Position.y, tolerance));
             Assert.Contains(placed, d => d.PlaceInfo.Position.x < -10);
         }
 
@@ -150,6 +152,7 @@ namespace VoxelTerrainCore.Tests
 
             map.ChangeFromHeightMap(data, false, () => done = true);
             Assert.True(EngineLoop.RunUntil(() => done, 300));
+            EngineLoop.RunFrames(10);                       // the height map sets its plants on the ground after 0.1 s
 
             // A voxel surface is exact to half a block; the height map's at its points.
             float tolerance = type == TerrainType.Voxel_Terrain ? BlockSize / 2 : 1e-3f;
