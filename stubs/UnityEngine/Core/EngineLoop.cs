@@ -71,7 +71,7 @@ namespace UnityEngine
             return done();
         }
 
-        /// <summary>Destroys every live object (OnDisable/OnDestroy are called), stops coroutines and resets Time.</summary>
+        /// <summary>Destroys every live object (OnDisable/OnDestroy are called), stops coroutines, unloads the asset bundles and resets Time.</summary>
         public static void Reset()
         {
             foreach (GameObject go in s_GameObjects.ToArray())
@@ -88,6 +88,7 @@ namespace UnityEngine
             s_Exceptions.Clear();
             s_DestroyedSinceCompact = 0;
             Coroutines.Clear();
+            AssetBundle.UnloadAllAssetBundles(true);
             Time.ResetClock();
         }
 
