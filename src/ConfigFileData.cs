@@ -6,6 +6,9 @@ using UnityEngine;
 using VoxelTerrainCore.Ceto;
 using VoxelTerrainCore.Utils;
 using ProtoBuf;
+// The config file's ocean and water settings are the map's OceanConfig and AreaWaterConfig under these names.
+using OceanConfigData = VoxelTerrainCore.OceanConfig;
+using AreaWaterConfigData = VoxelTerrainCore.AreaWaterConfig;
 
 namespace VoxelTerrainCore
 {

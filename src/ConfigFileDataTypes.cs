@@ -50,37 +50,9 @@ namespace VoxelTerrainCore
         public float colorB;
     }
 
-    [ProtoContract]
-    public class OceanConfigData
-    {
-        [ProtoMember(1)]
-        public bool isLoadFoam;
-        [ProtoMember(2)]
-        public bool isUnderOcean;
-        [ProtoMember(3)]
-        public bool isBelowInscatter;
-        [ProtoMember(4)]
-        public bool isRefraction;
-        [ProtoMember(5)]
-        public bool isCausticsRay;
-        [ProtoMember(6)]
-        public bool isWave;
-        [ProtoMember(7)]
-        public bool isReflection;
-    }
-
     public class AreaWaterConfigInfo
     {
-        public List<AreaWaterConfigData> listAreaWaterConfigData;
-    }
-
-    public class AreaWaterConfigData
-    {
-        public bool isWave;
-        public bool isReflection;
-        public bool isUnderWater;
-        public bool isBelowInscatter;
-        public bool isRefraction;
+        public List<AreaWaterConfig> listAreaWaterConfigData;
     }
 
     public class EntryPointConfigData
