@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using ProtoBuf;
 
 namespace VoxelTerrainCore
@@ -138,6 +139,12 @@ namespace VoxelTerrainCore
         public VectorLineInfo depthBlueCurve = new VectorLineInfo();
         [ProtoMember(58)]
         public VectorLineInfo blendCurve = new VectorLineInfo();
+    }
+    [ProtoContract]
+    public class VectorLineInfo
+    {
+        [ProtoMember(1)]
+        public List<VectorLinePointInfo> points;
     }
     [ProtoContract]
     public class VectorLinePointInfo
