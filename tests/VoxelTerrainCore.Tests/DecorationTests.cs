@@ -14,7 +14,7 @@ namespace VoxelTerrainCore.Tests
 {
     // Decorations on a terrain through TerrainMap: templates from the shipped local folder and from the resource
     // server (by guid and by "json_" + json guid), placing, editing, streaming by camera area, combining, groups,
-    // and the decoration part of the map's save (CollectDecorationInfo, Write/ReadDecorationInfo) and load.
+    // and decorations saved with the map's file and loaded back from it.
     public class DecorationTests : IDisposable
     {
         const string ServerId = "6c1e0d2a-0000-4000-8000-000000000001";
@@ -28,20 +28,6 @@ namespace VoxelTerrainCore.Tests
         readonly string m_Folder = Path.Combine(Path.GetTempPath(), "decoration-tests-" + Guid.NewGuid().ToString("N"));
         ResourceServer m_Server;
         Camera m_Camera;
-
-        // The save side's decoration part, reached as the serializers' CollectNormalData/AnalyzeNormalData reach it.
-        class DecorationData : VoxelMapNormalDataNew
-        {
-            public void Collect() { Assert.True(CollectDecorationInfo()); }
-
-            public void ReadBack()
-            {
-                var stream = new MemoryStream();
-                var bw = new BinaryWriter(stream);
-                WriteDecorationInfo(ref bw);
-                ReadDecorationInfo(new ByteArrayReader(stream.ToArray()));
-            }
-        }
 
         public void Dispose()
         {
@@ -658,21 +644,6 @@ namespace VoxelTerrainCore.Tests
             typeof(TerrainMap).GetMethod("LoadDecorations", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(map, new object[] { info, map });
         }
 
-        TerrainMap NewTerrainInPlaceOfTheOld(TerrainType type, RuntimeMode mode)
-        {
-            TerrainMgr.Instance.DestroyTerrain(null, false);
-            EngineLoop.RunFrame();
-            TerrainMap map = TerrainMgr.Instance.CreateTerrain(new TerraSetInfo
-            {
-                TerraSize = new Vector3(32, 16, 32),
-                m_lFillAreaList = new List<FillAreaInfo>(),
-                terrainType = type,
-            });
-            map.SetMapRunTimeMode(mode);
-            EngineLoop.RunFrames(2);
-            return map;
-        }
-
         [Theory]
         [InlineData(TerrainType.Voxel_Terrain, RuntimeMode.Edit)]
         [InlineData(TerrainType.Voxel_Terrain, RuntimeMode.Play)]
@@ -692,13 +663,7 @@ namespace VoxelTerrainCore.Tests
             map.AddCombateDecoration(new List<GameObject> { a.Object, b.Object });
             var saved = map.GetAllDecortions().Values.SelectMany(l => l).Select(d => d.PlaceInfo.Position).ToList();
 
-            var data = new DecorationData();
-            data.Collect();
-            data.ReadBack();
-            Assert.Equal(new[] { LocalPine, "json_" + JsonGuid }, data.decoInfo.decorationGuidList);
-
-            map = NewTerrainInPlaceOfTheOld(type, mode);
-            LoadDecorations(map, data.decoInfo);
+            map = MapFiles.SaveAndLoad(mode);
             if (mode == RuntimeMode.Edit)
             {
                 RunUntil(() => map.GetDecorationCount() == 3);

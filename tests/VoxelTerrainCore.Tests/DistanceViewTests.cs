@@ -117,10 +117,12 @@ namespace VoxelTerrainCore.Tests
                 AssertPlaced(far.transform.GetChild(i), new Vector3(0, height, 0) + turn * children[i].pos, turn * children[i].rotate, children[i].scale);
         }
 
-        [Fact]
-        public void ViewsCreatedMovedAndRotatedKeepTheirPlaceThroughSaveAndLoad()
+        [Theory]
+        [InlineData(TerrainType.Voxel_Terrain)]
+        [InlineData(TerrainType.HeightMap_Terrain)]
+        public void ViewsCreatedMovedAndRotatedKeepTheirPlaceThroughSaveAndLoad(TerrainType type)
         {
-            TerrainMap map = CreateTerrain(TerrainType.Voxel_Terrain);
+            TerrainMap map = CreateTerrain(type);
             DistanceViewManager views = DistanceViewManager._Instance;
             TemplateInfo info = TwoMountains();
             views.CreateView_YJ_Online(FarMountainFolder, info, FarMountainTemplate(), 5, 10);
@@ -139,32 +141,15 @@ namespace VoxelTerrainCore.Tests
             AssertPlaced(views.GetViewObj(false).transform, new Vector3(0, 3, 0), Quaternion.Euler(0, 45, 0), Vector3.one);
             Assert.True(map.isHasUseLocalVRView());
 
-            VRViewData data = Save();
-            Assert.Equal("DisTantView/NearScenery.assetbundle", data.vrViewInfo.sZjPath);
-            views = Reload(data);
+            map = MapFiles.SaveAndLoad();
+            views = DistanceViewManager._Instance;
             RunUntil(() => views.GetViewObj(true) != null && views.GetViewObj(false) != null);
 
             Assert.Equal(FarMountainFolder, views.GetPath(true));
             Assert.Equal("远山", views.GetViewObj(true).name);
+            Assert.Same(map.transform, views.GetViewObj(false).transform.parent);
             AssertMountains(views.GetViewObj(true), info.m_lChildInfo, 12, 22.5f);
             AssertPlaced(views.GetViewObj(false).transform, new Vector3(0, 3, 0), Quaternion.Euler(0, 45, 0), Vector3.one);
-        }
-
-        [Fact]
-        public void HeightMapTerrainLoadsItsViewsToo()
-        {
-            TerrainMap map = CreateTerrain(TerrainType.HeightMap_Terrain);
-            DistanceViewManager views = DistanceViewManager._Instance;
-            views.CreateView_YJ_Online(FarMountainFolder, TwoMountains(), FarMountainTemplate(), 6, 30);
-            views.CreateViewByPath(NearSceneryPath, false, 2, 60);
-            RunUntil(() => views.GetViewObj(false) != null);
-            Assert.Same(map.transform, views.GetViewObj(false).transform.parent);
-
-            views = Reload(Save(), TerrainType.HeightMap_Terrain);
-            RunUntil(() => views.GetViewObj(true) != null && views.GetViewObj(false) != null);
-
-            AssertMountains(views.GetViewObj(true), TwoMountains().m_lChildInfo, 6, 30);
-            AssertPlaced(views.GetViewObj(false).transform, new Vector3(0, 2, 0), Quaternion.Euler(0, 60, 0), Vector3.one);
         }
 
         [Fact]

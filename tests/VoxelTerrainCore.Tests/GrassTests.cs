@@ -253,7 +253,7 @@ namespace VoxelTerrainCore.Tests
         [Theory]
         [InlineData(TerrainType.Voxel_Terrain)]
         [InlineData(TerrainType.HeightMap_Terrain)]
-        public void SavedGrass_LoadsBackIntoANewMap(TerrainType type)
+        public void SavedGrass_LoadsBackWithTheMap(TerrainType type)
         {
             Create(type);
             Load(Grass);
@@ -263,12 +263,7 @@ namespace VoxelTerrainCore.Tests
             Grasses.SetWindParameter(true, new Vector4(1, 2, 3, 4), 30, 0.5f);
             var saved = Grasses.CollectGPUInstancerDecInfo().lstGPUInstancerDecDataInfo.ToDictionary(d => d.areaPos, Sum);
 
-            GPUInstancerDecInfo info = new GrassData().SaveAndRead();
-            TerrainMgr.Instance.DestroyTerrain(null, true);
-            EngineLoop.RunFrame();
-            Create(type);
-            Assert.Equal(0, Count(Grass));
-            Grasses.LoadGPUInstancerInfo(info);
+            MapFiles.SaveAndLoad();
             Assert.True(EngineLoop.RunUntil(() => Count(Grass) > 0, 100));
 
             Assert.Equal(points.Count * 6, Count(Grass));

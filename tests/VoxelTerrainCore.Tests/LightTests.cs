@@ -1,35 +1,20 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using VoxelTerrainCore.Utils;
 using Xunit;
 
 namespace VoxelTerrainCore.Tests
 {
-    // Lights on a terrain through LightBaseManager.Instance (the LightPlayManager the terrain sets up), and
-    // their LightInfo as the map's save (CollectLightInfo, WriteLightInfo) and load (ReadLightInfo, LoadLightInfo) pass it on.
+    // Lights on a terrain through LightBaseManager.Instance (the LightPlayManager the terrain sets up), saved with the
+    // map's file and loaded back from it.
     public class LightTests : IDisposable
     {
         // The save side's light part, reached as VoxelMapNormalData.CollectNormalData/AnalyzeNormalData reach it.
         class LightData : VoxelMapNormalDataNew
         {
             public void Collect() { Assert.True(CollectLightInfo()); }
-
-            public void ReadBack()
-            {
-                var stream = new MemoryStream();
-                var bw = new BinaryWriter(stream);
-                WriteLightInfo(ref bw);
-                ReadLightInfo(new ByteArrayReader(stream.ToArray()));
-            }
-        }
-
-        static void LoadLightInfo(TerrainMap map, LightInfo info)
-        {
-            typeof(TerrainMap).GetMethod("LoadLightInfo", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(map, new object[] { info });
         }
 
         static TerrainMap CreateTerrain(TerrainType type)
@@ -52,10 +37,12 @@ namespace VoxelTerrainCore.Tests
             EngineLoop.RunFrame();
         }
 
-        [Fact]
-        public void PointAndSpotLightsKeepTheirSettingsThroughCollectAndLoad()
+        [Theory]
+        [InlineData(TerrainType.Voxel_Terrain)]
+        [InlineData(TerrainType.HeightMap_Terrain)]
+        public void PointAndSpotLightsKeepTheirSettingsThroughSaveAndLoad(TerrainType type)
         {
-            TerrainMap map = CreateTerrain(TerrainType.Voxel_Terrain);
+            TerrainMap map = CreateTerrain(type);
             LightBaseManager lights = LightBaseManager.Instance;
             PointLight point = lights.CreateLight<PointLight>(LightType.Point);
             SpotLight spot = lights.CreateLight<SpotLight>(LightType.Spot);
@@ -76,13 +63,8 @@ namespace VoxelTerrainCore.Tests
             spot.SetRange(12f);
             spot.SetSpotAngle(45f);
 
-            var data = new LightData();
-            data.Collect();
-            data.ReadBack();
-            lights.Clear();
-            EngineLoop.RunFrame();
-            Assert.Empty(lights.GetAllLight());
-            LoadLightInfo(map, data.lightInfo);
+            MapFiles.SaveAndLoad();
+            lights = LightBaseManager.Instance;
 
             List<BaseLight> loaded = lights.GetAllLight();
             Assert.Equal(2, loaded.Count);
@@ -97,6 +79,7 @@ namespace VoxelTerrainCore.Tests
             Assert.Equal(1.5f, s.GetIntensity());
             Assert.Equal(12f, s.GetRange());
             Assert.Equal(45f, s.GetSpotAngle());
+            Assert.Empty(EngineLoop.Exceptions);
         }
 
         [Fact]

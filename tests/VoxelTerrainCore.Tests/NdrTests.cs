@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
+using System.Linq;
 using System.Threading;
 using LitJson;
 using NdrServer;
@@ -14,6 +15,8 @@ namespace VoxelTerrainCore.Tests
 {
     // The resource server client against the replacement server on a free port, and the local bundle loader.
     // The answers come from coroutines once the downloads are in, so each test runs frames until its callback came.
+    // Then maps saved by TerrainMgr.SaveToFile, published as the resource server keeps them (the config under one id,
+    // the map under the id the config names), loaded by id through TerrainMgr.
     public class NdrTests : IDisposable
     {
         const string ConfigId = "5b0d3c1e-0000-4000-8000-000000000001";
@@ -23,11 +26,20 @@ namespace VoxelTerrainCore.Tests
         const string DecorationJsonGuid = "5b0d3c1e-0000-4000-8000-000000000005";
         const string TextureJsonGuid = "5b0d3c1e-0000-4000-8000-000000000006";
         const string UnknownId = "5b0d3c1e-0000-4000-8000-0000000000ff";
+        const string SavedConfigId = "5b0d3c1e-0000-4000-8000-000000000007";
+        const string SavedMapId = "5b0d3c1e-0000-4000-8000-000000000008";
+        const string SavedName = "ndr-load-test";
         const string ConfigText = "{\"body\":{\"VoxelTerrainConfig\":{\"strMapFileGuid\":\"" + MapId + "\"}}}";
         const string MapName = "山谷.NewVoxelTerra";
         static readonly byte[] MapBytes = { 0x50, 0x4b, 3, 4, 0, 1, 2, 255 };
 
-        readonly string m_Folder = Path.Combine(Path.GetTempPath(), "ndr-tests-" + Guid.NewGuid().ToString("N"));
+        // Under <project>/Temp: SaveToFile stores the map's path relative to the folder above Assets.
+        static readonly string Root = Application.dataPath.Substring(0, Application.dataPath.LastIndexOf('/'));
+        readonly string m_Folder = Root + "/Temp/NdrTests-" + Guid.NewGuid().ToString("N");
+        readonly List<float> m_Progress = new List<float>();
+        bool? m_Created;
+        GameObject m_Terrain;
+        GameObject m_Attachments;
         readonly ResourceServer m_Server;
         readonly DownLoadResourceFromNDR m_Client;
 
@@ -41,7 +53,8 @@ namespace VoxelTerrainCore.Tests
             Directory.CreateDirectory(Path.Combine(m_Folder, "json"));
             File.WriteAllText(Path.Combine(m_Folder, "json", DecorationJsonGuid + ".json"),
                 "{\"TerraDecoration\":{\"data\":{\"name\":\"Pine\",\"uid\":\"" + DecorationId + "\",\"placeType\":\"ground\"}}}");
-            File.WriteAllText(Path.Combine(m_Folder, "json", TextureJsonGuid + ".json"), "{\"TerraTexture\":{\"data\":{\"name\":\"Rock\"}}}");
+            File.WriteAllText(Path.Combine(m_Folder, "json", TextureJsonGuid + ".json"),
+                "{\"TerraTexture\":{\"data\":{\"name\":\"Rock\",\"uid\":\"" + TextureId + "\"}}}");
 
             m_Server = new ResourceServer(m_Folder);
             // The client reads the server's address from the settings when it is made (in TerrainMgr.Init):
@@ -65,7 +78,69 @@ namespace VoxelTerrainCore.Tests
         {
             m_Server.Dispose();
             EngineLoop.Reset();
+            TerrainMgr.Instance.Destory();
             Directory.Delete(m_Folder, true);
+            if (Directory.GetFileSystemEntries(Root + "/Temp").Length == 0)
+                Directory.Delete(Root + "/Temp");
+            File.Delete(Application.streamingAssetsPath + "/VoxelTerrainConfig/Data/BrushData/" + SavedName + ".txt");
+        }
+
+        // A session as the program starts one; the client TerrainMgr.Init makes from the shipped settings is
+        // replaced by this test's.
+        void Start()
+        {
+            var go = new GameObject("Main Camera");
+            go.tag = "MainCamera";
+            go.transform.position = new Vector3(0, 36, 0);
+            TerrainMgr.Instance.Init();
+            TerrainMgr.Instance.InitCamera(go.AddComponent<Camera>());
+            AssetBundleLoader.Instance.SetDownLoadResource(m_Client);
+        }
+
+        // Saves the terrain, publishes its config under SavedConfigId and its map under SavedMapId, and starts a new
+        // session: what loads next comes from the server only.
+        void SaveAndPublish()
+        {
+            List<string> paths = null;
+            TerrainMgr.Instance.SaveToFile(m_Folder + "/", m_Folder + "/", SavedName, p => paths = p);
+            TerrainMap.GetInstance().SetConfigFileMapFileGuid(paths[1], SavedMapId, Root);
+            Publish(SavedConfigId, Path.GetFileName(paths[1]), File.ReadAllBytes(paths[1]));
+            Publish(SavedMapId, Path.GetFileName(paths[0]), File.ReadAllBytes(paths[0]));
+            Assert.Empty(EngineLoop.Exceptions);
+            EngineLoop.Reset();
+            TerrainMgr.Instance.Destory();
+            Start();
+        }
+
+        // A listener that records what reaches the caller.
+        LoadTerrainEvent Listener()
+        {
+            m_Progress.Clear();
+            m_Created = null;
+            m_Terrain = m_Attachments = null;
+            return new DefaultLoadTerrainEvent((success, go) => { m_Created = success; m_Terrain = go; }, m_Progress.Add, go => m_Attachments = go);
+        }
+
+        // Runs frames until the load reported its end, then checks the terrain came in the mode asked, with the
+        // progress rising from 0.05 through TerrainMap's 0.3 to 1 and the callbacks naming the terrain object.
+        void AssertLoaded(RuntimeMode mode)
+        {
+            RunUntil(() => m_Created.HasValue && m_Progress.Contains(1f));
+            Assert.True(m_Created.Value);
+            TerrainMap map = TerrainMap.GetInstance();
+            Assert.Same(map.gameObject, m_Terrain);
+            Assert.Same(map.gameObject, m_Attachments);
+            Assert.Equal(mode, map.GetMapRunTimeMode());
+            Assert.Equal(m_Progress.OrderBy(p => p), m_Progress);
+            Assert.Equal(0.05f, m_Progress[0]);
+            Assert.Contains(0.3f, m_Progress);
+            Assert.Equal(1f, m_Progress.Last());
+        }
+
+        static float Height(float x, float z)
+        {
+            Assert.True(TerrainMgr.Instance.TryGetHeight(new Vector2(x, z), out float h), "no ground at " + x + ", " + z);
+            return h;
         }
 
         void Publish(string resourceId, string fileName, byte[] data)
@@ -203,15 +278,117 @@ namespace VoxelTerrainCore.Tests
             bool? created = null;
             GameObject terrain = new GameObject("x");
             bool? ndrLoaded = null;
+            bool? mapLoaded = null;
+            Start();
             TerrainMgr.Instance.Load(RuntimeMode.Edit, UnknownId, new GameObject("camera").AddComponent<Camera>(),
                 new DefaultLoadTerrainEvent((success, go) => { created = success; terrain = go; }, progress.Add));
             TerrainMgr.Instance.LoadNDRTerrain(UnknownId, "山谷.assetbundle.config", RuntimeMode.Play, (success, go) => ndrLoaded = success);
-            RunUntil(() => created.HasValue && ndrLoaded.HasValue);
+            TerrainMgr.Instance.LoadNDRTerrain(UnknownId, MapName, RuntimeMode.Edit, (success, go) => mapLoaded = success);
+            RunUntil(() => created.HasValue && ndrLoaded.HasValue && mapLoaded.HasValue);
 
             Assert.False(created.Value);
             Assert.Null(terrain);
             Assert.Equal(new[] { 0.05f, 0.1f, 0.15f }, progress);
             Assert.False(ndrLoaded.Value);
+            Assert.False(mapLoaded.Value);
+        }
+
+        [Fact]
+        public void ConfigWithoutItsMapOnTheServer_EndsInTheFailureCallback()
+        {
+            Start();
+            const string Head = "{\"body\":{\"VoxelTerrainConfig\":{\"Version\":1.0,\"strTerrainType\":\"voxel\",\"Material\":{\"MaterialConfigData\":[]}";
+            var configs = new[] { Head + "}}}", Head + ",\"strMapFileGuid\":\"" + UnknownId + "\"}}}" };
+            for (int i = 0; i < configs.Length; i++)
+            {
+                string id = "5b0d3c1e-0000-4000-8000-00000000001" + i;
+                Publish(id, "broken.assetbundle.config", System.Text.Encoding.UTF8.GetBytes(configs[i]));
+                TerrainMgr.Instance.LoadEditModeTerrain(id, Camera.main, Listener());
+                RunUntil(() => m_Created.HasValue);
+                Assert.False(m_Created.Value, configs[i]);
+                Assert.Null(m_Attachments);
+            }
+        }
+
+        [Fact]
+        public void VoxelMap_PublishedUnderAConfigId_LoadsByIdInEditAndThenPlayMode_WithItsServerTexture()
+        {
+            Start();
+            SaveLoadTests.Raise((VoxelTerrain)SaveLoadTests.Create(TerrainType.Voxel_Terrain, 32));
+            uint rock = 0;
+            TextureManager.Instance.AddTextureByJsonGuid(TextureJsonGuid, (success, id) => rock = id);
+            RunUntil(() => rock != 0);
+            MaterialMgr.Instance.ApplyTextureByID(rock);
+            SaveAndPublish();
+            var camera = Camera.main;
+
+            TerrainMgr.Instance.LoadEditModeTerrain(SavedConfigId, camera, Listener());
+            AssertLoaded(RuntimeMode.Edit);
+            Assert.IsType<VoxelTerrain>(TerrainMap.GetInstance());
+            Assert.Equal(SaveLoadTests.Hill, Height(0.6f, -0.7f), 3);
+            Assert.Equal(SaveLoadTests.Ground, Height(-10, 7), 3);
+            TextureInfo texture = MaterialMgr.Instance.GetTextureInfoByIndex(MaterialMgr.Instance.GetTextureIndexByTextureID(rock));
+            RunUntil(() => texture.bLoadSuccess);
+            Assert.Equal((4, 2), (texture.diffuse.width, texture.diffuse.height));
+
+            TerrainMgr.Instance.LoadPlayModeTerrain(SavedConfigId, camera, Listener());
+            AssertLoaded(RuntimeMode.Play);
+            Assert.Equal(SaveLoadTests.Hill, Height(0.6f, -0.7f), 3);
+            Assert.Equal(SaveLoadTests.Ground, Height(-10, 7), 3);
+        }
+
+        [Fact]
+        public void HeightMap_PublishedUnderAConfigId_LoadsByIdInEditMode_AndThroughLoadNDRTerrainInPlayMode()
+        {
+            Start();
+            SaveLoadTests.ApplyTextures(TerrainType.HeightMap_Terrain);
+            var map = (HeightMapTerrain)TerrainMgr.Instance.CreateTerrain(new TerraSetInfo
+            {
+                TerraSize = new Vector3(32, 2, 32),
+                uTerraTextureID = 11,
+                terrainType = TerrainType.HeightMap_Terrain,
+            });
+            map.SetHeightMapValue(10, 20, 4);                            // world (-6, 4)
+            EngineLoop.RunFrame();
+            SaveAndPublish();
+
+            TerrainMgr.Instance.Load(RuntimeMode.Edit, SavedConfigId, Camera.main, Listener());
+            AssertLoaded(RuntimeMode.Edit);
+            Assert.IsType<HeightMapTerrain>(TerrainMap.GetInstance());
+            Assert.Equal(4f, Height(-6, 4), 3);
+            Assert.Equal(2f, Height(8, 8), 3);
+
+            bool? loaded = null;
+            GameObject terrain = null;
+            TerrainMgr.Instance.LoadNDRTerrain(SavedConfigId, SavedName + ".assetbundle.config", RuntimeMode.Play, (success, go) => { loaded = success; terrain = go; });
+            RunUntil(() => loaded.HasValue);
+            Assert.True(loaded.Value);
+            Assert.Same(TerrainMap.GetInstance().gameObject, terrain);
+            Assert.Equal(RuntimeMode.Play, TerrainMap.GetInstance().GetMapRunTimeMode());
+            Assert.Equal(4f, Height(-6, 4), 3);
+            Assert.Equal(2f, Height(8, 8), 3);
+        }
+
+        [Fact]
+        public void VoxelMap_PublishedUnderItsOwnId_LoadsThroughLoadNDRTerrainInBothModes()
+        {
+            Start();
+            SaveLoadTests.Raise((VoxelTerrain)SaveLoadTests.Create(TerrainType.Voxel_Terrain, 32));
+            SaveAndPublish();
+
+            foreach (RuntimeMode mode in new[] { RuntimeMode.Edit, RuntimeMode.Play })
+            {
+                bool? loaded = null;
+                GameObject terrain = null;
+                TerrainMgr.Instance.LoadNDRTerrain(SavedMapId, SavedName + ".NewVoxelTerra", mode, (success, go) => { loaded = success; terrain = go; });
+                RunUntil(() => loaded.HasValue);
+                EngineLoop.RunFrames(3);
+                Assert.True(loaded.Value);
+                Assert.Same(TerrainMap.GetInstance().gameObject, terrain);
+                Assert.Equal(mode, TerrainMap.GetInstance().GetMapRunTimeMode());
+                Assert.Equal(SaveLoadTests.Hill, Height(0.6f, -0.7f), 3);
+                Assert.Equal(SaveLoadTests.Ground, Height(-10, 7), 3);
+            }
         }
 
         [Fact]

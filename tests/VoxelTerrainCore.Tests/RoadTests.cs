@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Reflection;
 using telnoVik;
 using UnityEngine;
 using VoxelTerrainCore.Script.Road;
@@ -225,10 +223,12 @@ namespace VoxelTerrainCore.Tests
             AssertOnGround(vertices);
         }
 
-        [Fact]
-        public void RoadInfoCollectedAndLoadedGivesTheSameGraph()
+        [Theory]
+        [InlineData(TerrainType.HeightMap_Terrain)]
+        [InlineData(TerrainType.Voxel_Terrain)]
+        public void RoadsSavedWithTheMapLoadBackAsTheSameGraph(TerrainType type)
         {
-            CreateTerrain();
+            CreateTerrain(type);
             roads.AddPointToDic(new Vector3(0, 0, 0), new Vector3(20, 0, 0));
             roads.AddPointToDic(new Vector3(20, 0, 0), new Vector3(20, 0, 20));
             roads.AddPointToDic(new Vector3(20, 0, 20), new Vector3(0, 0, 0));     // closes a loop
@@ -238,23 +238,13 @@ namespace VoxelTerrainCore.Tests
             List<string> edges = Edges(roads.GetRoadPointDic());
             List<Vector3> vertices = RoadMeshes().SelectMany(WorldVertices).ToList();
 
-            var saved = new RoadData();
-            saved.CollectNormalData();
-            var stream = new MemoryStream();
-            var writer = new BinaryWriter(stream);
-            saved.SerializeNormalData(ref writer);
-            UnityEngine.Object.DestroyImmediate(roads.gameObject);
-            foreach (MeshFilter road in RoadMeshes())
-                UnityEngine.Object.DestroyImmediate(road.gameObject);
-
-            var loaded = new RoadData();
-            loaded.AnalyzeNormalData(new ByteArrayReader(stream.ToArray()));
-            typeof(TerrainMap).GetMethod("LoadRoad", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(map, new object[] { loaded.roadInfo });
+            map = MapFiles.SaveAndLoad();
             roads = RoadManager.GetInstance();
 
             Assert.Equal(edges, Edges(roads.GetRoadPointDic()));
             Assert.Equal(Line(40, 0, 50, 5, 60, 0), Assert.Single(roads.GetArcLinePointsDic().Values));
             Assert.Equal(vertices, RoadMeshes().SelectMany(WorldVertices).ToList());
+            Assert.Empty(EngineLoop.Exceptions);
         }
 
         // ---- the rules the jobs rest on ----
@@ -313,14 +303,6 @@ namespace VoxelTerrainCore.Tests
                 edges.Add(road + ": " + from.point + " -> " + to.point + " mat " + to._iMatIdex);
                 AddEdges(road, to, edges);
             }
-        }
-
-        /// <summary>The road part of a map file: what the map's normal data collects, writes and reads of roads.</summary>
-        class RoadData : MapNormalData
-        {
-            public override void CollectNormalData() { CollectRoadInfo(); }
-            public override void AnalyzeNormalData(ByteArrayReader byteArrayBuilder) { ReadRoadInfo(byteArrayBuilder); }
-            public override void SerializeNormalData(ref BinaryWriter bw) { WriteRoadInfo(ref bw); }
         }
     }
 }
