@@ -68,36 +68,19 @@ namespace VoxelTerrainCore.Tests
 
         static void StartWithCamera(float y)
         {
-            var go = new GameObject("Main Camera");
-            go.tag = "MainCamera";
-            go.transform.position = new Vector3(0, y, 0);
-            TerrainMgr.Instance.Init();
-            TerrainMgr.Instance.InitCamera(go.AddComponent<Camera>());
+            TestWorld.StartWithCamera(new Vector3(0, y, 0));
         }
 
         static VoxelTerrain CreateVoxel()
         {
             StartWithCamera(36);
-            var map = (VoxelTerrain)TerrainMgr.Instance.CreateTerrain(new TerraSetInfo
-            {
-                TerraSize = new Vector3(32, 16, 32),
-                m_lFillAreaList = new List<FillAreaInfo>(),
-                terrainType = TerrainType.Voxel_Terrain,
-            });
-            EngineLoop.RunFrames(5);
-            return map;
+            return (VoxelTerrain)TestWorld.Create(TerrainType.Voxel_Terrain, new Vector3(32, 16, 32), 5);
         }
 
         static HeightMapTerrain CreateHeightMap(Func<int, int, float> height = null)
         {
             StartWithCamera(40);
-            var map = (HeightMapTerrain)TerrainMgr.Instance.CreateTerrain(new TerraSetInfo
-            {
-                TerraSize = new Vector3(64, Level, 64),
-                m_lFillAreaList = new List<FillAreaInfo>(),
-                terrainType = TerrainType.HeightMap_Terrain,
-            });
-            EngineLoop.RunFrames(2);
+            var map = (HeightMapTerrain)TestWorld.Create(TerrainType.HeightMap_Terrain, new Vector3(64, Level, 64), 2);
             if (height != null)
             {
                 for (int x = 0; x < map.GetHeightMapLength(); x++)

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using NdrServer;
 using UnityEngine;
 using VoxelTerrainCore.Utils;
@@ -31,15 +29,7 @@ namespace VoxelTerrainCore.Tests
 
         public void Dispose()
         {
-            if (TerrainMgr.Instance.HasTerrain())
-            {
-                TerrainMgr.Instance.DestroyTerrain(null, true);
-            }
-            else
-            {
-                TerrainMgr.Instance.Destory();
-            }
-            EngineLoop.Reset();
+            TestWorld.Destroy();
             if (m_Server != null)
             {
                 m_Server.Dispose();
@@ -53,20 +43,8 @@ namespace VoxelTerrainCore.Tests
         TerrainMap CreateTerrain(TerrainType type)
         {
             EngineLoop.Reset();
-            var cameraObject = new GameObject("Main Camera");
-            cameraObject.tag = "MainCamera";
-            cameraObject.transform.position = new Vector3(0, 26, 0);
-            m_Camera = cameraObject.AddComponent<Camera>();
-            TerrainMgr.Instance.Init();
-            TerrainMgr.Instance.InitCamera(m_Camera);
-            TerrainMap map = TerrainMgr.Instance.CreateTerrain(new TerraSetInfo
-            {
-                TerraSize = new Vector3(32, 16, 32),
-                m_lFillAreaList = new List<FillAreaInfo>(),
-                terrainType = type,
-            });
-            EngineLoop.RunFrames(10);
-            return map;
+            m_Camera = TestWorld.StartWithCamera(new Vector3(0, 26, 0));
+            return TestWorld.Create(type, new Vector3(32, 16, 32), 10);
         }
 
         // The replacement resource server with the shipped pine bundle under ServerId and its json record under
@@ -82,24 +60,12 @@ namespace VoxelTerrainCore.Tests
             File.WriteAllText(Path.Combine(m_Folder, "json", RockJsonGuid + ".json"),
                 "{\"TerraDecoration\":{\"data\":{\"name\":\"Rock\",\"uid\":\"" + RockId + "\",\"placeType\":\"ground\"}}}");
             m_Server = new ResourceServer(m_Folder);
-            string settings = Application.streamingAssetsPath + "/Config/NDRConfig.json";
-            string shipped = File.ReadAllText(settings);
-            File.WriteAllText(settings, "{\"NDRServerUrl\":\"" + m_Server.Url + "\"}");
-            try
-            {
-                AssetBundleLoader.Instance.SetDownLoadResource(new DownLoadResourceFromNDR());
-            }
-            finally
-            {
-                File.WriteAllText(settings, shipped);
-            }
+            AssetBundleLoader.Instance.SetDownLoadResource(TestWorld.NdrClient(m_Server.Url));
         }
 
         void Publish(string resourceId, string fileName, byte[] data)
         {
-            string dir = Path.Combine(m_Folder, "resources", resourceId);
-            Directory.CreateDirectory(dir);
-            File.WriteAllBytes(Path.Combine(dir, fileName), data);
+            TestWorld.Publish(m_Folder, resourceId, fileName, data);
         }
 
         // A rock: one cube-like mesh of 4 vertices with a box collider (a "big" decoration).
@@ -136,13 +102,7 @@ namespace VoxelTerrainCore.Tests
         // Runs frames until done (downloads finish in real time, not in frames).
         static void RunUntil(Func<bool> done)
         {
-            var clock = Stopwatch.StartNew();
-            while (!done() && clock.Elapsed < TimeSpan.FromSeconds(20))
-            {
-                EngineLoop.RunFrame();
-                Thread.Sleep(1);
-            }
-            Assert.True(done(), "timed out");
+            TestWorld.RunUntil(done, "timed out");
         }
 
         static GameObject LoadTemplate(string id, out string resourceId)

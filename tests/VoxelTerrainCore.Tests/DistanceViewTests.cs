@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
-using System.Threading;
 using NdrServer;
 using UnityEngine;
 using VoxelTerrainCore.Utils;
@@ -36,16 +34,7 @@ namespace VoxelTerrainCore.Tests
 
         static TerrainMap CreateTerrain(TerrainType type)
         {
-            EngineLoop.Reset();
-            TerrainMgr.Instance.Init();
-            TerrainMap map = TerrainMgr.Instance.CreateTerrain(new TerraSetInfo
-            {
-                TerraSize = new Vector3(32, 16, 32),
-                m_lFillAreaList = new List<FillAreaInfo>(),
-                terrainType = type,
-            });
-            EngineLoop.RunFrame();
-            return map;
+            return TestWorld.CreateWithoutCamera(type);
         }
 
         public void Dispose()
@@ -57,13 +46,7 @@ namespace VoxelTerrainCore.Tests
         // Runs frames until done (bundles come in coroutines, the server's in real time).
         static void RunUntil(Func<bool> done)
         {
-            var clock = Stopwatch.StartNew();
-            while (!done() && clock.Elapsed < TimeSpan.FromSeconds(20))
-            {
-                EngineLoop.RunFrame();
-                Thread.Sleep(1);
-            }
-            Assert.True(done(), "the view did not come");
+            TestWorld.RunUntil(done, "the view did not come");
             Assert.Empty(EngineLoop.Exceptions);
         }
 
@@ -156,20 +139,13 @@ namespace VoxelTerrainCore.Tests
         public void FarMountainsComeFromTheServerByGuid()
         {
             string folder = Path.Combine(Path.GetTempPath(), "distview-tests-" + Guid.NewGuid().ToString("N"));
-            string dir = Path.Combine(folder, "resources", FarMountainId);
-            Directory.CreateDirectory(dir);
-            File.Copy(FarMountainFolder + "/windows/FarMountain.assetbundle", Path.Combine(dir, "FarMountain.assetbundle"));
-            string settings = Application.streamingAssetsPath + "/Config/NDRConfig.json";
-            string shipped = File.ReadAllText(settings);
+            TestWorld.Publish(folder, FarMountainId, "FarMountain.assetbundle", File.ReadAllBytes(FarMountainFolder + "/windows/FarMountain.assetbundle"));
             try
             {
                 using (var server = new ResourceServer(folder))
                 {
                     TerrainMap map = CreateTerrain(TerrainType.Voxel_Terrain);
-                    // The client reads the server's address when it is made: point the settings at this server for that moment.
-                    File.WriteAllText(settings, "{\"NDRServerUrl\":\"" + server.Url + "\"}");
-                    var client = new DownLoadResourceFromNDR();
-                    File.WriteAllText(settings, shipped);
+                    var client = TestWorld.NdrClient(server.Url);
                     AssetBundleLoader.Instance.SetDownLoadResource(client);
 
                     DistanceViewManager views = DistanceViewManager._Instance;
@@ -195,7 +171,6 @@ namespace VoxelTerrainCore.Tests
             }
             finally
             {
-                File.WriteAllText(settings, shipped);
                 Directory.Delete(folder, true);
             }
         }

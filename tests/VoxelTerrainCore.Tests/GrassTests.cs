@@ -34,15 +34,7 @@ namespace VoxelTerrainCore.Tests
 
         public void Dispose()
         {
-            if (TerrainMgr.Instance.HasTerrain())
-            {
-                TerrainMgr.Instance.DestroyTerrain(null, true);
-            }
-            else
-            {
-                TerrainMgr.Instance.Destory();
-            }
-            EngineLoop.Reset();
+            TestWorld.Destroy();
         }
 
         // A brush's footprint handed to the grass, as every sculpt brush does after its edit.
@@ -56,19 +48,8 @@ namespace VoxelTerrainCore.Tests
         static TerrainMap Create(TerrainType type, int size = 64, int height = 20)
         {
             EngineLoop.Reset();
-            var camera = new GameObject("Main Camera");
-            camera.tag = "MainCamera";
-            camera.transform.position = new Vector3(0, height + 10, 0);
-            TerrainMgr.Instance.Init();
-            TerrainMgr.Instance.InitCamera(camera.AddComponent<Camera>());
-            TerrainMap map = TerrainMgr.Instance.CreateTerrain(new TerraSetInfo
-            {
-                TerraSize = new Vector3(size, height, size),
-                m_lFillAreaList = new List<FillAreaInfo>(),
-                terrainType = type,
-            });
-            EngineLoop.RunFrames(5);
-            return map;
+            TestWorld.StartWithCamera(new Vector3(0, height + 10, 0));
+            return TestWorld.Create(type, new Vector3(size, height, size), 5);
         }
 
         static void Load(string resGuid)

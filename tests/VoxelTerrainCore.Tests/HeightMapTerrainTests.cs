@@ -28,24 +28,12 @@ namespace VoxelTerrainCore.Tests
 
         static Transform StartWithCamera(Vector3 position)
         {
-            var go = new GameObject("Main Camera");
-            go.tag = "MainCamera";
-            go.transform.position = position;
-            TerrainMgr.Instance.Init();
-            TerrainMgr.Instance.InitCamera(go.AddComponent<Camera>());
-            return go.transform;
+            return TestWorld.StartWithCamera(position).transform;
         }
 
         static HeightMapTerrain Create(int size, int height)
         {
-            var map = (HeightMapTerrain)TerrainMgr.Instance.CreateTerrain(new TerraSetInfo
-            {
-                TerraSize = new Vector3(size, height, size),
-                m_lFillAreaList = new List<FillAreaInfo>(),
-                terrainType = TerrainType.HeightMap_Terrain,
-            });
-            EngineLoop.RunFrames(2);
-            return map;
+            return (HeightMapTerrain)TestWorld.Create(TerrainType.HeightMap_Terrain, new Vector3(size, height, size), 2);
         }
 
         // Every grid point set from its indices, then the edited areas rebuilt by a frame.

@@ -19,16 +19,7 @@ namespace VoxelTerrainCore.Tests
 
         static TerrainMap CreateTerrain(TerrainType type)
         {
-            EngineLoop.Reset();
-            TerrainMgr.Instance.Init();
-            TerrainMap map = TerrainMgr.Instance.CreateTerrain(new TerraSetInfo
-            {
-                TerraSize = new Vector3(32, 16, 32),
-                m_lFillAreaList = new List<FillAreaInfo>(),
-                terrainType = type,
-            });
-            EngineLoop.RunFrame();
-            return map;
+            return TestWorld.CreateWithoutCamera(type);
         }
 
         public void Dispose()

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using System.Threading;
 using LitJson;
 using NdrServer;
 using TerrainFactoryPlugin;
@@ -57,19 +55,7 @@ namespace VoxelTerrainCore.Tests
                 "{\"TerraTexture\":{\"data\":{\"name\":\"Rock\",\"uid\":\"" + TextureId + "\"}}}");
 
             m_Server = new ResourceServer(m_Folder);
-            // The client reads the server's address from the settings when it is made (in TerrainMgr.Init):
-            // point them at this server for that moment only.
-            string settings = Application.streamingAssetsPath + "/Config/NDRConfig.json";
-            string shipped = File.ReadAllText(settings);
-            File.WriteAllText(settings, "{\"NDRServerUrl\":\"" + m_Server.Url + "\"}");
-            try
-            {
-                m_Client = new DownLoadResourceFromNDR();
-            }
-            finally
-            {
-                File.WriteAllText(settings, shipped);
-            }
+            m_Client = TestWorld.NdrClient(m_Server.Url);
             AssetBundleLoader.Instance.SetDownLoadResource(m_Client);
             AssetBundleLoader.Instance.SetLoadLocalResource(new LoadLocalResource());
         }
@@ -145,9 +131,7 @@ namespace VoxelTerrainCore.Tests
 
         void Publish(string resourceId, string fileName, byte[] data)
         {
-            string dir = Path.Combine(m_Folder, "resources", resourceId);
-            Directory.CreateDirectory(dir);
-            File.WriteAllBytes(Path.Combine(dir, fileName), data);
+            TestWorld.Publish(m_Folder, resourceId, fileName, data);
         }
 
         static byte[] Bundle(string entry, byte[] data)
@@ -162,13 +146,7 @@ namespace VoxelTerrainCore.Tests
         // Runs frames until the callback came (the downloads finish in real time, not in frames).
         static void RunUntil(Func<bool> done)
         {
-            var clock = Stopwatch.StartNew();
-            while (!done() && clock.Elapsed < TimeSpan.FromSeconds(20))
-            {
-                EngineLoop.RunFrame();
-                Thread.Sleep(1);
-            }
-            Assert.True(done(), "no answer from the resource server");
+            TestWorld.RunUntil(done, "no answer from the resource server");
             Assert.Empty(EngineLoop.Exceptions);
         }
 

@@ -27,38 +27,19 @@ namespace VoxelTerrainCore.Tests
 
         public void Dispose()
         {
-            if (TerrainMgr.Instance.HasTerrain())
-            {
-                TerrainMgr.Instance.DestroyTerrain(null, true);
-            }
-            else
-            {
-                TerrainMgr.Instance.Destory();
-            }
-            EngineLoop.Reset();
+            TestWorld.Destroy();
         }
 
         static void Start()
         {
             EngineLoop.Reset();
-            var camera = new GameObject("Main Camera");
-            camera.tag = "MainCamera";
-            camera.transform.position = new Vector3(0, 26, 0);
-            TerrainMgr.Instance.Init();
-            TerrainMgr.Instance.InitCamera(camera.AddComponent<Camera>());
+            TestWorld.StartWithCamera(new Vector3(0, 26, 0));
         }
 
         static TerrainMap Create(TerrainType type)
         {
             Start();
-            TerrainMap map = TerrainMgr.Instance.CreateTerrain(new TerraSetInfo
-            {
-                TerraSize = new Vector3(32, 16, 32),
-                m_lFillAreaList = new List<FillAreaInfo>(),
-                terrainType = type,
-            });
-            EngineLoop.RunFrames(5);
-            return map;
+            return TestWorld.Create(type, new Vector3(32, 16, 32), 5);
         }
 
         static ElevationMatrixHeightMap Ramp(float realHeight)

@@ -26,12 +26,7 @@ namespace VoxelTerrainCore.Tests
         {
             EngineLoop.Reset();
             TerrainMgr.Instance.Init();
-            map = TerrainMgr.Instance.CreateTerrain(new TerraSetInfo
-            {
-                TerraSize = new Vector3(64, 16, 64),
-                m_lFillAreaList = new List<FillAreaInfo>(),
-                terrainType = type,
-            });
+            map = TestWorld.Create(type, new Vector3(64, 16, 64), 0);
             if (map is HeightMapTerrain heightMap)
                 SetGround(heightMap, x => 16f + x / 4f);
             EngineLoop.RunFrame();

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
-using System.Threading;
 using NdrServer;
 using UnityEngine;
 using Xunit;
@@ -55,24 +53,12 @@ namespace VoxelTerrainCore.Tests
         TerrainMap CreateTerrain(TerrainType type)
         {
             EngineLoop.Reset();
-            var cameraObject = new GameObject("Main Camera");
-            cameraObject.tag = "MainCamera";
-            cameraObject.transform.position = new Vector3(0, 26, 0);
-            TerrainMgr.Instance.Init();
-            TerrainMgr.Instance.InitCamera(cameraObject.AddComponent<Camera>());
+            TestWorld.StartWithCamera(new Vector3(0, 26, 0));
             if (m_Server != null)
             {
                 UseServer();
             }
-            TerrainMap map = TerrainMgr.Instance.CreateTerrain(new TerraSetInfo
-            {
-                TerraSize = new Vector3(32, 16, 32),
-                m_lFillAreaList = new List<FillAreaInfo>(),
-                terrainType = type,
-                uTerraTextureID = LocalId("Ground"),
-            });
-            EngineLoop.RunFrames(10);
-            return map;
+            return TestWorld.Create(type, new Vector3(32, 16, 32), 10, LocalId("Ground"));
         }
 
         // The replacement resource server with one texture record (a white diffuse and a normal map).
@@ -90,24 +76,12 @@ namespace VoxelTerrainCore.Tests
 
         void UseServer()
         {
-            string settings = Application.streamingAssetsPath + "/Config/NDRConfig.json";
-            string shipped = File.ReadAllText(settings);
-            File.WriteAllText(settings, "{\"NDRServerUrl\":\"" + m_Server.Url + "\"}");
-            try
-            {
-                AssetBundleLoader.Instance.SetDownLoadResource(new DownLoadResourceFromNDR());
-            }
-            finally
-            {
-                File.WriteAllText(settings, shipped);
-            }
+            AssetBundleLoader.Instance.SetDownLoadResource(TestWorld.NdrClient(m_Server.Url));
         }
 
         void Publish(string resourceId, string fileName, byte[] data)
         {
-            string dir = Path.Combine(m_Folder, "resources", resourceId);
-            Directory.CreateDirectory(dir);
-            File.WriteAllBytes(Path.Combine(dir, fileName), data);
+            TestWorld.Publish(m_Folder, resourceId, fileName, data);
         }
 
         static byte[] Png(Color32 color)
@@ -151,14 +125,21 @@ namespace VoxelTerrainCore.Tests
         // Runs frames until done (the downloads finish in real time, not in frames).
         static void RunUntil(Func<bool> done)
         {
-            var clock = Stopwatch.StartNew();
-            while (!done() && clock.Elapsed < TimeSpan.FromSeconds(20))
-            {
-                EngineLoop.RunFrame();
-                Thread.Sleep(1);
-            }
-            Assert.True(done(), "not loaded");
+            TestWorld.RunUntil(done, "not loaded");
             Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        // ReplaceTexture from the local Grass to the server's texture, run until the new one (index 1) is loaded.
+        static TextureInfo ReplaceGrassWithServerTexture(TerrainMap map)
+        {
+            bool? replaced = null;
+            map.ReplaceTexture(GrassFolder, ServerJsonGuid, success => replaced = success);
+            RunUntil(() => replaced.HasValue);
+            Assert.True(replaced.Value);
+            TextureInfo info = MaterialMgr.Instance.GetTextureInfoByIndex(1);
+            RunUntil(() => info.bLoadSuccess);
+            EngineLoop.RunFrames(5);
+            return info;
         }
 
         // Runs frames until the server texture's id is known (AddTextureByJsonGuid answers once its json is in).
@@ -266,13 +247,7 @@ namespace VoxelTerrainCore.Tests
             Assert.True(map.GetTextureIdByWorldPos(ground, ref texId));
             Assert.Equal(0, texId);
 
-            bool? replaced = null;
-            map.ReplaceTexture(GrassFolder, ServerJsonGuid, success => replaced = success);
-            RunUntil(() => replaced.HasValue);
-            Assert.True(replaced.Value);
-            TextureInfo info = MaterialMgr.Instance.GetTextureInfoByIndex(1);
-            RunUntil(() => info.bLoadSuccess);
-            EngineLoop.RunFrames(5);
+            TextureInfo info = ReplaceGrassWithServerTexture(map);
 
             Assert.True(map.GetTextureIdByWorldPos(ground, ref texId));
             Assert.Equal(1, texId);
@@ -291,13 +266,7 @@ namespace VoxelTerrainCore.Tests
             TerrainMap map = CreateTerrain(TerrainType.HeightMap_Terrain);
             Assert.Equal(new List<int> { 0 }, map.GetAllTexList());
 
-            bool? replaced = null;
-            map.ReplaceTexture(GrassFolder, ServerJsonGuid, success => replaced = success);
-            RunUntil(() => replaced.HasValue);
-            Assert.True(replaced.Value);
-            TextureInfo info = MaterialMgr.Instance.GetTextureInfoByIndex(1);
-            RunUntil(() => info.bLoadSuccess);
-            EngineLoop.RunFrames(5);
+            TextureInfo info = ReplaceGrassWithServerTexture(map);
 
             Assert.Equal(new List<int> { 1 }, map.GetAllTexList());
             Assert.Same(info.diffuse, Diffuse(map, 0));

@@ -27,22 +27,12 @@ namespace VoxelTerrainCore.Tests
 
         static Transform StartWithCamera(Vector3 position)
         {
-            var go = new GameObject("Main Camera");
-            go.tag = "MainCamera";
-            go.transform.position = position;
-            TerrainMgr.Instance.Init();
-            TerrainMgr.Instance.InitCamera(go.AddComponent<Camera>());
-            return go.transform;
+            return TestWorld.StartWithCamera(position).transform;
         }
 
         static TerrainMap CreateVoxel(int size)
         {
-            return TerrainMgr.Instance.CreateTerrain(new TerraSetInfo
-            {
-                TerraSize = new Vector3(size, 16, size),
-                m_lFillAreaList = new List<FillAreaInfo>(),
-                terrainType = TerrainType.Voxel_Terrain,
-            });
+            return TestWorld.Create(TerrainType.Voxel_Terrain, new Vector3(size, 16, size), 0);
         }
 
         [Fact]

@@ -38,24 +38,12 @@ namespace VoxelTerrainCore.Tests
 
         static Transform StartWithCamera()
         {
-            var go = new GameObject("Main Camera");
-            go.tag = "MainCamera";
-            go.transform.position = new Vector3(0, 36, 0);
-            TerrainMgr.Instance.Init();
-            TerrainMgr.Instance.InitCamera(go.AddComponent<Camera>());
-            return go.transform;
+            return TestWorld.StartWithCamera(new Vector3(0, 36, 0)).transform;
         }
 
         static TerrainMap Create(TerrainType type)
         {
-            TerrainMap map = TerrainMgr.Instance.CreateTerrain(new TerraSetInfo
-            {
-                TerraSize = new Vector3(32, 16, 32),
-                m_lFillAreaList = new List<FillAreaInfo>(),
-                terrainType = type,
-            });
-            EngineLoop.RunFrames(3);
-            return map;
+            return TestWorld.Create(type, new Vector3(32, 16, 32), 3);
         }
 
         static VoxelTerrain VoxelWithBasin()
