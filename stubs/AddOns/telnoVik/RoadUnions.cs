@@ -5,14 +5,15 @@ using UnityEngine;
 namespace telnoVik
 {
     /// <summary>
-    /// A node with one road: the street ends square on the node.
+    /// What the end, corner and junction unions share: their node, the streets that end on it, and the
+    /// streets laid out and meshed from the node's roads.
     /// </summary>
-    public class RoadUnionEnd : IRoadUnion
+    public abstract class RoadUnionBase : IRoadUnion
     {
-        private RoadNetworkNode _roadNetworkNode;
-        private List<string> _streetNames = new List<string>();
+        protected RoadNetworkNode _roadNetworkNode;
+        protected List<string> _streetNames = new List<string>();
 
-        public RoadUnionEnd(RoadNetworkNode node)
+        protected RoadUnionBase(RoadNetworkNode node)
         {
             _roadNetworkNode = node;
         }
@@ -25,18 +26,14 @@ namespace telnoVik
             get { return -1; }
         }
 
-        public void CreateLayout(RoadBuilder roadBuilderObject)
-        {
-            RoadNetworkNode road = _roadNetworkNode.Details.Roads[0];
-            RoadUnionSections.AddEnd(_roadNetworkNode, road, RoadUnionSections.Towards(_roadNetworkNode, road, _roadNetworkNode.transform.position, RoadConstructorHelper.CrossSection(road)));
-        }
+        public abstract void CreateLayout(RoadBuilder roadBuilderObject);
 
         public void CreateStreetLayout(RoadBuilder roadBuilderObject)
         {
             telnoVikHelpers.RoadNetworkNodeHelper.CreateAllStreets(_roadNetworkNode);
         }
 
-        public void CreateMesh(IRoadBuildData roadBuilderObject)
+        public virtual void CreateMesh(IRoadBuildData roadBuilderObject)
         {
             telnoVikHelpers.RoadNetworkNodeHelper.MeshStreets(roadBuilderObject, _streetNames);
         }
@@ -48,28 +45,32 @@ namespace telnoVik
     }
 
     /// <summary>
+    /// A node with one road: the street ends square on the node.
+    /// </summary>
+    public class RoadUnionEnd : RoadUnionBase
+    {
+        public RoadUnionEnd(RoadNetworkNode node) : base(node)
+        {
+        }
+
+        public override void CreateLayout(RoadBuilder roadBuilderObject)
+        {
+            RoadNetworkNode road = _roadNetworkNode.Details.Roads[0];
+            RoadUnionSections.AddEnd(_roadNetworkNode, road, RoadUnionSections.Towards(_roadNetworkNode, road, _roadNetworkNode.transform.position, RoadConstructorHelper.CrossSection(road)));
+        }
+    }
+
+    /// <summary>
     /// A node with two roads: both streets end on one section through the node, across the mean of their
     /// directions and widened so that each street keeps its width (a mitre).
     /// </summary>
-    public class RoadUnionCorner : IRoadUnion
+    public class RoadUnionCorner : RoadUnionBase
     {
-        private RoadNetworkNode _roadNetworkNode;
-        private List<string> _streetNames = new List<string>();
-
-        public RoadUnionCorner(RoadNetworkNode node)
+        public RoadUnionCorner(RoadNetworkNode node) : base(node)
         {
-            _roadNetworkNode = node;
         }
 
-        /// <summary>
-        /// No connection set: always -1.
-        /// </summary>
-        public int ConnectionSetIndex
-        {
-            get { return -1; }
-        }
-
-        public void CreateLayout(RoadBuilder roadBuilderObject)
+        public override void CreateLayout(RoadBuilder roadBuilderObject)
         {
             RoadNetworkNode roadA = _roadNetworkNode.Details.Roads[0];
             RoadNetworkNode roadB = _roadNetworkNode.Details.Roads[1];
@@ -89,47 +90,21 @@ namespace telnoVik
             RoadUnionSections.AddEnd(_roadNetworkNode, roadA, new RoadCrossSection(center, angle, crossSection, RoadConstructorHelper.Materials(roadA)));
             RoadUnionSections.AddEnd(_roadNetworkNode, roadB, new RoadCrossSection(center, angle, crossSection, RoadConstructorHelper.Materials(roadB)));
         }
-
-        public void CreateStreetLayout(RoadBuilder roadBuilderObject)
-        {
-            telnoVikHelpers.RoadNetworkNodeHelper.CreateAllStreets(_roadNetworkNode);
-        }
-
-        public void CreateMesh(IRoadBuildData roadBuilderObject)
-        {
-            telnoVikHelpers.RoadNetworkNodeHelper.MeshStreets(roadBuilderObject, _streetNames);
-        }
-
-        public void AddStreetList(string streetFullName)
-        {
-            _streetNames.Add(streetFullName);
-        }
     }
 
     /// <summary>
     /// A node with three roads: as the crossroads, each street ends on a section pinched out from the node and
     /// the intersection fills the space between the three.
     /// </summary>
-    public class RoadUnionJunction : IRoadUnion
+    public class RoadUnionJunction : RoadUnionBase
     {
-        private RoadNetworkNode _roadNetworkNode;
-        private List<string> _streetNames = new List<string>();
         private MeshSectionDetails _meshSection = new MeshSectionDetails();
 
-        public RoadUnionJunction(RoadNetworkNode node)
+        public RoadUnionJunction(RoadNetworkNode node) : base(node)
         {
-            _roadNetworkNode = node;
         }
 
-        /// <summary>
-        /// No connection set: always -1.
-        /// </summary>
-        public int ConnectionSetIndex
-        {
-            get { return -1; }
-        }
-
-        public void CreateLayout(RoadBuilder roadBuilderObject)
+        public override void CreateLayout(RoadBuilder roadBuilderObject)
         {
             float intersectionPinchOutDistance = 2.5f;
             Vector3 center = _roadNetworkNode.transform.position;
@@ -146,20 +121,10 @@ namespace telnoVik
                 RoadConstructorHelper.GetMainMaterial(RoadConstructorHelper.Materials(_roadNetworkNode)));
         }
 
-        public void CreateStreetLayout(RoadBuilder roadBuilderObject)
-        {
-            telnoVikHelpers.RoadNetworkNodeHelper.CreateAllStreets(_roadNetworkNode);
-        }
-
-        public void CreateMesh(IRoadBuildData roadBuilderObject)
+        public override void CreateMesh(IRoadBuildData roadBuilderObject)
         {
             _meshSection.CreateMesh(roadBuilderObject);
-            telnoVikHelpers.RoadNetworkNodeHelper.MeshStreets(roadBuilderObject, _streetNames);
-        }
-
-        public void AddStreetList(string streetFullName)
-        {
-            _streetNames.Add(streetFullName);
+            base.CreateMesh(roadBuilderObject);
         }
     }
 
