@@ -32,10 +32,7 @@ namespace VoxelTerrainCore.Tests
             }
             finally
             {
-                Directory.Delete(folder, true);
-                if (Directory.GetFileSystemEntries(root + "/Temp").Length == 0)
-                    Directory.Delete(root + "/Temp");
-                File.Delete(Application.streamingAssetsPath + "/VoxelTerrainConfig/Data/BrushData/" + Name + ".txt");
+                TestWorld.DeleteSaved(folder, Name);
             }
         }
     }

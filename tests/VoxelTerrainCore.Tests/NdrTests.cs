@@ -65,10 +65,7 @@ namespace VoxelTerrainCore.Tests
             m_Server.Dispose();
             EngineLoop.Reset();
             TerrainMgr.Instance.Destory();
-            Directory.Delete(m_Folder, true);
-            if (Directory.GetFileSystemEntries(Root + "/Temp").Length == 0)
-                Directory.Delete(Root + "/Temp");
-            File.Delete(Application.streamingAssetsPath + "/VoxelTerrainConfig/Data/BrushData/" + SavedName + ".txt");
+            TestWorld.DeleteSaved(m_Folder, SavedName);
         }
 
         // A session as the program starts one; the client TerrainMgr.Init makes from the shipped settings is

@@ -73,6 +73,27 @@ namespace VoxelTerrainCore.Tests
             Assert.True(done(), message);
         }
 
+        // What a save under <project>/Temp left: the map folder, and the brush settings SaveToFile writes under
+        // StreamingAssets (there when the test saved); then Temp and the brush settings' folders when nothing else is in
+        // them, so that no test leaves them behind or finds them made by another.
+        public static void DeleteSaved(string folder, string name)
+        {
+            string root = Application.dataPath.Substring(0, Application.dataPath.LastIndexOf('/'));
+            string brushes = Application.streamingAssetsPath + "/VoxelTerrainConfig/Data/BrushData";
+            Directory.Delete(folder, true);
+            if (File.Exists(brushes + "/" + name + ".txt"))
+                File.Delete(brushes + "/" + name + ".txt");
+            DeleteEmptyFolders(root + "/Temp", root);
+            DeleteEmptyFolders(brushes, Application.streamingAssetsPath);
+        }
+
+        // The folder and those above it, up to the top one left out, while they are empty.
+        static void DeleteEmptyFolders(string folder, string top)
+        {
+            for (; folder != top && Directory.Exists(folder) && Directory.GetFileSystemEntries(folder).Length == 0; folder = Path.GetDirectoryName(folder))
+                Directory.Delete(folder);
+        }
+
         // A file the replacement resource server (serving the folder) hands out under the resource id.
         public static void Publish(string folder, string resourceId, string fileName, byte[] data)
         {
