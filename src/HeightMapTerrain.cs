@@ -231,10 +231,10 @@ namespace VoxelTerrainCore
         /// <param name="lstTextureId"></param>
         private void InitHeightMapData(float[,] heightMapData, List<Texture2D> lstControlMap, Vector3 minPos, Vector3 maxPos, List<int> lstTextureId, int precison)
         {
+            //已经初始化过时先清掉旧的数据，再按新的数据初始化
             if (m_isInit)
             {
-                Debug.Log("HeightMapData is already init");
-                return;
+                m_heightMapData.Clear();
             }
 
             m_heightMapData = new HeightMapData(heightMapParent, heightMapData, lstControlMap, lstTextureId, minPos, maxPos, precison, TerrainMgr.Instance.MaxTexture);

@@ -102,6 +102,21 @@ namespace VoxelTerrainCore.Tests
         }
 
         [Fact]
+        public void CreateTerrain_AgainOnTheLiveTerrain_TakesTheNewSizeAndHeight()
+        {
+            StartWithCamera(new Vector3(0, 40, 0));
+            HeightMapTerrain map = Create(64, 20);
+            map.SetHeightMapValue(32, 32, 28);                          // a peak at the origin
+
+            Assert.Same(map, Create(32, 5));                            // the manager reuses the live object
+            Assert.Equal(33, map.GetHeightMapLength());
+            Assert.True(TerrainMgr.Instance.TryGetHeight(Vector2.zero, out float h));
+            Assert.Equal(5f, h);
+            Assert.False(TerrainMgr.Instance.TryGetHeight(new Vector2(20, 20), out h));
+            Assert.All(MeshOf(Areas(map).Values.Single()).vertices, v => Assert.Equal(5f, v.y));
+        }
+
+        [Fact]
         public void CreateSimpleTerrainMap_FillAreasPaintTheirHeightBands()
         {
             StartWithCamera(new Vector3(0, 60, 0));

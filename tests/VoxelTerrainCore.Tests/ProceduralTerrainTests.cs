@@ -181,10 +181,12 @@ namespace VoxelTerrainCore.Tests
             return new Dictionary<string, KeyValuePair<string, GameObject>> { { "deco-pine", new KeyValuePair<string, GameObject>(Pine, pine) } };
         }
 
-        [Fact]
-        public void RuleChangeFromHeightMap_BuildsAHeightMapTerrainFromTheRule()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]                                  // over a live height-map terrain made by CreateTerrain
+        public void RuleChangeFromHeightMap_BuildsAHeightMapTerrainFromTheRule(bool live)
         {
-            Start();
+            if (live) Create(TerrainType.HeightMap_Terrain); else Start();
             GameObject pine = PineTemplate();
             Configuration config = Configuration.ReadConfigFile(RulesPath);
             // The rule pipeline's terrain is TERRAIN_HEIGHT (128) high: a real height of 128 keeps elevations as they are.
