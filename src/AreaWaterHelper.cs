@@ -356,7 +356,7 @@ public class AreaWaterHelper
 
                     if (!CheckIsAlreadySearch(nearHeightMapPos, arrayAlreadySearch, xLength))
                     {
-                        if (nearHeight <= maxY)
+                        if (nearHeight <= currentRealPos.y)
                         {
                             _going.Enqueue(Neighbor);
                         }

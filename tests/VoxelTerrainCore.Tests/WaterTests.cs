@@ -267,6 +267,25 @@ namespace VoxelTerrainCore.Tests
         }
 
         [Fact]
+        public void AreaWaterLevel_OnHeightMapTerrain_RaisedToAHalfMetre_FloodsOnlyTheGroundBelowIt()
+        {
+            StartWithCamera();
+            var map = (HeightMapTerrain)Create(TerrainType.HeightMap_Terrain);   // flat at 16
+            for (int x = 14; x <= 18; x++)
+                for (int z = 14; z <= 18; z++)
+                    map.SetHeightMapValue(x, z, 13);                            // a 5 x 5 basin around the origin
+            map.ProcessImmediately();
+            var water = new AreaWater();
+            Vector3i seed = VoxelMap.WorldPosToBlockPosFloor(new Vector3(0, 15, 0));
+            Assert.Equal(AreaWaterHelper.GenerateAreaWaterResult.SUCCESS, new AreaWaterHelper().TryCreateAreaWater(map, seed, 0.5f, water));
+            Assert.Equal(25, water._area.Count);
+
+            Assert.True(map.SetAreaWaterLevel(water._obj, new Vector3(0, 15.5f, 0), 0.5f));
+            Assert.Equal(15.5f, water.WaterLevel);
+            Assert.Equal(25, water._area.Count);
+        }
+
+        [Fact]
         public void CameraIntoAndOutOfAnAreaWater_SwitchesTheActiveWaterAndTheUnderwaterEffect()
         {
             VoxelTerrain map = VoxelWithBasin();
