@@ -171,6 +171,7 @@ namespace VoxelTerrainCore {
         {
             mats.Clear();
             meshList.Clear();
+            matrix4x4List.Clear();
 
             FindMeshFilter();
 

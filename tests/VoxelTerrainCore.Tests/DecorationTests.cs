@@ -552,7 +552,7 @@ namespace VoxelTerrainCore.Tests
         {
             TerrainMap map = CreateTerrain(TerrainType.Voxel_Terrain);
             GameObject pine = LoadTemplate(LocalPine);
-            map.AddDecoration(At(1, 1, 1), LocalPine, pine);
+            DecorationObject moved = map.AddDecoration(At(1, 1, 1), LocalPine, pine);
             map.AddDecoration(At(5, 1, 1), LocalPine, pine);
             var target = new GameObject("target");
 
@@ -562,6 +562,11 @@ namespace VoxelTerrainCore.Tests
             Mesh mesh = target.transform.GetChild(0).GetChild(0).GetComponent<MeshFilter>().sharedMesh;
             Assert.Equal(10, mesh.vertexCount);
             Assert.Contains(new Vector3(5, 3, 1), mesh.vertices);
+            // Combined again after a move, the mesh takes the decoration's new place.
+            map.ModifyDecorationPosition(moved, new Vector3(8, 1, 8));
+            var again = new GameObject("again");
+            map.ExportAllDecorations(ref again);
+            Assert.Contains(new Vector3(8, 3, 8), again.transform.GetChild(0).GetChild(0).GetComponent<MeshFilter>().sharedMesh.vertices);
         }
 
         // ---- groups and the used list ----
@@ -647,6 +652,29 @@ namespace VoxelTerrainCore.Tests
                     Assert.Contains(p + new Vector3(0, 2, 0), vertices);
             }
             Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        [Fact]
+        public void DecorationsSavedWhileForceCombinedComeBackEachOnce()
+        {
+            TerrainMap map = CreateTerrain(TerrainType.Voxel_Terrain);
+            GameObject pine = LoadTemplate(LocalPine);
+            var placed = new List<Vector3>();
+            for (int x = -8; x <= 8; x += 8)
+                for (int z = -8; z <= 8; z += 8)
+                    placed.Add(map.AddDecoration(At(x, 1, z), LocalPine, pine).PlaceInfo.Position);
+            map.SetForceCombineDecorations(true);
+            EngineLoop.RunFrame();
+
+            map = MapFiles.SaveAndLoad();
+            RunUntil(() => map.GetDecorationCount() == 9);
+            Func<IEnumerable<Vector3>> positions = () => map.GetAllDecortions().Values.SelectMany(l => l)
+                .Select(d => d.PlaceInfo.Position).OrderBy(p => p.x).ThenBy(p => p.z);
+            Assert.Equal(placed, positions());
+            // Combined and given back, each decoration comes back once.
+            map.SetForceCombineDecorations(true);
+            map.SetForceCombineDecorations(false);
+            Assert.Equal(placed, positions());
         }
 
         [Fact]
