@@ -193,6 +193,19 @@ namespace VoxelTerrainCore
             }
 
             Dictionary<string, List<DecorationObject>> listDecorations = TerrainMap.GetInstance().GetAllDecoration();
+            // 强制合并的装饰物只留在合并体中，按其放置信息一并保存
+            foreach (var combinedList in TerrainMap.GetInstance()._decorationObjectMgr.DicDecCombined.Values)
+            {
+                foreach (var combined in combinedList)
+                {
+                    string guid = combined.OriDecObj.Guid;
+                    listDecorations[guid] = listDecorations.ContainsKey(guid) ? new List<DecorationObject>(listDecorations[guid]) : new List<DecorationObject>();
+                    foreach (var placeInfo in combined.ListDecPlaceInfo)
+                    {
+                        listDecorations[guid].Add(new DecorationObject(placeInfo, guid, null, -1) { IsMainMaterialDecoration = combined.OriDecObj.IsMainMaterialDecoration });
+                    }
+                }
+            }
             if (listDecorations.Count != 0)
             {
                 // 一种模型集
