@@ -243,6 +243,10 @@ namespace VoxelTerrainCore
                 if (!isInitChunkData)
                 {
                     InitChunkData();
+                    if (!isHasVertex)
+                    {
+                        return;
+                    }
                 }
                 ApplyTerrain(false, isGetDataFromMeshManager);
             }

@@ -85,6 +85,30 @@ namespace VoxelTerrainCore.Tests
             Assert.Empty(EngineLoop.Exceptions);
         }
 
+        // The merged meshes of area (0, 0), chunk columns 0..15: merged again only once its shown chunks are built.
+        static int AreaTriangles(TerrainMap map)
+        {
+            Transform area = map.transform.Find("VoxelMap/Combined Object: + (0, 0)");
+            return area == null ? 0 : area.GetComponentsInChildren<MeshFilter>().Sum(f => f.sharedMesh.triangles.Length / 3);
+        }
+
+        [Fact]
+        public void StreamedTerrain_ColumnsThatComeBack_ShowWhatTheyShowedAtCreation()
+        {
+            Transform camera = StartWithCamera(new Vector3(0, 30, 0));
+            TerrainMap map = CreateVoxel(264);
+            Assert.True(EngineLoop.RunUntil(() => AreaTriangles(map) > 0, 100));
+            int created = AreaTriangles(map);
+
+            camera.position = new Vector3(300, 30, 300);                       // off the map: every column leaves
+            Assert.True(EngineLoop.RunUntil(() => AreaTriangles(map) == 0, 100));
+            camera.position = new Vector3(0, 30, 0);                           // and comes back, built by the queue
+            Assert.True(EngineLoop.RunUntil(() => AreaTriangles(map) > 0, 600));
+            Assert.Equal(created, AreaTriangles(map));
+            Assert.Null(map.transform.Find("VoxelMap/Chunk: (2, -1, 2)"));     // nothing under the ground
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
         // A hand-made map: chunk columns -2..1, ground from block -8 to block 0.
         static VoxelMap Map(bool fullSurface)
         {
