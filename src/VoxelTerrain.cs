@@ -2466,36 +2466,40 @@ namespace VoxelTerrainCore
 			else if(_MapRunTimeMode == RuntimeMode.Play)
 			{
                 Vector3i voxelPos = VoxelMap.BlockPosToChunkPos(VoxelMap.WorldPosToBlockPosFloor(new Vector3(xz.x, 0, xz.y)));
-				var meshDataList = Data.GetInstance().chunkHighResMeshDataMeanager.GetMeshDataByXZ(new Vector2i(voxelPos.x, voxelPos.z), false);
-				CMeshData highestMeshData = null;
-				foreach(var meshData in meshDataList)
+				Vector3? highestPos = null;
+				//列上所有区块的三角形都找（区块边上的三角形在相邻列），取点所在的最高三角形上的高度
+				for(int x = voxelPos.x - 1; x <= voxelPos.x + 1; x++)
 				{
-					if(highestMeshData == null || meshData.vect3iPosition.y > highestMeshData.vect3iPosition.y)
+					for(int z = voxelPos.z - 1; z <= voxelPos.z + 1; z++)
 					{
-						if(meshData.meshVertices.Count > 0)
-							highestMeshData = meshData;
-					}
-				}
-				if(highestMeshData != null)
-				{
-					Vector3? highestPos = null;
-					foreach(var pos in highestMeshData.meshVertices)
-					{
-						if(Mathf.Abs(xz.x - pos.x) < VoxelMap.BlockSize && Mathf.Abs(xz.y - pos.z) < VoxelMap.BlockSize)
+						foreach(var meshData in Data.GetInstance().chunkHighResMeshDataMeanager.GetMeshDataByXZ(new Vector2i(x, z), false))
 						{
-							if(!highestPos.HasValue || pos.y>highestPos.Value.y)
+							var verts = meshData.meshVertices;
+							var tris = meshData.meshTrianges;
+							for(int i = 0; i + 2 < tris.Count; i += 3)
 							{
-								highestPos = pos;
+								Vector3 a = verts[tris[i]], b = verts[tris[i + 1]], c = verts[tris[i + 2]];
+								float d = (b.z - c.z) * (a.x - c.x) + (c.x - b.x) * (a.z - c.z);
+								float u = ((b.z - c.z) * (xz.x - c.x) + (c.x - b.x) * (xz.y - c.z)) / d;
+								float v = ((c.z - a.z) * (xz.x - c.x) + (a.x - c.x) * (xz.y - c.z)) / d;
+								if(u > -0.0001f && v > -0.0001f && u + v < 1.0001f)
+								{
+									var pos = new Vector3(xz.x, u * a.y + v * b.y + (1 - u - v) * c.y, xz.y);
+									if(!highestPos.HasValue || pos.y>highestPos.Value.y)
+									{
+										highestPos = pos;
+									}
+								}
 							}
 						}
 					}
+				}
 
-					if(highestPos.HasValue)
-					{
-						var worldPos = transform.TransformPoint(highestPos.Value);
-						height = worldPos.y;
-						return true;
-					}
+				if(highestPos.HasValue)
+				{
+					var worldPos = transform.TransformPoint(highestPos.Value);
+					height = worldPos.y;
+					return true;
 				}
 
 			}
