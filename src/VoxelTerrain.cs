@@ -2452,7 +2452,7 @@ namespace VoxelTerrainCore
 				return false;
 			}
 
-			if(_MapRunTimeMode == RuntimeMode.Edit)
+			if(_MapRunTimeMode == RuntimeMode.Edit || !Data.GetInstance().chunkHighResMeshDataMeanager.IsEnable)
 			{
 				Ray ray = new Ray(new Vector3(xz.x, worldMax.y, xz.y), Vector3.down);
 				float rayRange = worldMax.y - worldMin.y + 100;
@@ -2525,6 +2525,13 @@ namespace VoxelTerrainCore
 					for(int z = MinCZ; z <= MaxCZ; z++)
 					{
 						var meshDataList = Data.GetInstance().chunkHighResMeshDataMeanager.GetMeshDataByXZ(new Vector2i(x, z), false);
+						//网格数据管理关闭时（旧地图的运行模式）取区块自己的网格
+						for(int y = MinCY; y <= MaxCY && !Data.GetInstance().chunkHighResMeshDataMeanager.IsEnable; y++)
+						{
+							Chunk chunk = GetChunk(new Vector3i(x, y, z), false);
+							if(chunk != null && chunk.Mesh != null)
+								meshDataList.Add(CMeshDataObjectCreator.Create(new Vector3i(x, y, z), chunk.Mesh));
+						}
 						CMeshData highestMeshData = null;
 						foreach(var meshData in meshDataList)
 						{
