@@ -242,6 +242,20 @@ namespace VoxelTerrainCore.Tests
             Assert.Empty(EngineLoop.Exceptions);
         }
 
+        [Fact]
+        public void RoadsOnAVoxelMapLoadedInPlayModeLieOnTheGround()
+        {
+            CreateTerrain(TerrainType.Voxel_Terrain);
+            new VoxelTerrainBuildBrushImpl(VoxelMap.WorldPosToBlockPosFloor(new Vector3(0, 0.25f, 0)), new Vector3(10, 10, 10),
+                BrushShape.Sphere, false).DoBrush((VoxelTerrain)map, new DummyActionRecorder(), 6f, 0);     // a mound 4.136 high
+            roads.AddPointToDic(new Vector3(-8, 0, 0), new Vector3(8, 0, 0));
+            roads.UpdateRoad();
+
+            map = MapFiles.SaveAndLoad(RuntimeMode.Play);
+            AssertOnGround(RoadMeshes().SelectMany(WorldVertices));
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
         // ---- the rules the jobs rest on ----
 
         [Fact]

@@ -2040,7 +2040,9 @@ namespace VoxelTerrainCore.Script.Road
             {
                 Vector3 temp = Vertices[i];
                 Vector3 temp1 = new Vector3(temp.x, temp.y + height, temp.z);
-                TerrainMap.GetInstance().CalculateVertices(ref temp);
+                float ground;
+                if (!TerrainMap.GetInstance().CalculateVertices(ref temp) && TerrainMap.GetInstance().TryGetHeight(new Vector2(temp.x, temp.z), out ground))
+                    temp.y = ground;
                 if (!newPar.Contains(temp1))
                 {
                     temp.y = temp.y + height;
