@@ -507,6 +507,7 @@ namespace VoxelTerrainCore
         {
             DecorationObjectPool.GetInstance().Clear();
             Data.GetInstance().Clear();
+            Data.GetInstance().chunkHighResMeshDataMeanager.IsEnable = true;
             SetMapRunTimeMode(RuntimeMode.Edit);
             if (_voxelMap != null)
             {
