@@ -264,7 +264,7 @@ namespace VoxelTerrainCore
                 {
                     inside.Sort(delegate (Water.MobileWaterComponent a, Water.MobileWaterComponent b)
                     {
-                        return (int)(a.Level - b.Level);
+                        return a.Level.CompareTo(b.Level);
                     });
                     mobileInstance = inside[0];
                 }
@@ -369,7 +369,7 @@ namespace VoxelTerrainCore
             {
                 aws.Sort(delegate (AreaWater a, AreaWater b)
                 {
-                    return (int)(a.WaterLevel - b.WaterLevel);
+                    return a.WaterLevel.CompareTo(b.WaterLevel);
                 });
                 return aws[0];
             }
@@ -388,10 +388,10 @@ namespace VoxelTerrainCore
             {
                 if (!waters.Contains(waterHits[i].transform.parent.gameObject))
                 {
-                    waters.Add(waterHits[i].transform.parent.gameObject);
                     var aw = _AreaWaters[waterHits[i].transform.parent.gameObject];
                     if (!temp.Contains(waterHits[i]) && aw.IsInWater(waterHits[i].point))
                     {
+                        waters.Add(waterHits[i].transform.parent.gameObject);
                         temp.Add(waterHits[i]);
                     }
                 }
