@@ -57,6 +57,11 @@ namespace VoxelTerrainCore
             {
                 yield return www;
                 T t = default(T);
+                if (www.assetBundle == null)
+                {
+                    callback(t);
+                    yield break;
+                }
                 var assetBundleRequest = www.assetBundle.LoadAllAssetsAsync<T>();
                 yield return assetBundleRequest;
                 UnityEngine.Object[] allObjects = assetBundleRequest.allAssets;
@@ -78,6 +83,11 @@ namespace VoxelTerrainCore
                 {
                     yield return www;
                     T t = default(T);
+                    if (www.assetBundle == null)
+                    {
+                        objectList.Add(t);
+                        continue;
+                    }
                     var assetBundleRequest = www.assetBundle.LoadAllAssetsAsync<T>();
                
                     yield return assetBundleRequest;
@@ -100,24 +110,33 @@ namespace VoxelTerrainCore
             }
 
             T t = default(T);
-            if (assetBundleCreateRequestCache.Contains(filePath))
+            string requestKey = typeof(T).FullName + "|" + filePath;
+            if (assetBundleCreateRequestCache.Contains(requestKey))
             {
-                yield return new WaitUntil(() => AssetBundleObjectCache<T>.Cache.ContainsKey(filePath));
-                t = AssetBundleObjectCache<T>.Cache[filePath];
+                yield return new WaitUntil(() => AssetBundleObjectCache<T>.Cache.ContainsKey(filePath) || !assetBundleCreateRequestCache.Contains(requestKey));
+                AssetBundleObjectCache<T>.Cache.TryGetValue(filePath, out t);
             }
             else
             {
-                assetBundleCreateRequestCache.Add(filePath);
-                yield return new WaitForSeconds(0);
-                using (FileStream fileStream = new FileStream(filePath, FileMode.Open, FileAccess.Read))
+                assetBundleCreateRequestCache.Add(requestKey);
+                try
                 {
-                    AssetBundleCreateRequest assetBundleCreateRequest = AssetBundle.LoadFromStreamAsync(fileStream);
-                    yield return assetBundleCreateRequest;
-                    T[] allObjects = assetBundleCreateRequest.assetBundle.LoadAllAssets<T>();
-                    t = allObjects.Length > 0 ? (T)allObjects[0] : default(T);
+                    yield return new WaitForSeconds(0);
+                    using (FileStream fileStream = new FileStream(filePath, FileMode.Open, FileAccess.Read))
+                    {
+                        AssetBundleCreateRequest assetBundleCreateRequest = AssetBundle.LoadFromStreamAsync(fileStream);
+                        yield return assetBundleCreateRequest;
+                        T[] allObjects = assetBundleCreateRequest.assetBundle.LoadAllAssets<T>();
+                        t = allObjects.Length > 0 ? (T)allObjects[0] : default(T);
+                        assetBundleCreateRequest.assetBundle.Unload(false);
 
-                    AssetBundleObjectCache<T>.Cache.Add(filePath, t);
-                    assetBundleCreateRequestCache.Remove(filePath);
+                        AssetBundleObjectCache<T>.Cache.Add(filePath, t);
+                        assetBundleCreateRequestCache.Remove(requestKey);
+                    }
+                }
+                finally
+                {
+                    assetBundleCreateRequestCache.Remove(requestKey);
                 }
             }
             callback(t);
@@ -138,24 +157,33 @@ namespace VoxelTerrainCore
                 else
                 {
                     T t2 = default(T);
-                    if (assetBundleCreateRequestCache.Contains(localAssetBundlePath))
+                    string requestKey = typeof(T).FullName + "|" + localAssetBundlePath;
+                    if (assetBundleCreateRequestCache.Contains(requestKey))
                     {
-                        yield return new WaitUntil(() => AssetBundleObjectCache<T>.Cache.ContainsKey(localAssetBundlePath));
-                        t2 = AssetBundleObjectCache<T>.Cache[localAssetBundlePath];
+                        yield return new WaitUntil(() => AssetBundleObjectCache<T>.Cache.ContainsKey(localAssetBundlePath) || !assetBundleCreateRequestCache.Contains(requestKey));
+                        AssetBundleObjectCache<T>.Cache.TryGetValue(localAssetBundlePath, out t2);
                     }
                     else
                     {
-                        assetBundleCreateRequestCache.Add(localAssetBundlePath);
-                        yield return new WaitForSeconds(0);
-                        using (FileStream fileStream = new FileStream(localAssetBundlePath, FileMode.Open, FileAccess.Read))
+                        assetBundleCreateRequestCache.Add(requestKey);
+                        try
                         {
-                            AssetBundleCreateRequest assetBundleCreateRequest = AssetBundle.LoadFromStreamAsync(fileStream);
-                            yield return assetBundleCreateRequest;
-                            T[] allObjects = assetBundleCreateRequest.assetBundle.LoadAllAssets<T>();
+                            yield return new WaitForSeconds(0);
+                            using (FileStream fileStream = new FileStream(localAssetBundlePath, FileMode.Open, FileAccess.Read))
+                            {
+                                AssetBundleCreateRequest assetBundleCreateRequest = AssetBundle.LoadFromStreamAsync(fileStream);
+                                yield return assetBundleCreateRequest;
+                                T[] allObjects = assetBundleCreateRequest.assetBundle.LoadAllAssets<T>();
 
-                            t2 = allObjects.Length > 0 ? (T)allObjects[0] : default(T);
-                            AssetBundleObjectCache<T>.Cache.Add(localAssetBundlePath, t2);
-                            assetBundleCreateRequestCache.Remove(localAssetBundlePath);
+                                t2 = allObjects.Length > 0 ? (T)allObjects[0] : default(T);
+                                assetBundleCreateRequest.assetBundle.Unload(false);
+                                AssetBundleObjectCache<T>.Cache.Add(localAssetBundlePath, t2);
+                                assetBundleCreateRequestCache.Remove(requestKey);
+                            }
+                        }
+                        finally
+                        {
+                            assetBundleCreateRequestCache.Remove(requestKey);
                         }
                     }
                     objectList.Add(t2);

@@ -388,5 +388,19 @@ namespace VoxelTerrainCore.Tests
             Assert.Equal(2, textures[0].height);
             Assert.Null(textures[1]);
         }
+
+        [Fact]
+        public void ALocalBundleAskedForTwiceInAFrameAnswersBothCallers()
+        {
+            string path = Path.Combine(m_Folder, "pine.assetbundle");
+            File.WriteAllBytes(path, Bundle("Pine.prefab.json", System.Text.Encoding.UTF8.GetBytes("{\"name\":\"Pine\"}")));
+
+            var answers = new List<GameObject>();
+            AssetBundleLoader.Instance.GetLoadLocalResource().LoadLocalGameObject(path, answers.Add);
+            AssetBundleLoader.Instance.GetLoadLocalResource().LoadLocalGameObject(path, answers.Add);
+            RunUntil(() => answers.Count == 2);
+
+            Assert.Contains(answers, go => go != null && go.name == "Pine");
+        }
     }
 }
