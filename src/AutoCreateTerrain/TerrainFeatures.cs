@@ -56,7 +56,12 @@ namespace VoxelTerrainCore.AutoCreateTerrain
 
         public TerrainFeatures Clone()
         {
-            return new TerrainFeatures(this.Name, this.MinElevation, this.MaxElevation, this.MinRatio1, this.MaxRatio1, this.MinRatio2, this.MaxRatio2, null, 0.5f, 1, TextureRenderType.RandomDistribute);
+            TerrainFeatures clone = new TerrainFeatures(this.Name, this.MinElevation, this.MaxElevation, this.MinRatio1, this.MaxRatio1, this.MinRatio2, this.MaxRatio2, this.NoiseName, this.Persistence, this.Octave, this.TerrainFeatType);
+            clone.TextureParamsIndexList = new List<int>(this.TextureParamsIndexList);
+            clone.DecorationParamsIndexList = new List<int>(this.DecorationParamsIndexList);
+            clone.TextureProportionValueList = new List<float>(this.TextureProportionValueList);
+            clone.noiseNameTexture2DMap = this.noiseNameTexture2DMap;
+            return clone;
         }
 
         public void DeleteIndexFromTexParamsIndexList(int texParamIndex)
