@@ -54,9 +54,8 @@ namespace VoxelTerrainCore.AutoCreatedTerrainDataNew {
             int offsetAngleOfNorth, bool useRandomSeed = false) {
 
             this.heightMap = heightMap;
-            // Built as (Width, Depth, Width). The method below also sizes plantMatrix and both
-            // control maps width by width while its inner loop runs up to Depth.
-            this.terrainSize = new Vector3i(heightMap.Width(), heightMap.Depth(), heightMap.Width());
+            // Built as (Width, Depth, Depth), so the normal matrices are Width by Depth.
+            this.terrainSize = new Vector3i(heightMap.Width(), heightMap.Depth(), heightMap.Depth());
             Vector3 realSize = heightMap.GetRealSize();
 
             this.configuration = configuration;
@@ -103,10 +102,10 @@ namespace VoxelTerrainCore.AutoCreatedTerrainDataNew {
             // The last argument makes the textures linear, so weights are stored without sRGB
             // conversion. controlMap1 receives weight slots 0–3 and controlMap2 receives slots
             // 4–7.
-            controlMap1 = new Texture2D(widthOfRes, widthOfRes, TextureFormat.ARGB32, false, true);
-            controlMap2 = new Texture2D(widthOfRes, widthOfRes, TextureFormat.ARGB32, false, true);
+            controlMap1 = new Texture2D(widthOfRes, heightOfRes, TextureFormat.ARGB32, false, true);
+            controlMap2 = new Texture2D(widthOfRes, heightOfRes, TextureFormat.ARGB32, false, true);
 
-            plantMatrix = new Plant[widthOfRes, widthOfRes];
+            plantMatrix = new Plant[widthOfRes, heightOfRes];
 
             // With a null rule the method stops here: normals are set and plantMatrix is all null,
             // but the control maps are allocated and never written or applied.
@@ -258,7 +257,7 @@ namespace VoxelTerrainCore.AutoCreatedTerrainDataNew {
 
                             AutoCreateTerrain.PerlinNoise perlinNoise;
                             if (!vegetation2PerlinNoise.TryGetValue(vegetation, out perlinNoise)) {
-                                perlinNoise = vegetation.MakePerlinNoise(false);
+                                perlinNoise = vegetation.MakePerlinNoise(useRandomSeed);
                                 vegetation2PerlinNoise.Add(vegetation, perlinNoise);
                             }
 
