@@ -262,9 +262,8 @@ namespace VoxelTerrainCore.AutoCreatedTerrainDataNew
 
                 if (!perlinNoiseDict.TryGetValue(vegetation, out PerlinNoise perlinNoise))
                 {
-                  // Called with no argument, so the noise uses the vegetation's stored Seed and
-                  // not a random one.
-                  perlinNoise = vegetation.MakePerlinNoise();
+                  // useRandomSeed picks between a random seed and the vegetation's stored Seed.
+                  perlinNoise = vegetation.MakePerlinNoise(useRandomSeed);
                   perlinNoiseDict.Add(vegetation, perlinNoise);
                 }
 
