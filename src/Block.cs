@@ -189,7 +189,7 @@ namespace VoxelTerrainCore
 
             //计算可分配权重总值
             var remainResidue = 1 - targetWeight;
-            var remainBuffer = 1 - GetBlendColor(textuerIndex);
+            var remainBuffer = 1 - blendColorBuffer[textuerIndex];
             var mulitpleValue = remainBuffer == 0 ? 0f: remainResidue / remainBuffer;
             for (int i = 0; i < blendColorList.Length; i++)
             {
@@ -250,7 +250,7 @@ namespace VoxelTerrainCore
         {
             var drawCount = MaterialMgr.TexturePerDraw;
             var blendColorList = new byte[drawCount];
-            blendColorList[0] = 1;
+            blendColorList[0] = 255;
             for (var i = 1; i < drawCount; ++i)
             {
                 blendColorList[i] = 0;

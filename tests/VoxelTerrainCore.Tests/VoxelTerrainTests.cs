@@ -189,6 +189,21 @@ namespace VoxelTerrainCore.Tests
         }
 
         [Fact]
+        public void PaintedBlocksUnderUnpaintedOnes_ShareTheWeightWhereTheSurfaceCrosses()
+        {
+            VoxelMap map = Map(true);
+            Chunk chunk = map.GetCreate(new Vector3i(0, 0, 0), true);
+            for (int x = 3; x <= 4; x++)
+                for (int z = 3; z <= 4; z++)
+                    chunk.chunkData.AddBlendFactor(new Vector3i(x, 0, z), 5, 1f);
+            ChunkMesh mesh = chunk.bulidAndOutMeshData();
+            // the cell's four corners below are texture 5 in full, the unpainted blocks above texture 0 in full
+            float[] f = mesh.blendFactors[mesh.block2VerticeIndex[new Vector3i(3, 0, 3)]];
+            Assert.Equal(0.5f, f[0], 3);
+            Assert.Equal(0.5f, f[1], 3);
+        }
+
+        [Fact]
         public void TwinVerticesOnAChunkBorder_GetOneNormal()
         {
             VoxelMap map = Map(true);
