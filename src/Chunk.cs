@@ -559,7 +559,7 @@ namespace VoxelTerrainCore
             ShowChunkRenderer();
 
             //销毁一下多余的
-            for (int i = needMatNumber + 1; i < _chunkMain.transform.childCount; i++)
+            for (int i = _chunkMain.transform.childCount - 1; i > needMatNumber; i--)
             {
                 var child = _chunkMain.transform.GetChild(i);
                 GameObject.DestroyImmediate(child.GetComponent<MeshFilter>().sharedMesh);
