@@ -279,7 +279,7 @@ namespace VoxelTerrainCore
                         {
                             if (textureIndexList.Count >= 8)
                                 break;
-                            if (listTemp[i] == list[j])
+                            if (listTemp[i] == list[j] && !textureIndexList.Contains(j))
                             {
                                 textureIndexList.Add(j);
                             }
@@ -707,6 +707,13 @@ namespace VoxelTerrainCore
             if (!useDefaultIsoValue)
             {
                 int blockIndex = GetBlockIndex(x, y, z);
+                if (block == null)
+                {
+                    isoValueCube[blockIndex] = DEFAULT_ISO_VALUE;
+                    blendColorsCube[blockIndex] = null;
+                    dirtyCube[blockIndex] = true;
+                    return;
+                }
                 isoValueCube[blockIndex] = block.isoValue;
                 textureIndexCube[blockIndex] = block.m_nTextureIndex;
                 ReplaceBlendColorArray(blockIndex, block.blendColorList);

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using VoxelTerrainCore;
 using Xunit;
 
@@ -58,6 +59,19 @@ namespace VoxelTerrainCore.Tests
             Assert.True(data.AddBlendFactor(P, 5, 1f));
             Assert.Equal(1f, data.GetBlendFactor(P, 5));
             Assert.False(data.AddBlendFactor(P, 5, 0.1f));      // at the upper limit
+        }
+
+        [Fact]
+        public void BlendTextureListKeepsTheEightHeaviestOnce()
+        {
+            var data = new ChunkData();
+            data.InitBlocksByDefault(-1f);
+            data.UpdateBlock(P, -1f, 0, new byte[] { 30, 30, 24, 24, 24, 24, 24, 24, 24, 24 });
+            var list = new List<int>();
+            int index = -1;
+            Assert.True(data.GetBlendTextureIndexList(P, ref list, ref index));
+            Assert.Equal(new[] { 0, 1, 2, 3, 4, 5, 6, 7 }, list);
+            Assert.Equal(0, index);
         }
     }
 }
