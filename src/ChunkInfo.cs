@@ -51,6 +51,10 @@ namespace VoxelTerrainCore
 
         public virtual void CopyDataToChunkData(ChunkData chunkData)
         {
+            if (this.blockInfos == null)
+            {
+                return;
+            }
             Vector3i blockIndex = Vector3i.zero;
             int index = 0;
             for (int x = 0; x < VoxelMap.BlockNumPerAxisInAChunk; ++x)
