@@ -4,9 +4,10 @@
  * block-to-vertex maps in both directions, and per-cell dual-contouring data. Instances come from
  * the shared static Pool. Mesher code fills them, Clone or CloneTo duplicates them, and Free
  * empties them. Lists are copied element by element. Reference-type contents, such as blend-factor
- * arrays and boundary-index lists, end up shared between a mesh and its copy.
+ * arrays, end up shared between a mesh and its copy.
  */
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 namespace VoxelTerrainCore
@@ -143,9 +144,9 @@ namespace VoxelTerrainCore
             chunkMesh.blendFactors.AddRange(blendFactors);
             chunkMesh.indices.AddRange(indices);
             chunkMesh.unsmoothedNormals.AddRange(unsmoothedNormals);
-            // The copied dictionary holds the same List<int> objects as this one. Clearing or
-            // appending to a side's boundary list, as Free does, therefore affects both meshes.
-            chunkMesh.boundarySurfaceIndices = new Dictionary<Vector3i, List<int>>(boundarySurfaceIndices);
+            // The copied dictionary holds its own List<int> copies, so clearing or appending to a
+            // side's boundary list, as Free does, affects only one mesh.
+            chunkMesh.boundarySurfaceIndices = boundarySurfaceIndices.ToDictionary(kv => kv.Key, kv => new List<int>(kv.Value));
             chunkMesh.textureIndexList.AddRange(textureIndexList);
             chunkMesh.needMatNumber = needMatNumber;
             chunkMesh.block2VerticeIndex = new Dictionary<Vector3i, int>(block2VerticeIndex);
@@ -170,7 +171,7 @@ namespace VoxelTerrainCore
             des.blendFactors.AddRange(blendFactors);
             des.indices.AddRange(indices);
             des.unsmoothedNormals.AddRange(unsmoothedNormals);
-            des.boundarySurfaceIndices = new Dictionary<Vector3i, List<int>>(boundarySurfaceIndices);
+            des.boundarySurfaceIndices = boundarySurfaceIndices.ToDictionary(kv => kv.Key, kv => new List<int>(kv.Value));
             des.textureIndexList.AddRange(textureIndexList);
             des.needMatNumber = needMatNumber;
             des.block2VerticeIndex = new Dictionary<Vector3i, int>(block2VerticeIndex);
