@@ -103,6 +103,10 @@ namespace VoxelTerrainCore {
         {
             if (combineObject != null)
             {
+                foreach (MeshFilter mf in combineObject.GetComponentsInChildren<MeshFilter>(true))
+                {
+                    Object.Destroy(mf.sharedMesh);
+                }
                 Object.Destroy(combineObject);
             }
         }
@@ -263,6 +267,7 @@ namespace VoxelTerrainCore {
 
             List<CombineInstance> allCombine = new List<CombineInstance>();
             Dictionary<int, List<CombineInstance>> diffCombines = new Dictionary<int, List<CombineInstance>>();
+            Dictionary<int, Material> diffMats = new Dictionary<int, Material>();
             int combinedVertices = 0;
             int generatedVertices = 0;
             for (int i = index; i < meshList.Count; ++i)
@@ -289,6 +294,8 @@ namespace VoxelTerrainCore {
                             if (!diffCombines.ContainsKey(j))
                             {
                                 diffCombines.Add(j, new List<CombineInstance>());
+                                Material[] subMats = meshList[i].GetComponent<MeshRenderer>().sharedMaterials;
+                                diffMats.Add(j, j < subMats.Length ? subMats[j] : null);
                             }
                             diffCombines[j].Add(combine);
                             generatedVertices += meshList[i].sharedMesh.vertexCount;
@@ -320,12 +327,12 @@ namespace VoxelTerrainCore {
                     mesh.name = "Combined" + index;
                     mesh.CombineMeshes(combines.Value.ToArray(), true, true);
                     objMesh.AddComponent<MeshFilter>().sharedMesh = mesh;
-                    objMesh.AddComponent<MeshRenderer>().sharedMaterial = mats[combines.Key];
+                    objMesh.AddComponent<MeshRenderer>().sharedMaterial = diffMats[combines.Key];
                     objMesh.transform.SetParent(objParent, false);
                     objMesh.transform.localPosition = Vector3.zero;
                 }
             }
-            else
+            if (allCombine.Count > 0 || diffCombines.Count == 0)
             {
                 GameObject objMesh = new GameObject();
                 objMesh.name = "CombineMesh_" + index;

@@ -93,6 +93,27 @@ namespace VoxelTerrainCore.Tests
             return folder;
         }
 
+        // A lamp as a local folder: a post (one mesh, "Wood") before a shade of two submeshes ("Glass", "Metal").
+        string LocalLamp()
+        {
+            const string Mesh = ",\"uv\":[[0,0],[1,0],[0,1],[0,0],[1,0],[0,1]],\"tangents\":[[1,0,0,1],[1,0,0,1],[1,0,0,1],[1,0,0,1],[1,0,0,1],[1,0,0,1]]}";
+            string folder = Path.Combine(m_Folder, "【】【Lamp】【light】【】");
+            Directory.CreateDirectory(Path.Combine(folder, "windows"));
+            using (var zip = new System.IO.Compression.ZipArchive(File.Create(Path.Combine(folder, "windows", "Lamp.assetbundle")), System.IO.Compression.ZipArchiveMode.Create))
+            {
+                Entry(zip, "Lamp.prefab.json", "{\"name\":\"Lamp\",\"children\":[" +
+                    "{\"name\":\"Post\",\"components\":[{\"type\":\"UnityEngine.MeshFilter\",\"fields\":{\"sharedMesh\":{\"asset\":\"PostMesh\"}}}," +
+                    "{\"type\":\"UnityEngine.MeshRenderer\",\"fields\":{\"sharedMaterial\":{\"asset\":\"Wood\"}}}]}," +
+                    "{\"name\":\"Shade\",\"components\":[{\"type\":\"UnityEngine.MeshFilter\",\"fields\":{\"sharedMesh\":{\"asset\":\"ShadeMesh\"}}}," +
+                    "{\"type\":\"UnityEngine.MeshRenderer\",\"fields\":{\"sharedMaterials\":[{\"asset\":\"Glass\"},{\"asset\":\"Metal\"}]}}]}]}");
+                Entry(zip, "PostMesh.mesh.json", "{\"vertices\":[[0,0,0],[0,1,0],[0,0,1]],\"triangles\":[0,1,2]}");
+                Entry(zip, "ShadeMesh.mesh.json", "{\"vertices\":[[0,2,0],[1,2,0],[0,2,1],[0,3,0],[1,3,0],[0,3,1]],\"submeshes\":[[0,1,2],[3,4,5]]" + Mesh);
+                foreach (string mat in new[] { "Wood", "Glass", "Metal" })
+                    Entry(zip, mat + ".mat.json", "{\"name\":\"" + mat + "\",\"shader\":\"Standard\"}");
+            }
+            return folder;
+        }
+
         static void Entry(System.IO.Compression.ZipArchive zip, string name, string text)
         {
             using (var w = new StreamWriter(zip.CreateEntry(name).Open()))
@@ -567,6 +588,20 @@ namespace VoxelTerrainCore.Tests
             var again = new GameObject("again");
             map.ExportAllDecorations(ref again);
             Assert.Contains(new Vector3(8, 3, 8), again.transform.GetChild(0).GetChild(0).GetComponent<MeshFilter>().sharedMesh.vertices);
+        }
+
+        [Fact]
+        public void CombiningAMeshOfSubmeshesKeepsTheOtherMeshesAndEachSubmeshsMaterial()
+        {
+            TerrainMap map = CreateTerrain(TerrainType.Voxel_Terrain);
+            string lamp = LocalLamp();
+            map.AddDecoration(At(1, 1, 1), lamp, LoadTemplate(lamp));
+            var target = new GameObject("target");
+
+            map.ExportAllDecorations(ref target);
+
+            MeshRenderer[] parts = target.transform.GetChild(0).GetComponentsInChildren<MeshRenderer>(true);
+            Assert.Equal(new[] { "Glass", "Metal", "Wood" }, parts.Select(r => r.sharedMaterial.name).OrderBy(n => n));
         }
 
         // ---- groups and the used list ----
