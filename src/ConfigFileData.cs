@@ -462,8 +462,7 @@ namespace VoxelTerrainCore
             {
                 int len = strRootPath.Length;
                 string strMapFile = m_strMapFile.Substring(len);
-                m_strMapFile = strMapFile;
-                josnConfig["strMapFile"] = m_strMapFile;
+                josnConfig["strMapFile"] = strMapFile;
             }
             else
             {
@@ -559,6 +558,10 @@ namespace VoxelTerrainCore
         {
             JsonData areaWaterJsonData = new JsonData();
 
+            if (m_AreaWaterConfigInfo == null)
+            {
+                CollectAreaWaterConfigInfo();
+            }
             List<AreaWaterConfigData> listWaterData = m_AreaWaterConfigInfo.listAreaWaterConfigData;
             if (listWaterData != null && listWaterData.Count > 0)
             {
@@ -598,6 +601,10 @@ namespace VoxelTerrainCore
         private JsonData SaveEntryPointConfigData()
         {
             JsonData entryPointJsonData = new JsonData();
+            if (m_entryPointConfigInfo == null)
+            {
+                CollectEntryPointConfigInfo();
+            }
             entryPointJsonData["posX"] = m_entryPointConfigInfo.posX;
             entryPointJsonData["posY"] = m_entryPointConfigInfo.posY;
             entryPointJsonData["posZ"] = m_entryPointConfigInfo.posZ;
