@@ -59,8 +59,9 @@ namespace VoxelTerrainCore
                 JsonData json = JsonMapper.ToObject(jsonString);
                 return UnSerializeConfig(json, "");
             }
-            catch
+            catch (Exception e)
             {
+                Debug.LogError("Parse config json Error! " + e);
                 return null;
             }
         }
