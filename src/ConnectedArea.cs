@@ -85,6 +85,11 @@ namespace VoxelTerrainCore
                         areas._blocks.AddRange(connected._blocks);
                         _areas.Remove(connected);
                     }
+                    foreach (Vector3i excavatedBlock in excavated)
+                    {
+                        if (!areas._blocks.Contains(excavatedBlock))
+                            areas._blocks.Add(excavatedBlock);
+                    }
                     _areas.Add(areas);
                     return;
                 }
