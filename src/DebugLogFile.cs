@@ -30,7 +30,7 @@ namespace VoxelTerrainCore
                 fs.Flush();
                 fs.Close();
             }
-            fs = new FileStream(path, FileMode.OpenOrCreate);
+            fs = new FileStream(path, FileMode.Create);
             // Clears the flag so a later Dispose releases this new stream.
             disposed = false;
         }
