@@ -37,7 +37,7 @@ namespace VoxelTerrainCore
             {
                 eType = HeightMapMapFileVersionType.HeightMapVersion;
             }
-            if (fFileVersionNo <= fPrecisionVersion)
+            else if (fFileVersionNo <= fPrecisionVersion)
             {
                 eType = HeightMapMapFileVersionType.PrecisionVersion;
             }
