@@ -135,9 +135,14 @@ namespace VoxelTerrainCore
             divided = true;
         }
 
+        private bool Intersects(Rectangle other)
+        {
+            return other.x1 <= boundary.x2 && other.x2 >= boundary.x1 && other.y1 <= boundary.y2 && other.y2 >= boundary.y1;
+        }
+
         public List<T> GetInside(Rectangle checkBounds)
         {
-            if (!boundary.Contains(checkBounds))
+            if (!Intersects(checkBounds))
             {
                 return null;
             }
