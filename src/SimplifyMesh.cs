@@ -320,6 +320,7 @@ namespace VoxelTerrainCore
             int k = 0;
             List<float[]> blendFactors = new List<float[]>();
             newMesh.vertices.Clear();
+            newMesh.unsmoothedNormals.Clear();
 
             bool bNeedMax4 = false;
             float[] totalMatBlend = null;
@@ -447,6 +448,10 @@ namespace VoxelTerrainCore
             //重置 Mesh boundarrtindices 索引
             if (newMesh.boundarySurfaceIndices[Vector3i.left] != null)
             {
+                newMesh.boundarySurfaceIndices[Vector3i.left].Clear();
+                if (mesh.boundarySurfaceIndices.ContainsKey(Vector3i.left) && mesh.boundarySurfaceIndices[Vector3i.left] != null)
+                    for (int i = 0; i < mesh.boundarySurfaceIndices[Vector3i.left].Count; ++i)
+                        newMesh.boundarySurfaceIndices[Vector3i.left].Add(mesh.boundarySurfaceIndices[Vector3i.left][i]);
                 // Each stored vertex index is replaced by its new index. The collapse never
                 // removes a vertex from the source mesh's boundary lists, because addToHeap
                 // rejects every edge touching one.
@@ -457,6 +462,10 @@ namespace VoxelTerrainCore
             }
             if (newMesh.boundarySurfaceIndices[Vector3i.right] != null)
             {
+                newMesh.boundarySurfaceIndices[Vector3i.right].Clear();
+                if (mesh.boundarySurfaceIndices.ContainsKey(Vector3i.right) && mesh.boundarySurfaceIndices[Vector3i.right] != null)
+                    for (int i = 0; i < mesh.boundarySurfaceIndices[Vector3i.right].Count; ++i)
+                        newMesh.boundarySurfaceIndices[Vector3i.right].Add(mesh.boundarySurfaceIndices[Vector3i.right][i]);
                 for (int i = 0; i < newMesh.boundarySurfaceIndices[Vector3i.right].Count; ++i)
                 {
                     newMesh.boundarySurfaceIndices[Vector3i.right][i] = mapping[newMesh.boundarySurfaceIndices[Vector3i.right][i]];
@@ -465,6 +474,10 @@ namespace VoxelTerrainCore
 
             if (newMesh.boundarySurfaceIndices[Vector3i.up] != null)
             {
+                newMesh.boundarySurfaceIndices[Vector3i.up].Clear();
+                if (mesh.boundarySurfaceIndices.ContainsKey(Vector3i.up) && mesh.boundarySurfaceIndices[Vector3i.up] != null)
+                    for (int i = 0; i < mesh.boundarySurfaceIndices[Vector3i.up].Count; ++i)
+                        newMesh.boundarySurfaceIndices[Vector3i.up].Add(mesh.boundarySurfaceIndices[Vector3i.up][i]);
                 for (int i = 0; i < newMesh.boundarySurfaceIndices[Vector3i.up].Count; ++i)
                 {
                     newMesh.boundarySurfaceIndices[Vector3i.up][i] = mapping[newMesh.boundarySurfaceIndices[Vector3i.up][i]];
@@ -473,6 +486,10 @@ namespace VoxelTerrainCore
 
             if (newMesh.boundarySurfaceIndices[Vector3i.down] != null)
             {
+                newMesh.boundarySurfaceIndices[Vector3i.down].Clear();
+                if (mesh.boundarySurfaceIndices.ContainsKey(Vector3i.down) && mesh.boundarySurfaceIndices[Vector3i.down] != null)
+                    for (int i = 0; i < mesh.boundarySurfaceIndices[Vector3i.down].Count; ++i)
+                        newMesh.boundarySurfaceIndices[Vector3i.down].Add(mesh.boundarySurfaceIndices[Vector3i.down][i]);
                 for (int i = 0; i < newMesh.boundarySurfaceIndices[Vector3i.down].Count; ++i)
                 {
                     newMesh.boundarySurfaceIndices[Vector3i.down][i] = mapping[newMesh.boundarySurfaceIndices[Vector3i.down][i]];
@@ -481,6 +498,10 @@ namespace VoxelTerrainCore
 
             if (newMesh.boundarySurfaceIndices[Vector3i.forward] != null)
             {
+                newMesh.boundarySurfaceIndices[Vector3i.forward].Clear();
+                if (mesh.boundarySurfaceIndices.ContainsKey(Vector3i.forward) && mesh.boundarySurfaceIndices[Vector3i.forward] != null)
+                    for (int i = 0; i < mesh.boundarySurfaceIndices[Vector3i.forward].Count; ++i)
+                        newMesh.boundarySurfaceIndices[Vector3i.forward].Add(mesh.boundarySurfaceIndices[Vector3i.forward][i]);
                 for (int i = 0; i < newMesh.boundarySurfaceIndices[Vector3i.forward].Count; ++i)
                 {
                     newMesh.boundarySurfaceIndices[Vector3i.forward][i] = mapping[newMesh.boundarySurfaceIndices[Vector3i.forward][i]];
@@ -489,6 +510,10 @@ namespace VoxelTerrainCore
 
             if (newMesh.boundarySurfaceIndices[Vector3i.back] != null)
             {
+                newMesh.boundarySurfaceIndices[Vector3i.back].Clear();
+                if (mesh.boundarySurfaceIndices.ContainsKey(Vector3i.back) && mesh.boundarySurfaceIndices[Vector3i.back] != null)
+                    for (int i = 0; i < mesh.boundarySurfaceIndices[Vector3i.back].Count; ++i)
+                        newMesh.boundarySurfaceIndices[Vector3i.back].Add(mesh.boundarySurfaceIndices[Vector3i.back][i]);
                 for (int i = 0; i < newMesh.boundarySurfaceIndices[Vector3i.back].Count; ++i)
                 {
                     newMesh.boundarySurfaceIndices[Vector3i.back][i] = mapping[newMesh.boundarySurfaceIndices[Vector3i.back][i]];
