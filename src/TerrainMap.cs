@@ -753,7 +753,11 @@ namespace VoxelTerrainCore
 
         public void ReplaceDecorationMaterials(string oldJsonResourceId, string newJsonResourceId, Action<bool> callback)
         {
-            ReplaceDecoration(oldJsonResourceId, newJsonResourceId, callback, ReplaceDecorationMaterials);
+            ReplaceDecoration(oldJsonResourceId, newJsonResourceId, callback, (string oldDecorationResourceId, string newDecorationResourceId, GameObject newDecorationGameObject) =>
+            {
+                ReplaceDecorationMaterials(oldDecorationResourceId, newDecorationResourceId, newDecorationGameObject);
+                callback(true);
+            });
         }
 
         private void ReplaceDecorationMaterials(string oldDecorationResourceId, string newDecorationResourceId, GameObject newDecorationGameObject)
@@ -1001,7 +1005,7 @@ namespace VoxelTerrainCore
             _instance = this;
 
             transform.position = Vector3.zero;
-            transform.Rotate(Vector3.zero);
+            transform.rotation = Quaternion.identity;
             transform.localScale = Vector3.one;
 
             MaterialMgr.Instance.InitMatInfo(materialInfo, DefaultTexture);
@@ -1460,7 +1464,7 @@ namespace VoxelTerrainCore
                 {
                     UnderWaterPostEffect.Instance.WaterLevel = oceanInfo.waterLevel;
                 }
-                if (oceanConfig != null)
+                if (oceanConfig != null && UnderWaterPostEffect.Instance != null)
                 {
                     if (!oceanConfig.isUnderOcean || !oceanConfig.isBelowInscatter)
                     {
@@ -1738,7 +1742,7 @@ namespace VoxelTerrainCore
                 RoadPoint roadPoint = new RoadPoint();
                 roadPoint.point = new Vector3(roadPointInfo[i].pointX, roadPointInfo[i].pointY, roadPointInfo[i].pointZ);
                 roadPoint._iMatIdex = roadPointInfo[i].matIdex;
-                roadPoint.linkPoints = LoadRoadPointInfo(roadPointInfo[i].linkPoints);
+                roadPoint.linkPoints = LoadRoadPointInfo(roadPointInfo[i].linkPoints ?? new List<RoadPointInfo>());
                 roadPointList.Add(roadPoint);
             }
 
@@ -2733,6 +2737,10 @@ namespace VoxelTerrainCore
                     float halfStep = 1.0f / 2.0f;
 
                     FRange scaleRange = GPUInstancerDecManager.GetInstance().GetDecScale(info.strResGuid);
+
+                    //去掉摇晃材质
+                    Material exportMaterial = new Material(item1.Value.InstanceMaterial);
+                    exportMaterial.DisableKeyword("_WindWaves_ON");
                     //根据分片种下单个草
                     for (int i = 0; i < decAreaPointCount; ++i)
                     {
@@ -2771,10 +2779,8 @@ namespace VoxelTerrainCore
                                     //MeshFilter
                                     deco.AddComponent<MeshFilter>().sharedMesh = item1.Value.InstanceMesh;
 
-                                    //去掉摇晃材质
-                                    item1.Value.InstanceMaterial.DisableKeyword("_WindWaves_ON");
                                     //MeshRenderer
-                                    deco.AddComponent<MeshRenderer>().sharedMaterial = item1.Value.InstanceMaterial;
+                                    deco.AddComponent<MeshRenderer>().sharedMaterial = exportMaterial;
 
                                     deco.transform.SetParent(newGrassParent.transform);
                                     deco.name = item1.Value.InstanceMesh.name;

@@ -387,6 +387,23 @@ namespace VoxelTerrainCore.Tests
             Assert.Equal(new List<GameObject> { d.Object }, map.GetDecorationObjectByGuid(RockId));
         }
 
+        [Fact]
+        public void ReplaceDecorationMaterialsReportsSuccessAndKeepsTheDecoration()
+        {
+            TerrainMap map = CreateTerrain(TerrainType.Voxel_Terrain);
+            StartServer();
+            string pineId;
+            GameObject pine = LoadTemplate("json_" + JsonGuid, out pineId);
+            DecorationObject d = map.AddDecoration(At(1, 1, 1), pineId, pine);
+            bool? done = null;
+
+            map.ReplaceDecorationMaterials(JsonGuid, RockJsonGuid, ok => done = ok);
+            RunUntil(() => done.HasValue);
+
+            Assert.True(done.Value);
+            Assert.Equal(ServerId, d.Guid);
+        }
+
         [Theory]
         [InlineData(TerrainType.Voxel_Terrain)]
         [InlineData(TerrainType.HeightMap_Terrain)]

@@ -302,6 +302,21 @@ namespace VoxelTerrainCore.Tests
         }
 
         [Fact]
+        public void ExportAllGPUGrass_StillsOnlyTheExportedGrass()
+        {
+            TerrainMap map = Create(TerrainType.HeightMap_Terrain, 64, 20);
+            Load(Grass);
+            Paint(Grass, Grasses.GetEffectWorldPosForSphere(new Vector3(8, 0, 8), 2), 3);
+            Grasses.SetWindParameter(true, new Vector4(1, 0, 0.5f, 2), 45, 0.3f);
+
+            GameObject exported = map.ExportAllGPUGrass();
+            EngineLoop.RunFrame();
+
+            Assert.True(Grasses.GetGPUInstancerDecObj(Grass).material.IsKeywordEnabled("_WindWaves_ON"));
+            Assert.All(exported.GetComponentsInChildren<MeshRenderer>().SelectMany(r => r.sharedMaterials), m => Assert.False(m.IsKeywordEnabled("_WindWaves_ON")));
+        }
+
+        [Fact]
         public void Update_PlacesAndDrawsOnlyTheAreasWithinViewLengthOfTheCamera()
         {
             TerrainMap map = Create(TerrainType.HeightMap_Terrain, 192, 20);
