@@ -261,6 +261,10 @@ namespace VoxelTerrainCore
             {
                 terrainObject = RealInitResources(TerrainType.HeightMap_Terrain, RuntimeMode.Edit);
             }
+            if (terrainObject == null)
+            {
+                return null;
+            }
             //获取TerrainMap,调用生成地图的方法
             TerrainMap terrainMap = terrainObject.GetComponent<TerrainMap>();
             // Fractions are truncated and the order is x, z, y. For a TerraSize of (64.7, 10, 32)
@@ -287,6 +291,10 @@ namespace VoxelTerrainCore
         public TerrainMap CreateVoxelTerrain(TerraSetInfo terraInfo)
         {
             GameObject ob = RealInitResources(TerrainType.Voxel_Terrain, RuntimeMode.Edit);
+            if (ob == null)
+            {
+                return null;
+            }
             // The texture is applied before the map is built, which relies on MaterialMgr having
             // been created in Init.
             MaterialMgr.Instance.ApplyTextureByID(terraInfo.uTerraTextureID);
@@ -305,6 +313,10 @@ namespace VoxelTerrainCore
         public TerrainMap CreateHeightMapTerrain(TerraSetInfo terraInfo)
         {
             GameObject ob = RealInitResources(TerrainType.HeightMap_Terrain, RuntimeMode.Edit);
+            if (ob == null)
+            {
+                return null;
+            }
             MaterialMgr.Instance.ApplyTextureByID(terraInfo.uTerraTextureID);
             // CreateHeightMap takes a texture index rather than the id, so the id is converted
             // first.
@@ -378,7 +390,11 @@ namespace VoxelTerrainCore
                     {
                         ty = TerrainType.HeightMap_Terrain;
                     }
-                    RealInitResources(ty, runtimeMode);
+                    if (RealInitResources(ty, runtimeMode) == null)
+                    {
+                        onFinishedCallback.Invoke(false);
+                        return null;
+                    }
                     bool loadSucceed = TerrainMap.GetInstance().LoadConfigAndLocalMapData(configData, runtimeMode);
                     onFinishedCallback.Invoke(loadSucceed);
                 }
@@ -390,7 +406,11 @@ namespace VoxelTerrainCore
             }
             else
             {
-                RealInitResources(TerrainType.Voxel_Terrain, runtimeMode);
+                if (RealInitResources(TerrainType.Voxel_Terrain, runtimeMode) == null)
+                {
+                    onFinishedCallback.Invoke(false);
+                    return null;
+                }
                 bool loadSucceed = TerrainMap.GetInstance().LoadMapFile(strFilePath, runtimeMode, null, null, null);
                 onFinishedCallback.Invoke(loadSucceed);
             }
@@ -426,6 +446,11 @@ namespace VoxelTerrainCore
                         // Uses the same type selection as Load. The created object reaches the
                         // caller only through the LoadConfigAndNDRMapData callback.
                         GameObject terrainObject = RealInitResources(ty, runtimeMode);
+                        if (terrainObject == null)
+                        {
+                            onFinishedCallback.Invoke(false, null);
+                            return;
+                        }
                         TerrainMap.GetInstance().LoadConfigAndNDRMapData(configData, runtimeMode,(bool success)=> {
                             onFinishedCallback.Invoke(success, terrainObject);
                         });
@@ -443,6 +468,11 @@ namespace VoxelTerrainCore
             AssetBundleLoader.Instance.GetDownLoadResource().LoadTerrainFileFromNDR(resourceId, (Stream streamFileMap, string strDownFileName) =>
             {
                 GameObject ob = RealInitResources(TerrainType.Voxel_Terrain, runtimeMode);
+                if (ob == null)
+                {
+                    onFinishedCallback.Invoke(false, null);
+                    return;
+                }
                 bool loadSucceed = TerrainMap.GetInstance().LoadMapFile(streamFileMap, Path.GetExtension(strDownFileName), runtimeMode, null, null, null);
                 onFinishedCallback.Invoke(loadSucceed,ob);
             });
