@@ -104,9 +104,9 @@ namespace VoxelTerrainCore
         {
             JsonData wholeConfig = null;
             string relFilePath = Application.streamingAssetsPath + FactoryConstants.TEXTURE_CACHE_DATA;
-            if (System.IO.File.Exists(Application.streamingAssetsPath + relFilePath))
+            if (System.IO.File.Exists(relFilePath))
             {
-                wholeConfig = JsonUtils.ReadFromFile(Application.streamingAssetsPath + relFilePath);
+                wholeConfig = JsonUtils.ReadFromFile(relFilePath);
                 wholeConfig.Clear();
             }
             else
