@@ -229,19 +229,22 @@ namespace VoxelTerrainCore.Utils {
         protected static bool instantiated;
         public static T Instance {
             get {
+                GameObject created = null;
                 if (instance == null) {
                     instance = (T)FindObjectOfType(typeof(T));
                     if (instance == null) {
                         GameObject gameObj = new GameObject();
                         gameObj.name = typeof(T).ToString();
+                        created = gameObj;
                         instance = gameObj.AddComponent<T>();
                     }
                 }
-                // In the editor outside play mode, the component just found or created is
-                // destroyed and null is returned, so the next access repeats the lookup. Only the
-                // component is destroyed, not its GameObject.
+                // In the editor outside play mode, null is returned, so the next access repeats the
+                // lookup. A GameObject created here is destroyed with its component; a found component is kept.
                 if (Application.isEditor && Application.isPlaying == false) {
-                    Destroy(instance);
+                    if (created != null) {
+                        DestroyImmediate(created);
+                    }
                     instance = null;
                 }
                 return instance;
