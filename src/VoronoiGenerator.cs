@@ -20,7 +20,7 @@ namespace VoxelTerrainCore
             {
                 int num = input.Width();
                 int num2 = input.Depth();
-                float[,] numArray = new Voronoi(num, this.cellCount, this.uniformity, this.intensity, this.blendType).Evaluate();
+                float[,] numArray = new Voronoi(Mathf.Max(num, num2), this.cellCount, this.uniformity, this.intensity, this.blendType).Evaluate();
                 for (int i = 0; i < num; i++)
                 {
                     for (int j = 0; j < num2; j++)

@@ -228,6 +228,22 @@ namespace VoxelTerrainCore.Tests
         }
 
         [Fact]
+        public void MapsDeeperThanWideAreGeneratedPaintedAndPlantedToTheirLastRow()
+        {
+            EngineLoop.Reset();
+            HeightMap map = Map(17, 25, (x, z) => 0);
+            new VoronoiGenerator { cellCount = 4, uniformity = 1, intensity = 1, blendType = BlendType.flat }.Generate(map);
+            Assert.Contains(Enumerable.Range(0, 17), x => Heights(map)[x, 24] > 0);
+
+            Configuration config = Configuration.ReadConfigFile(RulesPath);
+            var data = new AutoCreateHeightMapTerrainData(Map(17, 25, (x, z) => 50), config, RuleOf(config, "R_MEADOW"), TextureIndex, Decorations, 0);
+            data.InitWeightDictAndVegetationFlagMatrix(null);
+            Assert.Equal(25, data.controlMap1.height);
+            Assert.Equal(new Color(1, 0, 0, 0), data.controlMap1.GetPixel(8, 24));
+            Assert.Equal("tree-guid", data.GetPlant(8, 24).DecorationGuid);
+        }
+
+        [Fact]
         public void VoxelTerrainDataBlendsByTextureIndexAndPlantsTheRule()
         {
             EngineLoop.Reset();
