@@ -223,7 +223,7 @@ namespace VoxelTerrainCore
             for (int i = 0; i < lstCombineData.Count; i++)
             {
                 vertexCount += lstCombineData[i].meshFileter.sharedMesh.vertexCount;
-                if (vertexCount > nVerterMaxCount)
+                if (vertexCount > nVerterMaxCount && i > 0)
                 {
                     List<CombineData> lstCombineData2 = new List<CombineData>();
                     for (; i < lstCombineData.Count; i++)
@@ -237,10 +237,10 @@ namespace VoxelTerrainCore
                 UnityEngine.CombineInstance ci;
                 ci = new UnityEngine.CombineInstance();
                 ci.mesh = lstCombineData[i].meshFileter.sharedMesh;
-                // Vertices are baked with the source's localToWorldMatrix multiplied by _parent's
-                // worldToLocalMatrix, in that order; the child and root are parented with
+                // Vertices are baked with _parent's worldToLocalMatrix multiplied by the source's
+                // localToWorldMatrix, in that order; the child and root are parented with
                 // worldPositionStays false.
-                ci.transform = lstCombineData[i].meshFileter.transform.localToWorldMatrix * _parent.worldToLocalMatrix;
+                ci.transform = _parent.worldToLocalMatrix * lstCombineData[i].meshFileter.transform.localToWorldMatrix;
                 lstCombine.Add(ci);
             }
 
