@@ -196,7 +196,7 @@ namespace VoxelTerrainCore
             //strSpecifier
             binaryWriter.Write(DATA_NAME);
             //blockPos
-            int nChunkPosListCount = chunksInfo.chunkPosList.Count;
+            int nChunkPosListCount = chunksInfo.chunkPosList == null ? 0 : chunksInfo.chunkPosList.Count;
             binaryWriter.Write(nChunkPosListCount);
             if (nChunkPosListCount != 0)
             {
@@ -209,7 +209,7 @@ namespace VoxelTerrainCore
                 }
             }
             //chunkinfo
-            int nChunkInfoListCount = chunksInfo.chunkInfoList.Count;
+            int nChunkInfoListCount = chunksInfo.chunkInfoList == null ? 0 : chunksInfo.chunkInfoList.Count;
             binaryWriter.Write(nChunkInfoListCount);
             if (nChunkInfoListCount != 0)
             {
