@@ -126,15 +126,16 @@ namespace VoxelTerrainCore
             voxelMin.x = _minCX * VoxelMap.BlockNumPerAxisInAChunk;
             voxelMin.y = _minCY * VoxelMap.BlockNumPerAxisInAChunk;
             voxelMin.z = _minCZ * VoxelMap.BlockNumPerAxisInAChunk;
-            voxelMax.x = _maxCX * VoxelMap.BlockNumPerAxisInAChunk;
+            voxelMax.x = (_maxCX + 1) * VoxelMap.BlockNumPerAxisInAChunk - 1;
             voxelMax.y = (_maxCY + 1) * VoxelMap.BlockNumPerAxisInAChunk - 1;
-            voxelMax.z = _maxCZ * VoxelMap.BlockNumPerAxisInAChunk;
+            voxelMax.z = (_maxCZ + 1) * VoxelMap.BlockNumPerAxisInAChunk - 1;
         }
 		public override void Clear()
 		{
 			base.Clear();
 		    Data.GetInstance().Clear();
 		    FarMeshRectangleMgr.GetInstance().Clear();
+			_cacheChunk = null;
         
 			if(_voxelMap != null)
 			{
@@ -196,6 +197,10 @@ namespace VoxelTerrainCore
 
 
             var fileData = serializer.UnSerialize(stream, extension, serType);
+            if (fileData == null)
+            {
+                return null;
+            }
             return textureLoader.LoadMaterialListIDInfo(fileData.normalData.materialInfo);
         }
 
@@ -488,9 +493,9 @@ namespace VoxelTerrainCore
                 ViewLength = mapInfo.m_ViewLength;
             }
 
+	        VoxelMap.BlockNumPerAxisInAChunk = mapInfo.blockNumPerAxisInAChunk;
 	        InitBigWorldVoxelMapSize((int)(mapInfo.mapSize.x * mapInfo.blockSize), (int)(mapInfo.mapSize.y * mapInfo.blockSize), mapInfo.blockSize,
 				initHeight, initHeightCenter);
-	        VoxelMap.BlockNumPerAxisInAChunk = mapInfo.blockNumPerAxisInAChunk;
             
 	        bool isNeedLod = false;
 				if(_MapRunTimeMode == RuntimeMode.Edit)
@@ -517,6 +522,7 @@ namespace VoxelTerrainCore
                 _farMeshRectMgr = null;
             }
             _voxelMap = new VoxelMap(voxelParent);           
+            _cacheChunk = null;
             _mapCenter.y = initHeightCenter * blockSize;
             
             InitBigWorldVoxelMapSize(mapXZSize, mapHeightSize, blockSize, initHeight, initHeightCenter);
@@ -819,6 +825,7 @@ namespace VoxelTerrainCore
 			{
 				Vector2i chunkPosXZ = new Vector2i(removeList[i].x, removeList[i].z);
 				_voxelMap.ClearChunks(chunkPosXZ);
+				_cacheChunk = null;
 				removeAreaContainer.Add(VoxelMap.ChunkPosXZToAreaPos(chunkPosXZ));
 			}
 			// 创建新的显示对象
@@ -1677,7 +1684,7 @@ namespace VoxelTerrainCore
 			Chunk chunk = _voxelMap.GetChunk(chunkPos);
 			if(chunk != null && chunk.Mesh != null && chunk.Mesh.textureIndexList!=null)
 			{
-				List<int> texIdList = chunk.Mesh.textureIndexList;
+				List<int> texIdList = new List<int>(chunk.Mesh.textureIndexList);
                 if (texIdList.Count > 0)
                 {
                     for (int i = 0; i < texIdList.Count; i++)
@@ -2058,6 +2065,7 @@ namespace VoxelTerrainCore
 				Chunk chunk = GetChunk(chunkPos, false);
 				float value = Mathf.Clamp((float)blockPosY / MaxBY - voxelHeight, -1f, 1f);
 				byte[] blendfactors = blendFactorArray;
+				int blockTextureIndex = textureIndex;
 
                 if (Mathf.Abs(value) <= 0.02f)
                 {
@@ -2073,13 +2081,13 @@ namespace VoxelTerrainCore
 						if(blockPosX == MinBX || blockPosX == MaxBX || blockPosZ == MinBZ || blockPosZ == MaxBZ)
 						{
 							value = 0;
-                            textureIndex = 0;
+                            blockTextureIndex = 0;
 							blendfactors = null;
 						}
 						else
 						{
 							value = -1;
-							textureIndex = 0;
+							blockTextureIndex = 0;
 							blendfactors = null;
 						}
 					}
@@ -2110,9 +2118,9 @@ namespace VoxelTerrainCore
                     }
                 }
 				if(blendfactors == null)
-					chunk.chunkData.UpdateBlock(localBlockPos, value, textureIndex);
+					chunk.chunkData.UpdateBlock(localBlockPos, value, blockTextureIndex);
 				else
-					chunk.chunkData.UpdateBlock(localBlockPos, value, textureIndex, blendfactors);
+					chunk.chunkData.UpdateBlock(localBlockPos, value, blockTextureIndex, blendfactors);
 
 				SetDirtyChunkByLocalBlockPos(chunk, localBlockPos);
 			}
@@ -2709,7 +2717,8 @@ namespace VoxelTerrainCore
 		public override void SetUseAllCollider(bool flag)
 		{
 			IsUseAllCollider = flag;
-			_farMeshRectMgr.IsUseAllCollider = flag;
+			if (_farMeshRectMgr != null)
+				_farMeshRectMgr.IsUseAllCollider = flag;
 			UpdateFarMesh();
 		}
         public override bool ChangePrecision(int precison)
