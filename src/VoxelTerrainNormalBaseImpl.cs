@@ -68,7 +68,7 @@ namespace VoxelTerrainCore {
             if (brushShape == BrushShape.Cube) {
                 float sx = 0.5f * (size.x / VoxelMap.BlockSize);
                 float sz = 0.5f * (size.z / VoxelMap.BlockSize);
-                float sy = 0.5f * (size.z / VoxelMap.BlockSize);
+                float sy = 0.5f * (size.y / VoxelMap.BlockSize);
                 float bx = size.x / VoxelMap.BlockSize;
                 float bz = size.z / VoxelMap.BlockSize;
                 float by = size.y / VoxelMap.BlockSize;
