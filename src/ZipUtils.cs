@@ -33,25 +33,31 @@ namespace VoxelTerrainCore
             }
             catch
             {
-                //已打开的文件不进行压缩
+                //已打开的文件不进行压缩，异常交给调用方
+                throw;
             }
             finally
             {
-                if (zipStream != null)
+                try
                 {
-                    zipStream.Finish();
-                    zipStream.Close();
+                    if (zipStream != null)
+                    {
+                        zipStream.Finish();
+                        zipStream.Close();
+                    }
                 }
-
-                if (entry != null)
+                finally
                 {
-                    entry = null;
-                }
+                    if (entry != null)
+                    {
+                        entry = null;
+                    }
 
-                if (fileStreamOut != null)
-                {
-                    fileStreamOut.Close();
-                    fileStreamOut.Dispose();
+                    if (fileStreamOut != null)
+                    {
+                        fileStreamOut.Close();
+                        fileStreamOut.Dispose();
+                    }
                 }
             }
         }
@@ -72,25 +78,31 @@ namespace VoxelTerrainCore
             }
             catch
             {
-                //已打开的文件不进行压缩
+                //已打开的文件不进行压缩，异常交给调用方
+                throw;
             }
             finally
             {
-                if (zipStream != null)
+                try
                 {
-                    zipStream.Finish();
-                    zipStream.Close();
+                    if (zipStream != null)
+                    {
+                        zipStream.Finish();
+                        zipStream.Close();
+                    }
                 }
-
-                if (entry != null)
+                finally
                 {
-                    entry = null;
-                }
+                    if (entry != null)
+                    {
+                        entry = null;
+                    }
 
-                if (fileStreamOut != null)
-                {
-                    fileStreamOut.Close();
-                    fileStreamOut.Dispose();
+                    if (fileStreamOut != null)
+                    {
+                        fileStreamOut.Close();
+                        fileStreamOut.Dispose();
+                    }
                 }
             }
         }
@@ -158,7 +170,12 @@ namespace VoxelTerrainCore
                     if (entry.Name == entryName)
                     {
                         data = new byte[entry.Size];
-                        zipStream.Read(data, (int)entry.Offset, data.Length);
+                        int len = 0;
+                        int read = 0;
+                        while (len < data.Length && (read = zipStream.Read(data, len, data.Length - len)) > 0)
+                        {
+                            len += read;
+                        }
                     }
                 }
             }
@@ -357,7 +374,12 @@ namespace VoxelTerrainCore
                     if (entry.Name == entryName)
                     {
                         data = new byte[entry.Size];
-                        zipStream.Read(data, (int)entry.Offset, data.Length);
+                        int len = 0;
+                        int read = 0;
+                        while (len < data.Length && (read = zipStream.Read(data, len, data.Length - len)) > 0)
+                        {
+                            len += read;
+                        }
                         break;
                     }
                 }
