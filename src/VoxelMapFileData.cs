@@ -19,7 +19,7 @@ namespace VoxelTerrainCore
         [ProtoMember(1)] public List<int> index; //同一index的作为一组
         [ProtoMember(2)] public List<RoadPointInfo> roadPoint;
 
-        // UIContext#1795 TDEditor#50 部分用于图层混合的点需要圆滑处理，弧线列表也需要持久化 Begin
+        // 部分用于图层混合的点需要圆滑处理，弧线列表也需要持久化 Begin
         [ProtoMember(3)] public List<int> arcLinePointsIndex;
         [ProtoMember(4)] public List<ArcLinePointsListInfo> arcLinePointsListInfo;
 
@@ -30,7 +30,7 @@ namespace VoxelTerrainCore
             arcLinePointsIndex = new List<int>();
             arcLinePointsListInfo = new List<ArcLinePointsListInfo>();
         }
-        // UIContext#1795 TDEditor#50 部分用于图层混合的点需要圆滑处理，弧线列表也需要持久化 End
+        // 部分用于图层混合的点需要圆滑处理，弧线列表也需要持久化 End
     }
 
     [ProtoContract]
@@ -43,7 +43,7 @@ namespace VoxelTerrainCore
         [ProtoMember(5)] public List<RoadPointInfo> linkPoints;
     }
 
-    // UIContext#1795 TDEditor#50 部分用于图层混合的点需要圆滑处理，弧线列表也需要持久化 Begin
+    // 部分用于图层混合的点需要圆滑处理，弧线列表也需要持久化 Begin
     [ProtoContract]
     public class ArcLinePointsListInfo
     {
@@ -57,7 +57,7 @@ namespace VoxelTerrainCore
         [ProtoMember(2)] public float vectorY;
         [ProtoMember(3)] public float vectorZ;
     }
-    // UIContext#1795 TDEditor#50 部分用于图层混合的点需要圆滑处理，弧线列表也需要持久化 End
+    // 部分用于图层混合的点需要圆滑处理，弧线列表也需要持久化 End
 
     [ProtoContract]
     public class BrushArgInfo
