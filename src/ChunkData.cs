@@ -798,7 +798,7 @@ namespace VoxelTerrainCore
                         {
                             blendColorsCube[i][j] = 0;
                         }
-                        blendColorsCube[i][newIndex] = 255;
+                        blendColorsCube[i][newIndex] = MAX_BLEND_FACTOR;
                         dirtyCube[i] = true;
                     }
                 }
@@ -854,7 +854,7 @@ namespace VoxelTerrainCore
                         {
                             blendColorsCube[blockIndex][j] = 0;
                         }
-                        blendColorsCube[blockIndex][newIndex] = 255;
+                        blendColorsCube[blockIndex][newIndex] = MAX_BLEND_FACTOR;
                         dirtyCube[blockIndex] = true;
                     }
                 }
