@@ -131,7 +131,6 @@ namespace VoxelTerrainCore
                         assetBundleCreateRequest.assetBundle.Unload(false);
 
                         AssetBundleObjectCache<T>.Cache.Add(filePath, t);
-                        assetBundleCreateRequestCache.Remove(requestKey);
                     }
                 }
                 finally
@@ -178,7 +177,6 @@ namespace VoxelTerrainCore
                                 t2 = allObjects.Length > 0 ? (T)allObjects[0] : default(T);
                                 assetBundleCreateRequest.assetBundle.Unload(false);
                                 AssetBundleObjectCache<T>.Cache.Add(localAssetBundlePath, t2);
-                                assetBundleCreateRequestCache.Remove(requestKey);
                             }
                         }
                         finally
