@@ -127,7 +127,7 @@ namespace VoxelTerrainCore
                         AssetBundleCreateRequest assetBundleCreateRequest = AssetBundle.LoadFromStreamAsync(fileStream);
                         yield return assetBundleCreateRequest;
                         T[] allObjects = assetBundleCreateRequest.assetBundle.LoadAllAssets<T>();
-                        t = allObjects.Length > 0 ? (T)allObjects[0] : default(T);
+                        t = allObjects.Length > 0 ? allObjects[0] : default(T);
                         assetBundleCreateRequest.assetBundle.Unload(false);
 
                         AssetBundleObjectCache<T>.Cache.Add(filePath, t);
@@ -174,7 +174,7 @@ namespace VoxelTerrainCore
                                 yield return assetBundleCreateRequest;
                                 T[] allObjects = assetBundleCreateRequest.assetBundle.LoadAllAssets<T>();
 
-                                t2 = allObjects.Length > 0 ? (T)allObjects[0] : default(T);
+                                t2 = allObjects.Length > 0 ? allObjects[0] : default(T);
                                 assetBundleCreateRequest.assetBundle.Unload(false);
                                 AssetBundleObjectCache<T>.Cache.Add(localAssetBundlePath, t2);
                             }
