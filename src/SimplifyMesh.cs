@@ -450,8 +450,7 @@ namespace VoxelTerrainCore
             {
                 newMesh.boundarySurfaceIndices[Vector3i.left].Clear();
                 if (mesh.boundarySurfaceIndices.ContainsKey(Vector3i.left) && mesh.boundarySurfaceIndices[Vector3i.left] != null)
-                    for (int i = 0; i < mesh.boundarySurfaceIndices[Vector3i.left].Count; ++i)
-                        newMesh.boundarySurfaceIndices[Vector3i.left].Add(mesh.boundarySurfaceIndices[Vector3i.left][i]);
+                    newMesh.boundarySurfaceIndices[Vector3i.left].AddRange(mesh.boundarySurfaceIndices[Vector3i.left]);
                 // Each stored vertex index is replaced by its new index. The collapse never
                 // removes a vertex from the source mesh's boundary lists, because addToHeap
                 // rejects every edge touching one.
@@ -464,8 +463,7 @@ namespace VoxelTerrainCore
             {
                 newMesh.boundarySurfaceIndices[Vector3i.right].Clear();
                 if (mesh.boundarySurfaceIndices.ContainsKey(Vector3i.right) && mesh.boundarySurfaceIndices[Vector3i.right] != null)
-                    for (int i = 0; i < mesh.boundarySurfaceIndices[Vector3i.right].Count; ++i)
-                        newMesh.boundarySurfaceIndices[Vector3i.right].Add(mesh.boundarySurfaceIndices[Vector3i.right][i]);
+                    newMesh.boundarySurfaceIndices[Vector3i.right].AddRange(mesh.boundarySurfaceIndices[Vector3i.right]);
                 for (int i = 0; i < newMesh.boundarySurfaceIndices[Vector3i.right].Count; ++i)
                 {
                     newMesh.boundarySurfaceIndices[Vector3i.right][i] = mapping[newMesh.boundarySurfaceIndices[Vector3i.right][i]];
@@ -476,8 +474,7 @@ namespace VoxelTerrainCore
             {
                 newMesh.boundarySurfaceIndices[Vector3i.up].Clear();
                 if (mesh.boundarySurfaceIndices.ContainsKey(Vector3i.up) && mesh.boundarySurfaceIndices[Vector3i.up] != null)
-                    for (int i = 0; i < mesh.boundarySurfaceIndices[Vector3i.up].Count; ++i)
-                        newMesh.boundarySurfaceIndices[Vector3i.up].Add(mesh.boundarySurfaceIndices[Vector3i.up][i]);
+                    newMesh.boundarySurfaceIndices[Vector3i.up].AddRange(mesh.boundarySurfaceIndices[Vector3i.up]);
                 for (int i = 0; i < newMesh.boundarySurfaceIndices[Vector3i.up].Count; ++i)
                 {
                     newMesh.boundarySurfaceIndices[Vector3i.up][i] = mapping[newMesh.boundarySurfaceIndices[Vector3i.up][i]];
@@ -488,8 +485,7 @@ namespace VoxelTerrainCore
             {
                 newMesh.boundarySurfaceIndices[Vector3i.down].Clear();
                 if (mesh.boundarySurfaceIndices.ContainsKey(Vector3i.down) && mesh.boundarySurfaceIndices[Vector3i.down] != null)
-                    for (int i = 0; i < mesh.boundarySurfaceIndices[Vector3i.down].Count; ++i)
-                        newMesh.boundarySurfaceIndices[Vector3i.down].Add(mesh.boundarySurfaceIndices[Vector3i.down][i]);
+                    newMesh.boundarySurfaceIndices[Vector3i.down].AddRange(mesh.boundarySurfaceIndices[Vector3i.down]);
                 for (int i = 0; i < newMesh.boundarySurfaceIndices[Vector3i.down].Count; ++i)
                 {
                     newMesh.boundarySurfaceIndices[Vector3i.down][i] = mapping[newMesh.boundarySurfaceIndices[Vector3i.down][i]];
@@ -500,8 +496,7 @@ namespace VoxelTerrainCore
             {
                 newMesh.boundarySurfaceIndices[Vector3i.forward].Clear();
                 if (mesh.boundarySurfaceIndices.ContainsKey(Vector3i.forward) && mesh.boundarySurfaceIndices[Vector3i.forward] != null)
-                    for (int i = 0; i < mesh.boundarySurfaceIndices[Vector3i.forward].Count; ++i)
-                        newMesh.boundarySurfaceIndices[Vector3i.forward].Add(mesh.boundarySurfaceIndices[Vector3i.forward][i]);
+                    newMesh.boundarySurfaceIndices[Vector3i.forward].AddRange(mesh.boundarySurfaceIndices[Vector3i.forward]);
                 for (int i = 0; i < newMesh.boundarySurfaceIndices[Vector3i.forward].Count; ++i)
                 {
                     newMesh.boundarySurfaceIndices[Vector3i.forward][i] = mapping[newMesh.boundarySurfaceIndices[Vector3i.forward][i]];
@@ -512,8 +507,7 @@ namespace VoxelTerrainCore
             {
                 newMesh.boundarySurfaceIndices[Vector3i.back].Clear();
                 if (mesh.boundarySurfaceIndices.ContainsKey(Vector3i.back) && mesh.boundarySurfaceIndices[Vector3i.back] != null)
-                    for (int i = 0; i < mesh.boundarySurfaceIndices[Vector3i.back].Count; ++i)
-                        newMesh.boundarySurfaceIndices[Vector3i.back].Add(mesh.boundarySurfaceIndices[Vector3i.back][i]);
+                    newMesh.boundarySurfaceIndices[Vector3i.back].AddRange(mesh.boundarySurfaceIndices[Vector3i.back]);
                 for (int i = 0; i < newMesh.boundarySurfaceIndices[Vector3i.back].Count; ++i)
                 {
                     newMesh.boundarySurfaceIndices[Vector3i.back][i] = mapping[newMesh.boundarySurfaceIndices[Vector3i.back][i]];
