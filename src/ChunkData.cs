@@ -709,9 +709,7 @@ namespace VoxelTerrainCore
                 int blockIndex = GetBlockIndex(x, y, z);
                 if (block == null)
                 {
-                    isoValueCube[blockIndex] = DEFAULT_ISO_VALUE;
-                    blendColorsCube[blockIndex] = null;
-                    dirtyCube[blockIndex] = true;
+                    SetBlockNull(new Vector3i(x, y, z));
                     return;
                 }
                 isoValueCube[blockIndex] = block.isoValue;
