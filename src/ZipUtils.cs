@@ -158,6 +158,17 @@ namespace VoxelTerrainCore
             return ms;
         }
 
+        static void ReadEntryBytes(ZipInputStream zipStream, byte[] data)
+        {
+            int len = 0;
+            int read = 0;
+            do
+            {
+                read = zipStream.Read(data, len, data.Length - len);
+                len += read;
+            } while (read > 0);
+        }
+
         public static byte[] ExtractZipOutBytes(Stream stream, string entryName)
         {
             byte[] data = null;
@@ -170,12 +181,7 @@ namespace VoxelTerrainCore
                     if (entry.Name == entryName)
                     {
                         data = new byte[entry.Size];
-                        int len = 0;
-                        int read = 0;
-                        while (len < data.Length && (read = zipStream.Read(data, len, data.Length - len)) > 0)
-                        {
-                            len += read;
-                        }
+                        ReadEntryBytes(zipStream, data);
                     }
                 }
             }
@@ -248,13 +254,7 @@ namespace VoxelTerrainCore
                 while ((entry = zipStream.GetNextEntry()) != null)
                 {
                     contentBytes = new byte[zipStream.Length];
-                    int len = 0;
-                    int read = 0;
-                    do
-                    {
-                        read = zipStream.Read(contentBytes, len, contentBytes.Length - len);
-                        len += read;
-                    } while (read > 0);
+                    ReadEntryBytes(zipStream, contentBytes);
                     entryExtractDatas[entry.Name] = contentBytes;
                 }
             }
@@ -291,13 +291,7 @@ namespace VoxelTerrainCore
                     if (entryName.Contains(entry.Name))
                     {
                         byte[] contentBytes = new byte[zipStream.Length];
-                        int len = 0;
-                        int read = 0;
-                        do
-                        {
-                            read = zipStream.Read(contentBytes, len, contentBytes.Length - len);
-                            len += read;
-                        } while (read > 0);
+                        ReadEntryBytes(zipStream, contentBytes);
                         entryExtractDatas[entry.Name] = contentBytes;
                     }
                 }
@@ -374,12 +368,7 @@ namespace VoxelTerrainCore
                     if (entry.Name == entryName)
                     {
                         data = new byte[entry.Size];
-                        int len = 0;
-                        int read = 0;
-                        while (len < data.Length && (read = zipStream.Read(data, len, data.Length - len)) > 0)
-                        {
-                            len += read;
-                        }
+                        ReadEntryBytes(zipStream, data);
                         break;
                     }
                 }
