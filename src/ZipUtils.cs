@@ -31,11 +31,6 @@ namespace VoxelTerrainCore
                     zipStream.Write(entryData.ms.ToArray(), 0, (int)entryData.ms.Length);
                 }
             }
-            catch
-            {
-                //已打开的文件不进行压缩，异常交给调用方
-                throw;
-            }
             finally
             {
                 try
@@ -75,11 +70,6 @@ namespace VoxelTerrainCore
                 zipStream.PutNextEntry(entry);
 
                 zipStream.Write(ms.ToArray(), 0, (int)ms.Length);
-            }
-            catch
-            {
-                //已打开的文件不进行压缩，异常交给调用方
-                throw;
             }
             finally
             {
