@@ -333,7 +333,10 @@ namespace GPUInstancer
                     {
                         if (m_dicGuid2ObjLoadCache.ContainsKey(resGuid))
                         {
+                            GPUInstancerDecObj cacheDec = m_dicGuid2ObjLoadCache[resGuid];
                             m_dicGuid2ObjLoadCache.Remove(resGuid);
+                            SetDecDryAndHealthyColor(resGuid, cacheDec.DryColor, cacheDec.HealthyColor);
+                            SetDecScale(resGuid, cacheDec.scale);
                         }
                         if (FuncLoadSuccess != null)
                             FuncLoadSuccess(true);

@@ -401,6 +401,52 @@ namespace VoxelTerrainCore.Tests
             Assert.Equal(new FRange(0.5f, 0.5f), Grasses.GetDecScale(Grass));
         }
 
+        // Two loads of a server plant in flight (as two paints before it has come); saved looks loaded after the first
+        // answer must not be dropped by the second, which finds the plant in. The pause holds the saved load's wait.
+        [Fact]
+        public void ASecondLoadAnsweringLate_KeepsTheSavedColoursAndScaleForThePlant()
+        {
+            const string ServerGrass = "6c1e0d2a-0000-4000-8000-000000000011";     // the json guid the grass goes by
+            const string ResourceId = "6c1e0d2a-0000-4000-8000-000000000012";
+            string folder = Path.Combine(Path.GetTempPath(), "grass-tests-" + Guid.NewGuid().ToString("N"));
+            TestWorld.Publish(folder, ResourceId, "Grass.assetbundle", File.ReadAllBytes(Grass + "/windows/Grass.assetbundle"));
+            Directory.CreateDirectory(Path.Combine(folder, "json"));
+            File.WriteAllText(Path.Combine(folder, "json", ServerGrass + ".json"),
+                "{\"TerraDecoration\":{\"data\":{\"name\":\"Grass\",\"uid\":\"" + ResourceId + "\",\"placeType\":\"ground\"}}}");
+            try
+            {
+                using (var server = new NdrServer.ResourceServer(folder))
+                {
+                    Create(TerrainType.HeightMap_Terrain);
+                    AssetBundleLoader.Instance.SetDownLoadResource(TestWorld.NdrClient(server.Url));
+                    GPUInstancerDecInfo info = Grasses.CollectGPUInstancerDecInfo();
+                    info.lstGPUInstancerDecObj.Add(new GPUInstancerDecObj { resGuid = ServerGrass, DryColor = Color.red, scale = new FRange(0.5f, 0.5f) });
+                    int answers = 0;
+                    Action<bool> answered = ok =>
+                    {
+                        if (answers++ == 0)
+                            Grasses.LoadGPUInstancerInfo(info);
+                    };
+                    Time.timeScale = 0;
+                    Grasses.LoadGPUInstanceDec(ServerGrass, answered);
+                    Grasses.LoadGPUInstanceDec(ServerGrass, answered);
+                    TestWorld.RunUntil(() => answers == 2, "the plant did not load");
+                    Assert.True(Grasses.IsLoadGPUInstanceDec(ServerGrass));
+                    Time.timeScale = 1;
+                    EngineLoop.RunFrames(10);
+
+                    Color dry = Color.white, healthy = Color.white;
+                    Grasses.GetDecDryAndHealthyColor(ServerGrass, ref dry, ref healthy);
+                    Assert.Equal(Color.red, dry);
+                    Assert.Equal(new FRange(0.5f, 0.5f), Grasses.GetDecScale(ServerGrass));
+                }
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
         [Fact]
         public void AMapWithoutGrass_StillLoadsItsWind()
         {
