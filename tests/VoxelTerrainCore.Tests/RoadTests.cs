@@ -290,6 +290,19 @@ namespace VoxelTerrainCore.Tests
             Assert.Equal(11, Edges(roads.GetRoadPointDic()).Count);
         }
 
+        [Fact]
+        public void ASegmentCrossingJustPastANodeJoinsTheRoadsNextSegment()
+        {
+            CreateTerrain();
+            roads.AddNodesToRoad(new List<Vector3> { new Vector3(0, 5, 0), new Vector3(10, 5, 0), new Vector3(30, 5, 0) });   // along a ridge 5 high
+            // From the foot on one side to the other: it crosses 0.9 past the node at x 10, within the first
+            // segment's half-width lengthening but 5 below, so that segment rejects the crossing; the next one takes it.
+            roads.AddPointToDic(new Vector3(10.9f, 0, -10), new Vector3(10.9f, 0, 10));
+
+            Assert.Equal(new[] { 0 }, roads.GetRoadPointDic().Keys);
+            Assert.Equal(5, Edges(roads.GetRoadPointDic()).Count);
+        }
+
         static RoadPoint FindPoint(RoadPoint root, Vector3 point)
         {
             if (root.point == point)

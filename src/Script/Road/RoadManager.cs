@@ -999,10 +999,7 @@ namespace VoxelTerrainCore.Script.Road
                     if (telnoVikHelpers.MathsHelper.IsTwoLineSegmentsIntersect(nextpos, nextpos2,
                             nextstartpos, nextendpos, ref rp))
                     {
-                        if (!AddToAddPointInfoItem(RoadId, startpos, v.point, rp, ref points))
-                        {
-                            continue;
-                        }
+                        AddToAddPointInfoItem(RoadId, startpos, v.point, rp, ref points);
                     }
                     else if (!isdone)
                     {
