@@ -25,14 +25,14 @@ namespace VoxelTerrainCore
 
 		public float Evaluate(float height)
 		{
+			//临时存储原始高度
+			float srcHeight = height;
+
 			//在海滩范围内，固定为海滩最低高度
 			if (height > beachMin && height < beachMax)
 			{
 				height = beachMin;
 			}
-
-			//临时存储原始高度
-			float srcHeight = height;
 
 			//表示在上沿与海滩连接的下沿值
 			float ridgeThreshold = beachMax;

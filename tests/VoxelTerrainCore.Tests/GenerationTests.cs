@@ -114,6 +114,19 @@ namespace VoxelTerrainCore.Tests
         }
 
         [Fact]
+        public void ShoreAtHalfIntensityMeetsTheSourceHeightHalfwayOnTheBeach()
+        {
+            HeightMap map = Map(100, 1, (x, z) => x);
+            new ShoreGenerator { terrainHeight = 100, intensity = 0.5f, beachLevel = 20, beachSize = 10, ridgeMinGlobal = 5, ridgeMaxGlobal = 10 }.Generate(map);
+
+            float[,] h = Heights(map);
+            for (int x = 21; x < 30; x++)
+            {
+                Assert.Equal(0.5f * 0.2f + 0.5f * x / 100f, h[x, 0], 5);
+            }
+        }
+
+        [Fact]
         public void RefineHeightMapMapsHeightsThroughTheBiomeCurve()
         {
             HeightMap map = Map(33, 33, (x, z) => x * 3);
