@@ -3666,7 +3666,7 @@ namespace VoxelTerrainCore
             m_dicRepeatID2TextureData[uTextureID] = data;
             
             uRepeatTextureID = data.uID;
-            return "";
+            return null;
         }
         
         /// <summary>

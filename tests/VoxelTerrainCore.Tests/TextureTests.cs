@@ -352,6 +352,23 @@ namespace VoxelTerrainCore.Tests
             Assert.Equal(new[] { new KeyValuePair<uint, uint>(grass + 7, grass) }, pairs);
         }
 
+        // A saved repeat entry keeps its saved id and is in the mapping like the other kinds.
+        [Fact]
+        public void ASavedRepeatIdMapsToItself()
+        {
+            EngineLoop.Reset();
+            TerrainMgr.Instance.Init();
+            uint grass = LocalId("Ground");
+            var saved = new List<MaterialConfigData>
+            {
+                new MaterialConfigData { uTextureID = 300005, uBaseTextureID = grass, strName = "Grass", strJsonGuid = GrassFolder, tillingX = 2, tillingY = 3, colorR = 1, colorG = 1, colorB = 1 },
+            };
+
+            var pairs = TextureManager.Instance.AddLocalTextureDataByMaterialConfigDataList(saved, new List<Tuple<string, string, uint>>());
+
+            Assert.Equal(new[] { new KeyValuePair<uint, uint>(300005, 300005) }, pairs);
+        }
+
         [Fact]
         public void ARepeatOfALocalTextureShowsItsBaseMapsWithItsOwnTiling()
         {
