@@ -261,9 +261,6 @@ namespace VoxelTerrainCore
         /// </summary>
         public void ProcessImmediately(bool isRefreshControlmap = false, bool isAllUpdate = false)
         {
-            //更新法线
-            this.m_heightMapData.ReCalculateNormal();
-
             Vector3 viewPos = TerrainCenterPos;
 
             if (!m_isInit)
@@ -271,6 +268,9 @@ namespace VoxelTerrainCore
                 Debug.LogError("HeightMapTerrain is not init");
                 return;
             }
+
+            //更新法线
+            this.m_heightMapData.ReCalculateNormal();
 
             VoxelTerrainCore.Vector3i viewCenterPos = HMData.TransViewPosToAreaCoordinate(viewPos);
 
@@ -1382,6 +1382,7 @@ namespace VoxelTerrainCore
 
         protected override void ReplaceTexture(int oldTextureIndex, int newTextureIndex)
         {
+            if (m_heightMapData == null) return;
             var lst = m_heightMapData.TextureList;
             int count = lst.Count;
             for (int i = 0; i < count; i++)

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using NdrServer;
 using UnityEngine;
 using Xunit;
 
@@ -275,6 +277,37 @@ namespace VoxelTerrainCore.Tests
             TerrainMgr.Instance.SetUseAllCollider(false);
             EngineLoop.RunFrame();
             Assert.Equal(9, withCollider());
+        }
+
+        [Fact]
+        public void SetUseAllCollider_OrReplaceTexture_BeforeAnyHeightMap_DoNothing()
+        {
+            StartWithCamera(new Vector3(0, 40, 0));
+            GameObject terrain = TerrainMgr.Instance.RealInitResources(TerrainType.HeightMap_Terrain, RuntimeMode.Edit);
+            HeightMapTerrain map = terrain.GetComponent<HeightMapTerrain>();
+
+            TerrainMgr.Instance.SetUseAllCollider(true);
+            Assert.True(map.IsUseAllCollider);
+
+            // Grass, in use, replaced by a texture the resource server names.
+            string folder = Path.Combine(Path.GetTempPath(), "hmap-tests-" + Guid.NewGuid().ToString("N"));
+            const string sand = "7d2f4e3b-0000-4000-8000-000000000001";
+            Directory.CreateDirectory(Path.Combine(folder, "json"));
+            File.WriteAllText(Path.Combine(folder, "json", sand + ".json"), "{\"TerraTexture\":{\"data\":{\"name\":\"Sand\",\"uid\":\"" + sand + "\"}}}");
+            using (var server = new ResourceServer(folder))
+            {
+                AssetBundleLoader.Instance.SetDownLoadResource(TestWorld.NdrClient(server.Url));
+                List<uint> grass = null;
+                TextureManager.Instance.GetLocalListTextureID("Ground", ids => grass = ids);
+                MaterialMgr.Instance.ApplyTextureByID(grass[0]);
+                bool? replaced = null;
+                map.ReplaceTexture(TextureManager.Instance.GetTextureJsonGuid(grass[0]), sand, ok => replaced = ok);
+                TestWorld.RunUntil(() => replaced.HasValue, "not replaced");
+                Assert.True(replaced.Value);
+            }
+            Directory.Delete(folder, true);
+            Assert.Empty(Areas(map));
+            Assert.Empty(EngineLoop.Exceptions);
         }
 
         [Fact]
