@@ -1958,8 +1958,8 @@ namespace VoxelTerrainCore
         {
             int meshVertexLengthForOneArea = OneAreaPointCount - 1;
 
-            int areaPosX = posX / meshVertexLengthForOneArea;
-            int areaPosZ = posZ / meshVertexLengthForOneArea;
+            int areaPosX = Mathf.Min(posX / meshVertexLengthForOneArea, m_szHighMapArea.GetLength(0) - 1);
+            int areaPosZ = Mathf.Min(posZ / meshVertexLengthForOneArea, m_szHighMapArea.GetLength(0) - 1);
 
             if (areaPosX >= m_szHighMapArea.GetLength(0) || areaPosZ >= m_szHighMapArea.GetLength(0))
             {
@@ -1967,39 +1967,39 @@ namespace VoxelTerrainCore
             }
 
             //当前块
-            m_szHighMapArea[areaPosX, areaPosZ].m_isEdited = true;
+            GetCreateArea(areaPosX, areaPosZ).m_isEdited = true;
 
             if (areaPosX - 1 >= 0 && areaPosZ - 1 >= 0)
             {
-                m_szHighMapArea[areaPosX - 1, areaPosZ - 1].m_isEdited = true;
+                GetCreateArea(areaPosX - 1, areaPosZ - 1).m_isEdited = true;
             }
             if (areaPosX - 1 >= 0)
             {
-                m_szHighMapArea[areaPosX - 1, areaPosZ].m_isEdited = true;
+                GetCreateArea(areaPosX - 1, areaPosZ).m_isEdited = true;
             }
             if (areaPosZ - 1 >= 0)
             {
-                m_szHighMapArea[areaPosX, areaPosZ - 1].m_isEdited = true;
+                GetCreateArea(areaPosX, areaPosZ - 1).m_isEdited = true;
             }
             if (areaPosX - 1 >= 0 && areaPosZ + 1 < m_szHighMapArea.GetLength(0))
             {
-                m_szHighMapArea[areaPosX - 1, areaPosZ + 1].m_isEdited = true;
+                GetCreateArea(areaPosX - 1, areaPosZ + 1).m_isEdited = true;
             }
             if (areaPosZ + 1 < m_szHighMapArea.GetLength(0))
             {
-                m_szHighMapArea[areaPosX, areaPosZ + 1].m_isEdited = true;
+                GetCreateArea(areaPosX, areaPosZ + 1).m_isEdited = true;
             }
             if (areaPosX + 1 < m_szHighMapArea.GetLength(0) && areaPosZ + 1 < m_szHighMapArea.GetLength(0))
             {
-                m_szHighMapArea[areaPosX + 1, areaPosZ + 1].m_isEdited = true;
+                GetCreateArea(areaPosX + 1, areaPosZ + 1).m_isEdited = true;
             }
             if (areaPosX + 1 < m_szHighMapArea.GetLength(0))
             {
-                m_szHighMapArea[areaPosX + 1, areaPosZ].m_isEdited = true;
+                GetCreateArea(areaPosX + 1, areaPosZ).m_isEdited = true;
             }
             if (areaPosX + 1 < m_szHighMapArea.GetLength(0) && areaPosZ - 1 >= 0)
             {
-                m_szHighMapArea[areaPosX + 1, areaPosZ - 1].m_isEdited = true;
+                GetCreateArea(areaPosX + 1, areaPosZ - 1).m_isEdited = true;
             }
         }
 

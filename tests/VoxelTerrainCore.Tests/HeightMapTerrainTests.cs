@@ -280,6 +280,30 @@ namespace VoxelTerrainCore.Tests
         }
 
         [Fact]
+        public void SetHeightMapValue_WhereNoAreaIsMadeYet_OrOnTheOuterRow_IsShown()
+        {
+            HeightMapTerrain.NearAreaSizeByBlock = 64;
+            HeightMapTerrain.MidAreaSizeByBlock = 128;
+            HeightMapTerrain.FarAreaSizeByBlock = 192;
+            HeightMapTerrain.NoAreaSizeByBlock = 256;
+            Transform camera = StartWithCamera(new Vector3(0, 40, 0));
+            HeightMapTerrain map = Create(512, 20);                    // areas (5..11)² made around the camera's (8,8)
+
+            Assert.True(map.SetHeightMapValue(10, 10, 30));           // in area (0,0), not made yet
+            Assert.True(map.SetHeightMapValue(512, 260, 35));         // the outer row, in area (15,8)
+            camera.position = new Vector3(-240, 40, -240);
+            EngineLoop.RunFrame();
+            Assert.Contains(MeshOf(Areas(map)[(0, 0)]).vertices, v => v.x == -246 && v.z == -246 && v.y == 30);
+            camera.position = new Vector3(240, 40, 0);
+            EngineLoop.RunFrame();
+            Assert.Contains(MeshOf(Areas(map)[(15, 8)]).vertices, v => v.x == 256 && v.z == 4 && v.y == 35);
+            map.SetHeightMapValue(512, 260, 25);                      // the area is shown now
+            EngineLoop.RunFrame();
+            Assert.Contains(MeshOf(Areas(map)[(15, 8)]).vertices, v => v.x == 256 && v.z == 4 && v.y == 25);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        [Fact]
         public void SetUseAllCollider_OrReplaceTexture_BeforeAnyHeightMap_DoNothing()
         {
             StartWithCamera(new Vector3(0, 40, 0));
