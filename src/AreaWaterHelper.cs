@@ -492,7 +492,7 @@ public class AreaWaterHelper
 
         foreach (var item in element)
         {
-            if (AreaWaterManager._Instance._AreaWaters.Keys.Contains(item))
+            if (result && AreaWaterManager._Instance._AreaWaters.Keys.Contains(item))
             {
                 GameObject.Destroy(item);
                 AreaWaterManager._Instance._AreaWaters.Remove(item);

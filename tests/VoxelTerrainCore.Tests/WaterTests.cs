@@ -489,6 +489,38 @@ namespace VoxelTerrainCore.Tests
         }
 
         [Fact]
+        public void ANewWater_RefusedByAHigherOne_LeavesTheLowerOneItOverlaps()
+        {
+            StartWithCamera();
+            var map = (VoxelTerrain)Create(TerrainType.Voxel_Terrain);
+            // Two basins three blocks apart, x 5..7 and 11..13, and a trench along both beyond a one-block wall at z 6.
+            foreach (var (x0, x1, z0, z1) in new[] { (5, 7, 2, 5), (11, 13, 2, 5), (5, 13, 7, 9) })
+                for (int x = x0; x <= x1; x++)
+                    for (int z = z0; z <= z1; z++)
+                        for (int y = -3; y <= 0; y++)
+                        {
+                            var b = new Vector3i(x, y, z);
+                            map.SetBlockIsoValue(VoxelMap.BlockPosToChunkPos(b), VoxelMap.BlockPosToLocalBlockPos(b), 1f);
+                        }
+            map.UpdateVoxelMap();
+            EngineLoop.RunFrames(2);
+            var high = new AreaWater();
+            var low = new AreaWater();
+            Assert.Equal(AreaWaterHelper.GenerateAreaWaterResult.SUCCESS,
+                new AreaWaterHelper().TryCreateAreaWater(map, new Vector3i(6, 0, 4), 0.5f, high));
+            Assert.Equal(AreaWaterHelper.GenerateAreaWaterResult.SUCCESS,
+                new AreaWaterHelper().TryCreateAreaWater(map, new Vector3i(12, -2, 4), 0.5f, low));
+
+            // The trench's water between them shares the wall's cells with both: refused by the higher one.
+            Assert.Equal(AreaWaterHelper.GenerateAreaWaterResult.EMPTY,
+                new AreaWaterHelper().TryCreateAreaWater(map, new Vector3i(8, -1, 8), 0.5f, new AreaWater()));
+            EngineLoop.RunFrame();
+            Assert.True(low._obj != null);
+            Assert.Equal(new[] { high, low }.ToHashSet(), AreaWaterManager._Instance._AreaWaters.Values.ToHashSet());
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        [Fact]
         public void WaterMeshes_SplitBelowTheSixteenBitVertexLimit()
         {
             StartWithCamera();
