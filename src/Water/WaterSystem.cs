@@ -76,9 +76,11 @@ namespace VoxelTerrainCore.Water
             meshRenderer.receiveShadows = true;
             meshRenderer.sharedMaterial = oceanMat;
             meshRenderer.reflectionProbeUsage = UnityEngine.Rendering.ReflectionProbeUsage.BlendProbes;
-            // The primitive cube is a unit cube centred on its origin, so this local scale makes
-            // its extents equal _size, relative to the root object.
-            cube.transform.localScale = pAW._size;
+            // The primitive cube is a unit cube centred on its origin, so placed at the area's
+            // centre and scaled by its size, both in cells of GetUnit, it spans the area's bounds.
+            float unit = TerrainMap.GetInstance().GetUnit();
+            cube.transform.position = pAW._center * unit;
+            cube.transform.localScale = pAW._size * unit;
             cube.layer = LayerManager.Instance.GetLayer(TerrainLayer.VoxelTerrain_Water);
 
             var waterCom = objWater.AddComponent<MobileWaterComponent>();

@@ -417,6 +417,16 @@ namespace VoxelTerrainCore.Tests
         }
 
         [Fact]
+        public void MobileOcean_ACubeOverTheAreaItIsMadeFor()
+        {
+            VoxelTerrain map = VoxelWithBasin();
+            AreaWater water = FloodBasin(map);
+            GameObject root = new WaterSystem().CreateWater("Mobile_Ocean", water, water._createPos);
+            Assert.Equal(water._bounds, root.GetComponentInChildren<MeshRenderer>().bounds);   // cells of 0.5, off the origin
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        [Fact]
         public void LightCameraHelpers_FitAnOrthographicLightCameraAndPassItsProjection()
         {
             var light = new GameObject("Sun");
