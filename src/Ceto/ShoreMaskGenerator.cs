@@ -405,24 +405,24 @@ namespace VoxelTerrainCore.Ceto
                         for(int j = beginV2i.x; j < endV2i.x; j++)
                         {
                             int index = j + i * height;
-                            var heightMask = 0f;
-
-                            if(sameSize)
-                            {                      
-						        heightMask = Mathf.Clamp(shoreLevel - heightMap.Data[index], 0.0f, spread);
-                            }
-                            else
-                            {
-                                var u = j / (width - 1.0f);
-                                var v = i / (height - 1.0f);
-                                
-                                heightMask = Mathf.Clamp(shoreLevel - heightMap.Get(u, v, 0), 0.0f, spread);
-                            }
-
-                            heightMask = 1f - heightMask/spread;
-
                             if(index < _heightMaskColors.Length && index >= 0)
                             {
+                                var heightMask = 0f;
+
+                                if(sameSize)
+                                {                      
+						            heightMask = Mathf.Clamp(shoreLevel - heightMap.Data[index], 0.0f, spread);
+                                }
+                                else
+                                {
+                                    var u = j / (width - 1.0f);
+                                    var v = i / (height - 1.0f);
+                                
+                                    heightMask = Mathf.Clamp(shoreLevel - heightMap.Get(u, v, 0), 0.0f, spread);
+                                }
+
+                                heightMask = 1f - heightMask/spread;
+
                                 Color blurTex = GetBlurTexValue(index, width);
                                 _heightMaskColors[index].r =  heightMask * blurTex.r;
                                 _heightMaskColors[index].g =  heightMask * blurTex.g;
@@ -465,24 +465,24 @@ namespace VoxelTerrainCore.Ceto
                     for(int j = beginV2i.x; j < endV2i.x; j++)
                     {
                         int index = j + i * height;
-                        var heightMask = 0f;
-
-                        if(sameSize)
-                        {                      
-						    heightMask = Mathf.Clamp(shoreLevel - heightMap.Data[index], 0.0f, spread);
-                        }
-                        else
-                        {
-                            var u = j / (width - 1.0f);
-                            var v = i / (height - 1.0f);
-                            
-                            heightMask = Mathf.Clamp(shoreLevel - heightMap.Get(u, v, 0), 0.0f, spread);
-                        }
-
-                        heightMask = 1f - heightMask/spread;
-
                         if(index < _heightMaskColors.Length && index >= 0)
                         {
+                            var heightMask = 0f;
+
+                            if(sameSize)
+                            {                      
+						        heightMask = Mathf.Clamp(shoreLevel - heightMap.Data[index], 0.0f, spread);
+                            }
+                            else
+                            {
+                                var u = j / (width - 1.0f);
+                                var v = i / (height - 1.0f);
+                            
+                                heightMask = Mathf.Clamp(shoreLevel - heightMap.Get(u, v, 0), 0.0f, spread);
+                            }
+
+                            heightMask = 1f - heightMask/spread;
+
                             Color blurTex = GetBlurTexValue(index, width);
                             _heightMaskColors[index].r =  heightMask * blurTex.r;
                             _heightMaskColors[index].g =  heightMask * blurTex.g;
@@ -524,27 +524,27 @@ namespace VoxelTerrainCore.Ceto
                         for(int j = beginV2i.x; j < endV2i.x; j++)
                         {
                             int index = j + i * height;
-                            var clipMask = 0f;
-
-                            if(sameSize)
-                            {                      
-						        clipMask = Mathf.Clamp(heightMap.Data[index] - shoreLevel, 0.0f, 1.0f);
-                            }
-                            else
-                            {
-                                var u = j / (width - 1.0f);
-                                var v = i / (height - 1.0f);
-                                
-                                clipMask = Mathf.Clamp(heightMap.Get(u, v, 0) - shoreLevel, 0.0f, 1.0f );
-                            }
-
-                            if( clipMask > 0f )
-                            {
-                                clipMask = 1f;
-                            }
-
                             if(index < _clipMaskColors.Length && index >= 0)
                             {
+                                var clipMask = 0f;
+
+                                if(sameSize)
+                                {                      
+						            clipMask = Mathf.Clamp(heightMap.Data[index] - shoreLevel, 0.0f, 1.0f);
+                                }
+                                else
+                                {
+                                    var u = j / (width - 1.0f);
+                                    var v = i / (height - 1.0f);
+                                
+                                    clipMask = Mathf.Clamp(heightMap.Get(u, v, 0) - shoreLevel, 0.0f, 1.0f );
+                                }
+
+                                if( clipMask > 0f )
+                                {
+                                    clipMask = 1f;
+                                }
+
                                 Color blurTex = GetBlurTexValue(index, width);
                                 _clipMaskColors[index].r =  clipMask * blurTex.r;
                                 _clipMaskColors[index].g =  clipMask * blurTex.g;
@@ -586,28 +586,27 @@ namespace VoxelTerrainCore.Ceto
                     for(int j = beginV2i.x; j < endV2i.x; j++)
                     {
                         int index = j + i * height;
-
-                        var clipMask = 0f;
-
-                        if(sameSize)
-                        {                      
-						    clipMask = Mathf.Clamp(heightMap.Data[index] - shoreLevel, 0.0f, 1.0f);
-                        }
-                        else
-                        {
-                            var u = j / (width - 1.0f);
-                            var v = i / (height - 1.0f);
-                            
-                            clipMask = Mathf.Clamp(heightMap.Get(u, v, 0) - shoreLevel, 0.0f, 1.0f );
-                        }
-
-                        if( clipMask > 0f )
-                        {
-                            clipMask = 1f;
-                        }
-
                         if(index < _clipMaskColors.Length && index >= 0)
                         {
+                            var clipMask = 0f;
+
+                            if(sameSize)
+                            {                      
+						        clipMask = Mathf.Clamp(heightMap.Data[index] - shoreLevel, 0.0f, 1.0f);
+                            }
+                            else
+                            {
+                                var u = j / (width - 1.0f);
+                                var v = i / (height - 1.0f);
+                            
+                                clipMask = Mathf.Clamp(heightMap.Get(u, v, 0) - shoreLevel, 0.0f, 1.0f );
+                            }
+
+                            if( clipMask > 0f )
+                            {
+                                clipMask = 1f;
+                            }
+
                             Color blurTex = GetBlurTexValue(index, width);
                             _clipMaskColors[index].r =  clipMask * blurTex.r;
                             _clipMaskColors[index].g =  clipMask * blurTex.g;
@@ -650,24 +649,24 @@ namespace VoxelTerrainCore.Ceto
                         for(int j = beginV2i.x; j < endV2i.x; j++)
                         {
                             int index = j + i * height;
-                            var foamMask = 0f;
-
-                            if(sameSize)
-                            {                      
-						        foamMask = Mathf.Clamp( shoreLevel - heightMap.Data[index], 0.0f, spread );
-                            }
-                            else
-                            {
-                                var u = j / (width - 1.0f);
-                                var v = i / (height - 1.0f);
-                                
-                                foamMask = Mathf.Clamp(shoreLevel - heightMap.Get(u, v, 0), 0.0f, spread);
-                            }
-
-                            foamMask = 1f - foamMask/spread;
-
                             if(index < _foamMaskColors.Length && index >= 0)
                             {
+                                var foamMask = 0f;
+
+                                if(sameSize)
+                                {                      
+						            foamMask = Mathf.Clamp( shoreLevel - heightMap.Data[index], 0.0f, spread );
+                                }
+                                else
+                                {
+                                    var u = j / (width - 1.0f);
+                                    var v = i / (height - 1.0f);
+                                
+                                    foamMask = Mathf.Clamp(shoreLevel - heightMap.Get(u, v, 0), 0.0f, spread);
+                                }
+
+                                foamMask = 1f - foamMask/spread;
+
                                 Color blurTex = GetBlurTexValue(index, width);
                                 _foamMaskColors[index].r =  foamMask * blurTex.r;
                                 _foamMaskColors[index].g =  foamMask * blurTex.g;
@@ -710,24 +709,24 @@ namespace VoxelTerrainCore.Ceto
                     for(int j = beginV2i.x; j < endV2i.x; j++)
                     {
                         int index = j + i * height;
-                        var foamMask = 0f;
-
-                        if(sameSize)
-                        {                      
-						    foamMask = Mathf.Clamp( shoreLevel - heightMap.Data[index], 0.0f, spread );
-                        }
-                        else
-                        {
-                            var u = j / (width - 1.0f);
-                            var v = i / (height - 1.0f);
-                            
-                            foamMask = Mathf.Clamp(shoreLevel - heightMap.Get(u, v, 0), 0.0f, spread);
-                        }
-
-                        foamMask = 1f - foamMask/spread;
-
                         if(index < _foamMaskColors.Length && index >= 0)
                         {
+                            var foamMask = 0f;
+
+                            if(sameSize)
+                            {                      
+						        foamMask = Mathf.Clamp( shoreLevel - heightMap.Data[index], 0.0f, spread );
+                            }
+                            else
+                            {
+                                var u = j / (width - 1.0f);
+                                var v = i / (height - 1.0f);
+                            
+                                foamMask = Mathf.Clamp(shoreLevel - heightMap.Get(u, v, 0), 0.0f, spread);
+                            }
+
+                            foamMask = 1f - foamMask/spread;
+
                             Color blurTex = GetBlurTexValue(index, width);
                             _foamMaskColors[index].r =  foamMask * blurTex.r;
                             _foamMaskColors[index].g =  foamMask * blurTex.g;

@@ -479,6 +479,33 @@ namespace VoxelTerrainCore.Tests
         }
 
         [Fact]
+        public void ShoreMasks_UpdatedInBlocksOfTwoCells_UpToTheLastRowAndColumn()
+        {
+            TerrainMgr.Instance.Init();                                           // the "ClipBlur" texture, white
+            const int size = 4, unit = 2;
+            float[] heights = Enumerable.Range(0, size * size).Select(i => i - 8f).ToArray();
+            var heightMap = new InterpolatedArray2f(heights, size, size, 1);
+            ShoreMaskGenerator.CreateHeightMask(heightMap, size, size, 0f, 8f, TextureFormat.RGBA32);
+            ShoreMaskGenerator.CreateClipMask(heightMap, size, size, 0f, TextureFormat.RGBA32);
+            ShoreMaskGenerator.CreateFoamMask(heightMap, size, size, 0f, 4f, TextureFormat.RGBA32);
+            heights[3 + 3 * size] = -6;                                           // an edit in the last cell
+            var edited = new List<Vector3i> { new Vector3i(3, 0, 3) };
+            var masks = new (Texture2D, Func<float, float>)[]
+            {
+                (ShoreMaskGenerator.UpdateAllHeightMask(heightMap, size, size, 0f, 8f, new Texture2D(size, size), unit), h => 1f - Mathf.Clamp(0f - h, 0f, 8f) / 8f),
+                (ShoreMaskGenerator.UpdateHeightMask(heightMap, size, size, 0f, 8f, new Texture2D(size, size), edited, unit), h => 1f - Mathf.Clamp(0f - h, 0f, 8f) / 8f),
+                (ShoreMaskGenerator.UpdateAllClipMask(heightMap, size, size, 0f, new Texture2D(size, size), unit), h => h > 0f ? 1f : 0f),
+                (ShoreMaskGenerator.UpdateClipMask(heightMap, size, size, 0f, new Texture2D(size, size), edited, unit), h => h > 0f ? 1f : 0f),
+                (ShoreMaskGenerator.UpdateAllFoamMask(heightMap, size, size, 0f, 4f, new Texture2D(size, size), unit), h => 1f - Mathf.Clamp(0f - h, 0f, 4f) / 4f),
+                (ShoreMaskGenerator.UpdateFoamMask(heightMap, size, size, 0f, 4f, new Texture2D(size, size), edited, unit), h => 1f - Mathf.Clamp(0f - h, 0f, 4f) / 4f),
+            };
+            foreach (var (mask, expected) in masks)
+                for (int z = 0; z < size; z++)
+                    for (int x = 0; x < size; x++)
+                        Assert.Equal(expected(heights[x + z * size]), mask.GetPixel(x, z).r, 1f / 255);
+        }
+
+        [Fact]
         public void ANewWater_ReplacesTheLowerOneItOverlaps_ButNotAHigherOne()
         {
             VoxelTerrain map = VoxelWithBasin();
