@@ -245,7 +245,7 @@ namespace VoxelTerrainCore.Ceto
             {
                 for(int x = 0; x < width; x++)
                 {
-                    var index = x + z * height;
+                    var index = x + z * width;
                     var heightMask = 0f;                    
 
                     if(sameSize)
@@ -294,7 +294,7 @@ namespace VoxelTerrainCore.Ceto
             {
                 for(int x = 0; x < width; x++)
                 {
-                    var index = x + z * height;
+                    var index = x + z * width;
                     var foamMask = 0f;
 
                     if(sameSize)
@@ -342,7 +342,7 @@ namespace VoxelTerrainCore.Ceto
             {
                 for(int x = 0; x < width; x++)
                 {
-                    var index = x + z * height;
+                    var index = x + z * width;
 
 
                     var clipMask = 0f;
@@ -391,7 +391,7 @@ namespace VoxelTerrainCore.Ceto
             Vector2i endV2i = Vector2i.zero;
             
             var sameSize = width == heightMap.SX && height == heightMap.SY;
-            var ratio = height * 1f / heightMap.SX;
+            var ratio = width * 1f / heightMap.SX;
          
             for(int x = 0; x < heightMap.SX; x++)
             {
@@ -404,7 +404,7 @@ namespace VoxelTerrainCore.Ceto
                     {
                         for(int j = beginV2i.x; j < endV2i.x; j++)
                         {
-                            int index = j + i * height;
+                            int index = j + i * width;
                             if(index < _heightMaskColors.Length && index >= 0)
                             {
                                 var heightMask = 0f;
@@ -453,7 +453,7 @@ namespace VoxelTerrainCore.Ceto
             Vector2i endV2i = Vector2i.zero;
             
             var sameSize = width == heightMap.SX && height == heightMap.SY;
-            var ratio = height * 1f / heightMap.SX;
+            var ratio = width * 1f / heightMap.SX;
 
             for(int count = 0; count < chunk.Count; count++)
             {
@@ -464,7 +464,7 @@ namespace VoxelTerrainCore.Ceto
                 {
                     for(int j = beginV2i.x; j < endV2i.x; j++)
                     {
-                        int index = j + i * height;
+                        int index = j + i * width;
                         if(index < _heightMaskColors.Length && index >= 0)
                         {
                             var heightMask = 0f;
@@ -510,7 +510,7 @@ namespace VoxelTerrainCore.Ceto
             Vector2i endV2i = Vector2i.zero;
             
             var sameSize = width == heightMap.SX && height == heightMap.SY;
-            var ratio = height * 1f / heightMap.SX;
+            var ratio = width * 1f / heightMap.SX;
          
             for(int x = 0; x < heightMap.SX; x++)
             {
@@ -523,7 +523,7 @@ namespace VoxelTerrainCore.Ceto
                     {
                         for(int j = beginV2i.x; j < endV2i.x; j++)
                         {
-                            int index = j + i * height;
+                            int index = j + i * width;
                             if(index < _clipMaskColors.Length && index >= 0)
                             {
                                 var clipMask = 0f;
@@ -574,7 +574,7 @@ namespace VoxelTerrainCore.Ceto
             Vector2i endV2i = Vector2i.zero;
             
             var sameSize = width == heightMap.SX && height == heightMap.SY;
-            var ratio = height * 1f / heightMap.SX;           
+            var ratio = width * 1f / heightMap.SX;           
 
             for(int count = 0; count < chunk.Count; count++)
             {
@@ -585,7 +585,7 @@ namespace VoxelTerrainCore.Ceto
                 {
                     for(int j = beginV2i.x; j < endV2i.x; j++)
                     {
-                        int index = j + i * height;
+                        int index = j + i * width;
                         if(index < _clipMaskColors.Length && index >= 0)
                         {
                             var clipMask = 0f;
@@ -635,7 +635,7 @@ namespace VoxelTerrainCore.Ceto
             Vector2i endV2i = Vector2i.zero;
             
             var sameSize = width == heightMap.SX && height == heightMap.SY;
-            var ratio = height * 1f / heightMap.SX;
+            var ratio = width * 1f / heightMap.SX;
          
             for(int x = 0; x < heightMap.SX; x++)
             {
@@ -648,7 +648,7 @@ namespace VoxelTerrainCore.Ceto
                     {
                         for(int j = beginV2i.x; j < endV2i.x; j++)
                         {
-                            int index = j + i * height;
+                            int index = j + i * width;
                             if(index < _foamMaskColors.Length && index >= 0)
                             {
                                 var foamMask = 0f;
@@ -697,7 +697,7 @@ namespace VoxelTerrainCore.Ceto
             Vector2i endV2i = Vector2i.zero;
             
             var sameSize = width == heightMap.SX && height == heightMap.SY;
-            var ratio = height * 1f / heightMap.SX;
+            var ratio = width * 1f / heightMap.SX;
 
             for(int count = 0; count < chunk.Count; count++)
             {
@@ -708,7 +708,7 @@ namespace VoxelTerrainCore.Ceto
                 {
                     for(int j = beginV2i.x; j < endV2i.x; j++)
                     {
-                        int index = j + i * height;
+                        int index = j + i * width;
                         if(index < _foamMaskColors.Length && index >= 0)
                         {
                             var foamMask = 0f;

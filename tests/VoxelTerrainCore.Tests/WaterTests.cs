@@ -479,6 +479,35 @@ namespace VoxelTerrainCore.Tests
         }
 
         [Fact]
+        public void HeightClipAndFoamMasks_EveryPixelFromItsOwnCell_OnAMapLongerThanItIsDeep()
+        {
+            TerrainMgr.Instance.Init();                                           // the "ClipBlur" texture, white
+            const int width = 4, depth = 2;
+            float[] heights = { -4, -2, 0, 2, -1, -3, 1, 3 };                     // row z = 0, then z = 1
+            var heightMap = new InterpolatedArray2f(heights, width, depth, 1);
+            Func<float, float> height = h => 1f - Mathf.Clamp(0f - h, 0f, 8f) / 8f, clip = h => h > 0f ? 1f : 0f,
+                foam = h => 1f - Mathf.Clamp(0f - h, 0f, 4f) / 4f;
+            void Check(Texture2D mask, Func<float, float> expected)
+            {
+                for (int z = 0; z < depth; z++)
+                    for (int x = 0; x < width; x++)
+                        Assert.Equal(expected(heights[x + z * width]), mask.GetPixel(x, z).r, 1f / 255);
+            }
+            Check(ShoreMaskGenerator.CreateHeightMask(heightMap, width, depth, 0f, 8f, TextureFormat.RGBA32), height);
+            Check(ShoreMaskGenerator.CreateClipMask(heightMap, width, depth, 0f, TextureFormat.RGBA32), clip);
+            Check(ShoreMaskGenerator.CreateFoamMask(heightMap, width, depth, 0f, 4f, TextureFormat.RGBA32), foam);
+            heights[3 + 1 * width] = -6;                                          // an edit, then only its cell redone
+            var edited = new List<Vector3i> { new Vector3i(3, 0, 1) };
+            Check(ShoreMaskGenerator.UpdateHeightMask(heightMap, width, depth, 0f, 8f, new Texture2D(width, depth), edited, 1), height);
+            Check(ShoreMaskGenerator.UpdateClipMask(heightMap, width, depth, 0f, new Texture2D(width, depth), edited, 1), clip);
+            Check(ShoreMaskGenerator.UpdateFoamMask(heightMap, width, depth, 0f, 4f, new Texture2D(width, depth), edited, 1), foam);
+            heights[2 + 1 * width] = -5;                                          // another, then every cell redone
+            Check(ShoreMaskGenerator.UpdateAllHeightMask(heightMap, width, depth, 0f, 8f, new Texture2D(width, depth), 1), height);
+            Check(ShoreMaskGenerator.UpdateAllClipMask(heightMap, width, depth, 0f, new Texture2D(width, depth), 1), clip);
+            Check(ShoreMaskGenerator.UpdateAllFoamMask(heightMap, width, depth, 0f, 4f, new Texture2D(width, depth), 1), foam);
+        }
+
+        [Fact]
         public void ShoreMasks_UpdatedInBlocksOfTwoCells_UpToTheLastRowAndColumn()
         {
             TerrainMgr.Instance.Init();                                           // the "ClipBlur" texture, white
