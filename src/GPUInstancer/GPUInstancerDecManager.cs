@@ -331,15 +331,7 @@ namespace GPUInstancer
                     }
                     if (m_dicGuid2Obj.ContainsKey(resGuid))//防止重复执行
                     {
-                        if (m_dicGuid2ObjLoadCache.ContainsKey(resGuid))
-                        {
-                            GPUInstancerDecObj cacheDec = m_dicGuid2ObjLoadCache[resGuid];
-                            m_dicGuid2ObjLoadCache.Remove(resGuid);
-                            SetDecDryAndHealthyColor(resGuid, cacheDec.DryColor, cacheDec.HealthyColor);
-                            SetDecScale(resGuid, cacheDec.scale);
-                        }
-                        if (FuncLoadSuccess != null)
-                            FuncLoadSuccess(true);
+                        LoadGPUInstanceDec(resGuid, FuncLoadSuccess);
                         return;
                     }
                     GPUInstancerDecObj gpuDec = null;
