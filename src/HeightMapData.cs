@@ -1961,11 +1961,6 @@ namespace VoxelTerrainCore
             int areaPosX = Mathf.Min(posX / meshVertexLengthForOneArea, m_szHighMapArea.GetLength(0) - 1);
             int areaPosZ = Mathf.Min(posZ / meshVertexLengthForOneArea, m_szHighMapArea.GetLength(0) - 1);
 
-            if (areaPosX >= m_szHighMapArea.GetLength(0) || areaPosZ >= m_szHighMapArea.GetLength(0))
-            {
-                return;
-            }
-
             //当前块
             GetCreateArea(areaPosX, areaPosZ).m_isEdited = true;
 
