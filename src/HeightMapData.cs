@@ -1753,7 +1753,7 @@ namespace VoxelTerrainCore
                 for (int i = 0; i < xLen; i++)
                 {
                     float value = m_szHeightMap[i, j];
-                    if (isCheckLevel == true && level < m_minPos.y)
+                    if (isCheckLevel == true && value < m_minPos.y)
                     {
                         value = level - 10;
                     }

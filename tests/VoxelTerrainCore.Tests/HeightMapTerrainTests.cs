@@ -428,5 +428,18 @@ namespace VoxelTerrainCore.Tests
             Assert.Equal(new[] { 2f, 4f, 6f }, vertices.Select(v => v.x).Distinct().OrderBy(x => x));
             Assert.All(vertices, v => Assert.Equal(20 + 0.5f * (v.x + 32), v.y, 3));
         }
+
+        [Fact]
+        public void LinearHeights_WithTheLevelCheckAndALevelBelowTheTerrain_AreTheHeights()
+        {
+            StartWithCamera(new Vector3(0, 60, 0));
+            HeightMapTerrain map = Create(64, 20);
+            Shape(map, (x, z) => 10 + x);
+            float[] heights = map.GetHeightMapDataToLinearArray(true, -5);   // the terrain starts at y 0
+            int n = map.GetHeightMapLength();
+            Assert.Equal(n * n, heights.Length);
+            for (int i = 0; i < heights.Length; i++)
+                Assert.Equal(10 + i % n, heights[i]);                         // x-row first, not -5 - 10
+        }
     }
 }
