@@ -1928,6 +1928,8 @@ namespace VoxelTerrainCore
                 if (diffuse == null)
                 {
                     Debug.LogError("LoadDiffuseGuidOnlyTexture failed, diffuseGuid = " + diffuseGuid);
+                    textureInfo.bLoadSuccess = false;
+                    onFinishedCallback(textureIndex, textureInfo);
                     return;
                 }
                 textureInfo.diffuse = diffuse;

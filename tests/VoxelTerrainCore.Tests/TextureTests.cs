@@ -18,6 +18,7 @@ namespace VoxelTerrainCore.Tests
         const string ServerNormal = "7d2f4e3b-0000-4000-8000-000000000003";
         const string CachedJsonGuid = "7d2f4e3b-0000-4000-8000-000000000004";
         const string MudJsonGuid = "7d2f4e3b-0000-4000-8000-000000000005";
+        const string MissingDiffuse = "7d2f4e3b-0000-4000-8000-000000000006";
         static readonly string LocalTextures = Application.streamingAssetsPath + "/LocalTextures/";
         static readonly string GrassFolder = LocalTextures + "Ground/【】【Grass】【Ground】【】";
         static readonly string ProRockFolder = LocalTextures + "Rock/【】【ProRock】【Rock】【】";
@@ -431,6 +432,31 @@ namespace VoxelTerrainCore.Tests
             Assert.Equal(new Vector3(5, 25, 7), heights[0]);
             Assert.Equal(new Color(0, 1, 0, 0), weights[0][0]);
             Assert.Equal(new Color(1, 0, 0, 0), weights[1][0]);
+        }
+
+        // A diffuse-only texture (a bare texture guid, as old brush data holds) whose download fails is reported as
+        // failed.
+        [Theory]
+        [InlineData(false)]
+        public void ADiffuseOnlyTextureThatFailsToDownloadIsReportedFailed(bool batch)
+        {
+            StartServer();
+            EngineLoop.Reset();
+            TerrainMgr.Instance.Init();
+            UseServer();
+            ServerTextureId();
+            uint id = TextureManager.Instance.GetTextureIDByTextureGuid(MissingDiffuse);
+            var info = new TextureInfo { uTextureID = id, nTextureIndex = 3, bLoadSuccess = true };
+            TextureInfo reported = null;
+            MaterialMgr.LoadTextureFinishedCallback callback = (index, textureInfo) => reported = textureInfo;
+            if (batch)
+                TextureManager.Instance.MultiLoadTextures(new List<TextureInfo> { info }, callback);
+            else
+                TextureManager.Instance.LoadTexture(id, 3, info, callback);
+
+            TestWorld.RunUntil(() => reported != null, "no callback");
+            Assert.Same(info, reported);
+            Assert.False(reported.bLoadSuccess);
         }
     }
 }
