@@ -2025,6 +2025,8 @@ namespace VoxelTerrainCore
                 if (texture == null)
                 {
                     Debug.LogError("LoadDiffuseGuidOnlyTexture failed, diffuseGuid = " + diffuseGuid);
+                    textureInfo.bLoadSuccess = false;
+                    onLodLoaded(textureIndex, textureInfo);
                     return;
                 }
                 textureInfo.diffuse = texture;

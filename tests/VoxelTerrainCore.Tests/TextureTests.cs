@@ -435,9 +435,10 @@ namespace VoxelTerrainCore.Tests
         }
 
         // A diffuse-only texture (a bare texture guid, as old brush data holds) whose download fails is reported as
-        // failed.
+        // failed, by the single load and by the batch load.
         [Theory]
         [InlineData(false)]
+        [InlineData(true)]
         public void ADiffuseOnlyTextureThatFailsToDownloadIsReportedFailed(bool batch)
         {
             StartServer();
