@@ -2403,6 +2403,7 @@ namespace VoxelTerrainCore
             {
                 return AddLocalTextureData(data);
             }
+            data.uID = uTextureID;
             m_dicLocalID2TextureData[uTextureID] = data;
             return uTextureID;
         }

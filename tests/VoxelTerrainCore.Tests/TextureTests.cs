@@ -459,5 +459,40 @@ namespace VoxelTerrainCore.Tests
             Assert.Same(info, reported);
             Assert.False(reported.bLoadSuccess);
         }
+
+        // A map saved with a local texture whose folder is put in only after the new session started: the folder is
+        // registered under its saved id, which is free, and its record holds that id.
+        [Fact]
+        public void ALocalFolderPutInAfterStartIsRegisteredUnderItsFreeSavedId()
+        {
+            TerrainMap map = CreateTerrain(TerrainType.Voxel_Terrain);
+            uint rock = LocalId("Rock");
+            MaterialMgr.Instance.ApplyTextureByID(rock);
+            RunUntil(() => MaterialMgr.Instance.GetTextureInfoByIndex(1).bLoadSuccess);
+            string dir = Path.Combine(m_Folder, "maps") + "/";
+            Directory.CreateDirectory(dir);
+            map.SaveToFile(dir + "rock", dir + "rock", dir);
+            TerrainMgr.Instance.DestroyTerrain(null, true);
+            EngineLoop.RunFrame();
+
+            string away = LocalTextures + "Rock/ProRock-away";
+            Directory.Move(ProRockFolder, away);
+            try
+            {
+                TerrainMgr.Instance.Init();
+            }
+            finally
+            {
+                Directory.Move(away, ProRockFolder);
+            }
+            Assert.Null(TextureManager.Instance.GetTextureInfo(rock));
+            bool loaded = false;
+            TerrainMgr.Instance.Load(dir + "rock" + ConfigSerializer.m_strConfigFileExtension, dir, RuntimeMode.Edit, ok => loaded = ok);
+            RunUntil(() => MaterialMgr.Instance.GetTextureInfoByIndex(1)?.bLoadSuccess == true);
+            Assert.True(loaded);
+
+            Assert.Equal(rock, MaterialMgr.Instance.GetTextureInfoByIndex(1).uTextureID);
+            Assert.Equal(rock, TextureManager.Instance.GetTextureInfo(rock).uId);
+        }
     }
 }
