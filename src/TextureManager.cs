@@ -1059,6 +1059,8 @@ namespace VoxelTerrainCore
                     onFinishedCallback();
                     return;
                 }
+                int pending = dicJsonData.Count + 1;
+                Action done = () => { if (--pending == 0) onFinishedCallback(); };
                 for (int i = 0; i < dicJsonData.Count; i++)
                 {
                     string strJsonGuid = listJsonGuid[i];
@@ -1072,10 +1074,11 @@ namespace VoxelTerrainCore
                             var uID = AddNDRTextureData(data, strJsonGuid);
                             m_dicTags2ListID[strTags].Add(uID);
                         }
+                        done();
                     });
                 }
                 
-                onFinishedCallback();
+                done();
             });
         }
 
@@ -1098,6 +1101,8 @@ namespace VoxelTerrainCore
                     onFinishedCallback();
                     return;
                 }
+                int pending = dicJsonData.Count + 1;
+                Action done = () => { if (--pending == 0) onFinishedCallback(); };
                 for (int i = 0; i < dicJsonData.Count; i++)
                 {
                     string strJsonGuid = listJsonGuid[i];
@@ -1109,9 +1114,10 @@ namespace VoxelTerrainCore
                         {
                             AddNDRTextureData(data, strJsonGuid);
                         }
+                        done();
                     });
                 }
-                onFinishedCallback();
+                done();
             });
         }
         

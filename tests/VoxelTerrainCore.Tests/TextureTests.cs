@@ -19,6 +19,7 @@ namespace VoxelTerrainCore.Tests
         const string CachedJsonGuid = "7d2f4e3b-0000-4000-8000-000000000004";
         const string MudJsonGuid = "7d2f4e3b-0000-4000-8000-000000000005";
         const string MissingDiffuse = "7d2f4e3b-0000-4000-8000-000000000006";
+        const string BlendJsonGuid = "7d2f4e3b-0000-4000-8000-000000000007";
         static readonly string LocalTextures = Application.streamingAssetsPath + "/LocalTextures/";
         static readonly string GrassFolder = LocalTextures + "Ground/【】【Grass】【Ground】【】";
         static readonly string ProRockFolder = LocalTextures + "Rock/【】【ProRock】【Rock】【】";
@@ -493,6 +494,28 @@ namespace VoxelTerrainCore.Tests
 
             Assert.Equal(rock, MaterialMgr.Instance.GetTextureInfoByIndex(1).uTextureID);
             Assert.Equal(rock, TextureManager.Instance.GetTextureInfo(rock).uId);
+        }
+
+        // A tag's list answers once a blend texture in it is registered, also when its surface and side textures are
+        // not registered yet and are fetched first.
+        [Fact]
+        public void ATagListHoldsABlendWhoseFacesAreFetchedFirst()
+        {
+            StartServer();
+            File.WriteAllText(Path.Combine(m_Folder, "json", BlendJsonGuid + ".json"),
+                "{\"TerraTexture\":{\"CustomBlendMaterialData\":{\"SurfaceJsonGuid\":\"" + ServerJsonGuid + "\",\"SurfaceName\":\"Sand\","
+                + "\"SidefaceJsonGuid\":\"" + MudJsonGuid + "\",\"SidefaceName\":\"Mud\"}}}");
+            EngineLoop.Reset();
+            TerrainMgr.Instance.Init();
+            UseServer();
+
+            List<uint> ids = null;
+            TextureManager.Instance.GetNDRListTextureID("Blend", list => ids = new List<uint>(list),
+                (tags, answer) => answer(new List<ResourceData> { new ResourceData { guid = BlendJsonGuid, name = "SandMud" } }));
+            RunUntil(() => ids != null);
+
+            uint blend = Assert.Single(ids);
+            Assert.Equal(TextureDataType.Blend, TextureManager.Instance.GetTextureDataType(blend));
         }
     }
 }
