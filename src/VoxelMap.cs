@@ -738,6 +738,20 @@ namespace VoxelTerrainCore
                     //创建一个新的集合
                     HashSet<Vector3> area = new HashSet<Vector3>();
                     area.Add(item);
+                    //立即把相连的block都并入该集合,后面的block才能找到所在集合
+                    Stack<Vector3> open = new Stack<Vector3>();
+                    open.Push(item);
+                    while (open.Count > 0)
+                    {
+                        Vector3 p = open.Pop();
+                        foreach (var nei in new Vector3[] { p + Vector3.up * VoxelMap.BlockSize, p + Vector3.down * VoxelMap.BlockSize, p + Vector3.left * VoxelMap.BlockSize, p + Vector3.right * VoxelMap.BlockSize, p + Vector3.forward * VoxelMap.BlockSize, p + Vector3.back * VoxelMap.BlockSize })
+                        {
+                            if (_allWorldBlockPos.Contains(nei) && area.Add(nei))
+                            {
+                                open.Push(nei);
+                            }
+                        }
+                    }
                     int index = _areaBlockPos.Keys.Count + 1;
                     _areaBlockPos.Add(index, area);
                 }

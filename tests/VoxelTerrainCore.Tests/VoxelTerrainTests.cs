@@ -239,5 +239,22 @@ namespace VoxelTerrainCore.Tests
             Assert.True(farCorner.isHasVertex);
             Assert.Equal(-1f, farCorner.chunkData.GetIsoValue(new Vector3i(0, 0, 0)));
         }
+
+        [Fact]
+        public void FloatingParticle_ComesBackAsOneGroup_ThoughABlockIsVisitedBeforeItsNeighbours()
+        {
+            StartWithCamera(new Vector3(0, 36, 0));
+            VoxelTerrain map = (VoxelTerrain)CreateVoxel(32);
+            EngineLoop.RunFrames(5);
+            // a U above the ground in chunk (0, 0, 0): its arms (4, 4, 4) and (4, 4, 6) come before the base joining them
+            var blocks = new[] { new Vector3i(4, 4, 4), new Vector3i(4, 4, 6), new Vector3i(5, 4, 4), new Vector3i(5, 4, 5), new Vector3i(5, 4, 6) };
+            foreach (Vector3i b in blocks)
+                map.SetBlockIsoValue(Vector3i.zero, b, -1f);
+            var shape = new HashSet<Vector3>(blocks.Select(b => new Vector3(b.x, b.y, b.z) * BlockSize));
+
+            var groups = map.GetAllChunk(3).Where(g => g.Overlaps(shape)).ToList();
+            Assert.Single(groups);
+            Assert.True(groups[0].SetEquals(shape));
+        }
     }
 }
