@@ -303,6 +303,22 @@ namespace VoxelTerrainCore.Tests
             Assert.Equal(5, Edges(roads.GetRoadPointDic()).Count);
         }
 
+        [Fact]
+        public void ALineFromALongRoadToAShortOneKeepsItsPointsBeforeTheLongRoad()
+        {
+            CreateTerrain();
+            var line = new List<Vector3>();
+            for (int i = 0; i <= 10; i++)
+                line.Add(new Vector3(5 * i, 0, 0));
+            roads.AddNodesToRoad(line);                             // road 0, 11 nodes
+            roads.AddNodesToRoad(Line(20, 20, 35, 20));             // road 1, 2 nodes
+            // Crosses road 0, then road 1 last: the line is added to road 1, which then joins the longer road 0.
+            roads.AddNodesToRoad(Line(27, -10, 27, 0, 27, 10, 27, 20, 27, 30));
+
+            Assert.Equal(new[] { 0 }, roads.GetRoadPointDic().Keys);
+            Assert.NotNull(FindPoint(roads.GetRoadPointDic()[0], new Vector3(27, 0, -10)));
+        }
+
         static RoadPoint FindPoint(RoadPoint root, Vector3 point)
         {
             if (root.point == point)

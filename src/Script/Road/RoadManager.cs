@@ -238,6 +238,7 @@ namespace VoxelTerrainCore.Script.Road
                             else
                             {
                                 dicHasTreatRoad[nRoadId] = nToConnectRoadId;
+                                nRoadId = nToConnectRoadId;
                             }
                         }
                         else // add node into road and path
@@ -285,6 +286,7 @@ namespace VoxelTerrainCore.Script.Road
                             else
                             {
                                 dicHasTreatRoad[nRoadId] = nToConnectRoadId;
+                                nRoadId = nToConnectRoadId;
                             }
                         }
                         else // add node into road and path
